@@ -1,0 +1,12 @@
+namespace PAUIModule.DataGrid
+{
+    /// <summary>
+    /// Links two filter conditions together.
+    /// </summary>
+    public enum enAndOr
+    {
+        None,
+        And,
+        Or            
+    }
+}

@@ -1,0 +1,7 @@
+namespace PAUIModule
+{
+    /// <summary>
+    /// Receives the full selection after it changes.
+    /// </summary>
+    public delegate void DataSelectDelegate(DataSelectParameter.Select Parameter);
+}

@@ -1,0 +1,11 @@
+namespace PAUIModule
+{
+    /// <summary>
+    /// Views exposing a data selection subject.
+    /// </summary>
+    public interface IDataSelectable
+    {
+        DataSelectSubject DataSelect { get; }
+
+    }
+}

@@ -1,0 +1,31 @@
+using System;
+using System.Windows.Data;
+
+using CustomControlLibrary;
+
+namespace PAUIModule.SelectSheetSet
+{
+    public class CheckMarkConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            bool IsChecked = (bool)value;
+
+            if (IsChecked == true)
+            {
+                return eCheckMarkState.V;
+            }
+            else
+            {
+                return eCheckMarkState.C;
+            }
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            eCheckMarkState eCheckMarkState = (eCheckMarkState)value;
+
+            return eCheckMarkState == eCheckMarkState.V;
+        }
+    }
+}
