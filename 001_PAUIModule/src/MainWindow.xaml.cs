@@ -1074,7 +1074,7 @@ namespace PAUIModule
                 Dialog.Param_Front = Param_F;
                 Dialog.Param_Back = Param_B;
                 Dialog.ViewModel.Mode = DialogReadFiles.eMode.T_R_S;
-                Dialog.ViewModel.ResultSurf = Param_B == null ? DialogReadFiles.eResultSurf.Front : DialogReadFiles.eResultSurf.Back;
+                Dialog.ViewModel.ResultSurf = Param_B == null ? DialogReadFiles.eResultSurf.F : DialogReadFiles.eResultSurf.F_B;
                 Dialog.ViewModel.UseCompleteButton = false;
                 if (Dialog.ShowDialog() == false)
                 {
@@ -1374,7 +1374,7 @@ namespace PAUIModule
                     Dialog.Param_Front = Param_F;
                     Dialog.Param_Back = Param_B;
                     Dialog.ViewModel.Mode = DialogReadFiles.eMode.R_S;
-                    Dialog.ViewModel.ResultSurf = Param_B == null ? DialogReadFiles.eResultSurf.Front : DialogReadFiles.eResultSurf.Back;
+                    Dialog.ViewModel.ResultSurf = Param_B == null ? DialogReadFiles.eResultSurf.F : DialogReadFiles.eResultSurf.F_B;
                     Dialog.ViewModel.UseCancelButton = false;
                     Dialog.ViewModel.UseCompleteButton = false;
 

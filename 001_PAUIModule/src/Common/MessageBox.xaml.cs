@@ -1,16 +1,8 @@
 using Prism.Commands;
-using MathNet.Numerics;
 using MathNet.Numerics.Providers.LinearAlgebra;
 using PAUIModule;
 using PAUIModule.Common;
 using PAData;
-using PAData.DataProcess;
-using PAData.Electrode;
-using PAData.Flat;
-using PAData.Graph;
-using PAData.PropertyEditor.Control;
-using PAData.PropertyEditor.Dialog;
-using PAData.SPAC;
 using System;
 using System.Windows;
 using System.Windows.Controls;

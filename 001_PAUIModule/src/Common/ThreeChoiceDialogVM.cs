@@ -1,7 +1,5 @@
 using Prism.Commands;
 using PAUIModule.Common;
-using PAData.Electrode;
-using PAData.Flat;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -195,7 +195,7 @@ namespace PAUIModule.Common
         /// 버전 문자열을 가져옵니다.
         /// </summary>
         /// <param name="ShowPrivateVersion">Release 버전인 경우, Private Version을 포함하여 표시 여부</param>
-        public static string GetVersionString(Version Ver, bool ShowPrivateVersion)
+        public static string GetVersionString(System.Version Ver, bool ShowPrivateVersion = false)
         {
             // Placeholder text shown when no version is known.
             if (Ver == null)

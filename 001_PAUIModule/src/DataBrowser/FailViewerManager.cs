@@ -14,6 +14,7 @@ using System.Windows;
 using System.Windows.Media;
 using static PAUIModule.Common.ViewModelBase;
 using Timer = System.Timers.Timer;
+using MessageBox = PAUIModule.Common.MessageBox;
 
 namespace PAUIModule.DataBrowser
 {
@@ -54,8 +55,8 @@ namespace PAUIModule.DataBrowser
 				exe_path = Path.Combine(current_dir, @"FV\WEDIT.exe");
 				if (!File.Exists(exe_path))
 				{
-					if (Directory.Exists(AppConfig.DEBUG_LocalPADirectory))
-						exe_path = Path.Combine(AppConfig.DEBUG_LocalPADirectory, @"FV\WEDIT.exe");
+					if (Directory.Exists(ViewModelBase.AppConfig.DEBUG_LocalPADirectory))
+						exe_path = Path.Combine(ViewModelBase.AppConfig.DEBUG_LocalPADirectory, @"FV\WEDIT.exe");
 				}
 
 				return exe_path;
@@ -105,8 +106,8 @@ namespace PAUIModule.DataBrowser
 				ini_path = Path.Combine(current_dir, @"FV\WEDIT.INI");
 				if (!File.Exists(ini_path))
 				{
-					if (Directory.Exists(AppConfig.DEBUG_LocalPADirectory))
-						ini_path = Path.Combine(AppConfig.DEBUG_LocalPADirectory, @"FV\WEDIT.INI");
+					if (Directory.Exists(ViewModelBase.AppConfig.DEBUG_LocalPADirectory))
+						ini_path = Path.Combine(ViewModelBase.AppConfig.DEBUG_LocalPADirectory, @"FV\WEDIT.INI");
 				}
 				return ini_path;
 			}
@@ -216,7 +217,7 @@ namespace PAUIModule.DataBrowser
 			{
 				// The language is written to the INI before launch because the viewer reads it at
 				// startup.
-				ChangeIniLang(AppConfig.Localize);
+				ChangeIniLang(ViewModelBase.AppConfig.Localize);
 
 				int x, y, width, height;
 				// On first launch, or after a failed size read, the window is centred on the

@@ -279,7 +279,7 @@ namespace PAUIModule.DataBrowser
                 // The selected row is the piece assigned to the selected step, not a piece number
                 // taken straight from the selection.
                 uint AssignedPieceNum = ViewModelBase.MainData.GetAllDataSet(NowSelected.Surface).GetStepData(NowSelected.StepNum_AllAbs).AssignedPieceNum_Abs;
-                Manager.SelectNum(AssignedPieceNum);
+                Manager.SelectNum(AssignedPieceNum, false);
             }
         }
 

@@ -120,24 +120,24 @@ namespace PAUIModule.DataBrowser
             }
         }
         /// <summary>
-        /// Setting RangeKeep to Free before the layout pass lets the viewers resize without keeping
-        /// a range. The axis is then pinned to X when side by side and to Y when stacked.
+        /// Setting RangeKeep to No before the layout pass lets the viewers resize without keeping
+        /// a range. The range is then kept in width when side by side and in height when stacked.
         /// </summary>
         private void ViewModel_ViewerLayoutChanged(object sender, System.Windows.Controls.Orientation e)
         {
-            this.zoomViewerFront.RangeKeep = eRangeKeep.Free;
-            this.zoomViewerBack.RangeKeep = eRangeKeep.Free;
+            this.zoomViewerFront.RangeKeep = eRangeKeep.No;
+            this.zoomViewerBack.RangeKeep = eRangeKeep.No;
             this.zoomViewerFront.UpdateLayout();
             this.zoomViewerBack.UpdateLayout();
             if(e == System.Windows.Controls.Orientation.Horizontal)
             {
-                this.zoomViewerFront.RangeKeep = eRangeKeep.X;
-                this.zoomViewerBack.RangeKeep = eRangeKeep.X;
+                this.zoomViewerFront.RangeKeep = eRangeKeep.Width;
+                this.zoomViewerBack.RangeKeep = eRangeKeep.Width;
             }
             else
             {
-                this.zoomViewerFront.RangeKeep = eRangeKeep.Y;
-                this.zoomViewerBack.RangeKeep = eRangeKeep.Y;
+                this.zoomViewerFront.RangeKeep = eRangeKeep.Height;
+                this.zoomViewerBack.RangeKeep = eRangeKeep.Height;
             }
         }
         private void ViewModel_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)

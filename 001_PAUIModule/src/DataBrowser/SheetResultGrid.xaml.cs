@@ -1,4 +1,4 @@
-using DataSelectParameter;
+using static PAUIModule.DataSelectParameter;
 using PAUIModule.DataGrid;
 using PAData;
 using PAUIModule.Common;
@@ -13,7 +13,6 @@ using System.Windows.Documents;
 using C1.WPF.FlexGrid;
 using C1.WPF.FlexGrid.Util.Collections;
 using System.Data;
-using PAUIModule.DataGrid.Converter;
 using PAUIModule.DataBrowser.GridBrowserItem;
 
 namespace PAUIModule.DataBrowser

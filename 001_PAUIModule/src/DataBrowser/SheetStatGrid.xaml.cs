@@ -1,4 +1,4 @@
-using DataSelectParameter;
+using static PAUIModule.DataSelectParameter;
 using PAUIModule.DataGrid;
 using PAData;
 using PAUIModule.Common;
@@ -12,7 +12,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 using System.Windows.Threading;
 using System.Data;
-using PAUIModule.DataGrid.Converter;
 using PAUIModule.DataBrowser.GridBrowserItem;
 using C1.WPF.FlexGrid;
 using System.Windows.Media.Animation;

@@ -9,7 +9,6 @@ using PAData;
 using static PAUIModule.Common.ViewModelBase;
 using Microsoft.Win32;
 using System.IO;
-using DataAction;
 using PAData.Common;
 using PAData.Extension.EnumerableEx;
 
@@ -74,12 +73,12 @@ namespace PAUIModule.DataConfigEdit
         {
             // Settings are compared as serialized XML strings, so any change that shows up in the
             // serialized form counts. A missing surface gives null.
-            var anac_f = MainData?.DataSet_Front?.AnalyzingConfig;
-            var anac_b = MainData?.DataSet_Back?.AnalyzingConfig;
+            var anac_f = ViewModelBase.MainData?.DataSet_Front?.AnalyzingConfig;
+            var anac_b = ViewModelBase.MainData?.DataSet_Back?.AnalyzingConfig;
             PrebAnalyzingConfig_F_string = anac_f?.ConvertToXmlString();
             PrebAnalyzingConfig_B_string = anac_b?.ConvertToXmlString();
 
-            var DataConfig = MainData?.DataConfig;
+            var DataConfig = ViewModelBase.MainData?.DataConfig;
             PrebDataConfig_string = DataConfig?.ConvertToXmlString();
             PrebStatUnit = DataConfig?.StatUnit ?? PrebStatUnit;
         }
@@ -91,12 +90,12 @@ namespace PAUIModule.DataConfigEdit
             
             if (Surf == eSurface.Front)
             {
-                anac = MainData?.DataSet_Front?.AnalyzingConfig;
+                anac = ViewModelBase.MainData?.DataSet_Front?.AnalyzingConfig;
                 PrevString = PrebAnalyzingConfig_F_string;
             }
             else
             {
-                anac = MainData?.DataSet_Back?.AnalyzingConfig;
+                anac = ViewModelBase.MainData?.DataSet_Back?.AnalyzingConfig;
                 PrevString = PrebAnalyzingConfig_B_string;
             }
 
@@ -107,7 +106,7 @@ namespace PAUIModule.DataConfigEdit
 
         private bool IsDataConfigChanged()
         {
-            var DataConfig = MainData?.DataConfig;
+            var DataConfig = ViewModelBase.MainData?.DataConfig;
             var DataConfigString = DataConfig?.ConvertToXmlString();
             return DataConfigString != PrebDataConfig_string;
         }
@@ -123,13 +122,13 @@ namespace PAUIModule.DataConfigEdit
         /// </summary>
         private void UpdatePieceLocation()
         {
-            if (MainData == null)
+            if (ViewModelBase.MainData == null)
             {
                 return;
             }
 
             UpdatePieceLocation(eSurface.Front);
-            if (MainData.HasBack)
+            if (ViewModelBase.MainData.HasBack)
             {
                 UpdatePieceLocation(eSurface.Back);
             }
@@ -187,13 +186,13 @@ namespace PAUIModule.DataConfigEdit
 
         private void UpdateStepLocation()
         {
-            if (MainData == null)
+            if (ViewModelBase.MainData == null)
             {
                 return;
             }
 
             UpdateStepLocation(eSurface.Front);
-            if (MainData.HasBack)
+            if (ViewModelBase.MainData.HasBack)
             {
                 UpdateStepLocation(eSurface.Back);
             }
@@ -204,8 +203,8 @@ namespace PAUIModule.DataConfigEdit
         /// </summary>
         private void UpdateStepLocation(eSurface Surf)
         {
-            var Data = MainData;
-            var appconfig = AppConfig;
+            var Data = ViewModelBase.MainData;
+            var appconfig = ViewModelBase.AppConfig;
             if (Data == null)
             {
                 stepNumGridFront.Initialize(0, 0);

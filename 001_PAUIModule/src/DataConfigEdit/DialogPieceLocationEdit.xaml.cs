@@ -5,8 +5,8 @@ using PAUIModule.Common;
 
 using PAData;
 using PAData.Common;
+using MessageBox = PAUIModule.Common.MessageBox;
 
-using AuxiliaryData;
 
 namespace PAUIModule.DataConfigEdit
 {

@@ -711,7 +711,7 @@ namespace PAUIModule.DataGrid
             bool isFilterUsed = false;
             foreach (var filter in ColFilterList)
             {
-                if (filter.Value.AndOr != FilterConditions.LogicalOperator.NONE)
+                if (filter.Value.AndOr != enAndOr.None)
                 {
                     isFilterUsed = true;
                     break;

@@ -34,7 +34,7 @@ namespace PAUIModule.DataGrid {
                     if (!float.TryParse(value.ToString(), out var valFloat)) return false;
                     foreach (var filter in this.FilterValues) {
                         if (float.TryParse(filter.ToString(), out var filterFloat)
-                            && Common.Library.GetValueString(filterFloat, DataDefine.GridDigit) == Common.Library.GetValueString(valFloat, DataDefine.GridDigit)) return true;
+                            && PAData.Common.Library.GetValueString(filterFloat, DataDefine.GridDigit) == PAData.Common.Library.GetValueString(valFloat, DataDefine.GridDigit)) return true;
                     }
                     return false;
 
@@ -42,7 +42,7 @@ namespace PAUIModule.DataGrid {
                     if (!float.TryParse(value.ToString(), out valFloat)) return false;
                     foreach (var filter in this.FilterValues) {
                         if (float.TryParse(filter.ToString(), out var filterFloat)
-                            && Common.Library.GetValuePercentString(filterFloat) == Common.Library.GetValuePercentString(valFloat)) return true;
+                            && PAData.Common.Library.GetValuePercentString(filterFloat) == PAData.Common.Library.GetValuePercentString(valFloat)) return true;
                     }
                     return false;
 

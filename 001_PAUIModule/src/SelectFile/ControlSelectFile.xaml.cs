@@ -3,7 +3,6 @@ using CustomControlLibrary;
 using System.Windows;
 using Prism.Mvvm;
 using Prism.Commands;
-using PAUIModule.WindowProperty;
 using PAData;
 using PAUIModule.Common;
 using PAUIModule.Properties;

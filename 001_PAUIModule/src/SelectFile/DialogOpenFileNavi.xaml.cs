@@ -12,6 +12,7 @@ using PAUIModule.Common;
 using PAUIModule.Properties;
 using Prism.Commands;
 using Prism.Mvvm;
+using MessageBox = PAUIModule.Common.MessageBox;
 
 namespace PAUIModule.SelectFile
 {    

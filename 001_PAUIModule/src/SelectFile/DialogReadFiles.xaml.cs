@@ -566,23 +566,23 @@ namespace PAUIModule.SelectFile
 
         #region Progress
         /// <summary>
-        /// The bar value is clamped to its range. The check mark shows Unchecked at 0 or below,
-        /// Undefined while in progress, and Checked at 100 or above.
+        /// The bar value is clamped to its range. The check mark shows NoCheck at 0 or below,
+        /// Arrow while in progress, and Check at 100 or above.
         /// </summary>
         private void ProgressChanged_TestData(double Progress)
         {
             progressBarTestData.Value = Math.Min(Math.Max(Progress, progressBarTestData.Minimum), progressBarTestData.Maximum);
             if (Progress <= 0d)
             {
-                ViewModel.TestDataState = eCheckMarkState.Unchecked;
+                ViewModel.TestDataState = eCheckMarkState.NoCheck;
             }
             else if (Progress >= 100d)
             {
-                ViewModel.TestDataState = eCheckMarkState.Checked;
+                ViewModel.TestDataState = eCheckMarkState.Check;
             }
             else
             {
-                ViewModel.TestDataState = eCheckMarkState.Undefined;
+                ViewModel.TestDataState = eCheckMarkState.Arrow;
             }
         }
         private void ProgressChanged_ResultFront(double Progress)
@@ -590,15 +590,15 @@ namespace PAUIModule.SelectFile
             progressBarResultFront.Value = Math.Min(Math.Max(Progress, progressBarResultFront.Minimum), progressBarResultFront.Maximum);
             if (Progress <= 0d)
             {
-                ViewModel.ResultFrontState = eCheckMarkState.Unchecked;
+                ViewModel.ResultFrontState = eCheckMarkState.NoCheck;
             }
             else if (Progress >= 100d)
             {
-                ViewModel.ResultFrontState = eCheckMarkState.Checked;
+                ViewModel.ResultFrontState = eCheckMarkState.Check;
             }
             else
             {
-                ViewModel.ResultFrontState = eCheckMarkState.Undefined;
+                ViewModel.ResultFrontState = eCheckMarkState.Arrow;
             }
         }
         private void ProgressChanged_ResultBack(double Progress)
@@ -606,15 +606,15 @@ namespace PAUIModule.SelectFile
             progressBarResultBack.Value = Math.Min(Math.Max(Progress, progressBarResultBack.Minimum), progressBarResultBack.Maximum);
             if (Progress <= 0d)
             {
-                ViewModel.ResultBackState = eCheckMarkState.Unchecked;
+                ViewModel.ResultBackState = eCheckMarkState.NoCheck;
             }
             else if (Progress >= 100d)
             {
-                ViewModel.ResultBackState = eCheckMarkState.Checked;
+                ViewModel.ResultBackState = eCheckMarkState.Check;
             }
             else
             {
-                ViewModel.ResultBackState = eCheckMarkState.Undefined;
+                ViewModel.ResultBackState = eCheckMarkState.Arrow;
             }
         }
         /// <summary>
@@ -626,15 +626,15 @@ namespace PAUIModule.SelectFile
             progressBarStat.Value = Math.Min(Math.Max(Progress, progressBarStat.Minimum), progressBarStat.Maximum);
             if (Progress <= 0d)
             {
-                ViewModel.ResultBackState = eCheckMarkState.Unchecked;
+                ViewModel.ResultBackState = eCheckMarkState.NoCheck;
             }
             else if (Progress >= 100d)
             {
-                ViewModel.ResultBackState = eCheckMarkState.Checked;
+                ViewModel.ResultBackState = eCheckMarkState.Check;
             }
             else
             {
-                ViewModel.ResultBackState = eCheckMarkState.Undefined;
+                ViewModel.ResultBackState = eCheckMarkState.Arrow;
             }
         }
         #endregion

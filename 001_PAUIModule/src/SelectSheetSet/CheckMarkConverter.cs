@@ -13,11 +13,11 @@ namespace PAUIModule.SelectSheetSet
 
             if (IsChecked == true)
             {
-                return eCheckMarkState.V;
+                return eCheckMarkState.Check;
             }
             else
             {
-                return eCheckMarkState.C;
+                return eCheckMarkState.Cross;
             }
         }
 
@@ -25,7 +25,7 @@ namespace PAUIModule.SelectSheetSet
         {
             eCheckMarkState eCheckMarkState = (eCheckMarkState)value;
 
-            return eCheckMarkState == eCheckMarkState.V;
+            return eCheckMarkState == eCheckMarkState.Check;
         }
     }
 }

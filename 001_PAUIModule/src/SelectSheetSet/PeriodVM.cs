@@ -9,6 +9,7 @@ using PAUIModule.Common;
 using PAUIModule.Properties;
 using System.Linq;
 using System.Collections.Specialized;
+using MessageBox = PAUIModule.Common.MessageBox;
 
 namespace PAUIModule.SelectSheetSet
 {

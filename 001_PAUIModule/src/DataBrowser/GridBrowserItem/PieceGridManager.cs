@@ -5,9 +5,8 @@ using System.Threading.Tasks;
 using System.Windows;
 using C1.WPF.FlexGrid;
 using PAData;
-using PAUIModule.DataBrowser.DefectBrowserItem;
 using PAUIModule.DataGrid;
-using PAUIModule.DataGrid.GridDef;
+using static PAUIModule.DataGrid.GridDef;
 
 namespace PAUIModule.DataBrowser.GridBrowserItem
 {

@@ -52,7 +52,7 @@ namespace PAUIModule.DataBrowser.GridBrowserItem
                     case enOrderType.StatRangeID:
                         return m_StatRangeIDNum;
 
-                    case enOrderType.Result:
+                    case enOrderType.ResultID:
                     default:
                         return m_SheetResult.ResultID;
                 }

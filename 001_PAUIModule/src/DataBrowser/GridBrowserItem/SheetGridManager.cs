@@ -4,12 +4,8 @@ using C1.WPF.FlexGrid;
 using C1.WPF.FlexGridFilter;
 using PAData;
 using PAUIModule.Common;
-using PAUIModule.Common.Extension;
 using PAUIModule.DataBrowser.GridBrowserItem;
 using PAUIModule.DataGrid;
-using PAUIModule.DataGrid.ValueToImage;
-using PAUIModule.DataGrid.SelectItemDefine;
-using PAUIModule.GraphDef;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -373,7 +369,7 @@ namespace PAUIModule.DataBrowser.GridBrowserItem
             ColDefDict.Add((int)_ColID, _ColInfo);
 
             _ColID = eColID.StatRangeID;
-            _ColInfo = new ColInfoData(nameof(SheetGridData.ResultSheetSetID));
+            _ColInfo = new ColInfoData(nameof(SheetGridData.StatRangeID));
             _ColInfo.SetWidth_SheetSetID();
             _ColInfo.SetHeader(Properties.Resources.StepDataGrid_Header_ResultGroup);
             _ColInfo.HorizAlignment = HorizontalAlignment.Left;
@@ -399,7 +395,7 @@ namespace PAUIModule.DataBrowser.GridBrowserItem
             _ColID = eColID.TestStart;
             _ColInfo = new ColInfoData(nameof(SheetGridData.TestStartStr));
             _ColInfo.SetWidth_DateTime();
-            _ColInfo.SetHeader(Properties.Resources.SheetDataGrid_Header_DateTime, Properties.Resources.SheetDataGrid_Header_Start);
+            _ColInfo.SetHeader((int)eColGrID.DateTime, Properties.Resources.SheetDataGrid_Header_DateTime, Properties.Resources.SheetDataGrid_Header_Start);
             _ColInfo.HorizAlignment = HorizontalAlignment.Right;
             _ColInfo.RefDataName = nameof(SheetGridData.TestStart);
             _ColInfo.Filter = enFilterWindowType.Values;
@@ -408,7 +404,7 @@ namespace PAUIModule.DataBrowser.GridBrowserItem
             _ColID = eColID.TestEnd;
             _ColInfo = new ColInfoData(nameof(SheetGridData.TestEndStr));
             _ColInfo.SetWidth_DateTime();
-            _ColInfo.SetHeader(Properties.Resources.SheetDataGrid_Header_DateTime, Properties.Resources.SheetDataGrid_Header_End);
+            _ColInfo.SetHeader((int)eColGrID.DateTime, Properties.Resources.SheetDataGrid_Header_DateTime, Properties.Resources.SheetDataGrid_Header_End);
             _ColInfo.HorizAlignment = HorizontalAlignment.Right;
             _ColInfo.RefDataName = nameof(SheetGridData.TestEnd);
             _ColInfo.Filter = enFilterWindowType.Values;

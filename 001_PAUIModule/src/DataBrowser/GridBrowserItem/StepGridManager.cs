@@ -272,7 +272,7 @@ namespace PAUIModule.DataBrowser.GridBrowserItem
 				// the background pass refreshes their values.
 				flag = GridItemSource.Count() != FuncSetStepDataSet(nowSelectedData.NowSelected).Count();
 				if (flag) {
-					ResetSort(Init: false);
+					ResetSort(false);
 				}
 				break;
 			case UpdateType.UpdateDispOnly:
@@ -282,7 +282,7 @@ namespace PAUIModule.DataBrowser.GridBrowserItem
 			default:
 				flag = true;
 				IsDataUpdate = true;
-				ResetSort(Init: false);
+				ResetSort(false);
 				break;
 			}
 			if (flag) {

@@ -1,4 +1,3 @@
-using PA8;
 using System;
 using System.Collections.Generic;
 using System.Linq;
