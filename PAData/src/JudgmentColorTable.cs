@@ -31,7 +31,7 @@ namespace PAData
             }
 
             /// <summary>True for an output judgment the user added.</summary>
-            public bool IsUserAdded { get; private set; }
+            internal bool IsUserAdded { get; private set; }
 
             internal uint Argb { get; private set; }
 
