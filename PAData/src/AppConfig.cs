@@ -73,7 +73,7 @@ namespace PAData
             DateOrder = eDateOrder.YMD;
             DateDelimiter = eDateDelimiter.Slash;
             Threading = eThreading.Double;
-            ColorMapType = eColorMapType.StandardColor;
+            ColorMapType = eColorMapType.Parula;
             NaNColorArgb = 0xFF000000;
             TmpRootDir = DefaultTmpRootDir;
             AppAutoUpdate = false;

@@ -121,12 +121,7 @@ namespace PAData
     public enum eLocalize
     {
         Eng = 0,
-        English = Eng,
-        EN = Eng,
         Jpn = 1,
-        JP = Jpn,
-        Japanese = Jpn,
-        日本語 = Jpn,
         ChnSimple = 2,
         ChnTrad = 3,
         Kor = 4,
@@ -250,7 +245,6 @@ namespace PAData
     public enum eColorMapType
     {
         Parula = 0,
-        StandardColor = Parula,
         GrayScale,
         Rainbow1,
         Rainbow2,

@@ -65,7 +65,7 @@ namespace PAUIModule.AppConfigEdit
             /// </summary>
             public eLocalize Localize
             {
-                get => AppConfig == null ? eLocalize.English : AppConfig.Localize;
+                get => AppConfig == null ? eLocalize.Eng : AppConfig.Localize;
                 set
                 {
                     if (AppConfig == null) return;
@@ -244,7 +244,7 @@ namespace PAUIModule.AppConfigEdit
             /// </summary>
             public eColorMapType ColorMapType
             {
-                get => AppConfig == null ? eColorMapType.StandardColor : AppConfig.ColorMapType;
+                get => AppConfig == null ? eColorMapType.Parula : AppConfig.ColorMapType;
                 set
                 {
                     if (AppConfig == null) return;

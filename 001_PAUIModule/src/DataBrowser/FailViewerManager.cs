@@ -539,7 +539,7 @@ namespace PAUIModule.DataBrowser
 					// is written back unchanged.
 					if (lines[i].StartsWith("UILanguage="))
 					{
-						if (Localize == eLocalize.Japanese)
+						if (Localize == eLocalize.Jpn)
 						{
 							// Values are Windows code page numbers, 932 for Japanese and 1252 for
 							// English.

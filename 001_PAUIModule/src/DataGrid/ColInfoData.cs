@@ -529,7 +529,7 @@ namespace PAUIModule.DataGrid
         {
             // Japanese selects the wider preset, 90 + 6 = 96. Every other value of the enum uses
             // 72 + 6 = 78.
-            if (Localize == PAData.eLocalize.日本語)
+            if (Localize == PAData.eLocalize.Jpn)
             {
                 WidthValue = GridDef.COL_WIDTH_MEAS_CATEGORY_zh;
             }

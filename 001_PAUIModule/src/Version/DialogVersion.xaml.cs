@@ -237,10 +237,10 @@ namespace PAUIModule.Version
                 eLang Lang = eLang.EN;
                 switch (ViewModelBase.AppConfig.Localize)
                 {
-                    case PAData.eLocalize.EN:
+                    case PAData.eLocalize.Eng:
                         Lang = eLang.EN;
                         break;
-                    case PAData.eLocalize.JP:
+                    case PAData.eLocalize.Jpn:
                         Lang = eLang.JP;
                         break;
                     default:
