@@ -144,11 +144,12 @@ namespace C1.WPF.C1Chart
         protected override void OnMouseMove(MouseEventArgs e)
         {
             base.OnMouseMove(e);
-            foreach (ChartPanel panel in _hostedLayers)
+            foreach (ChartPanel panel in _hostedLayers.ToList())
             {
-                foreach (UIElement child in panel.Children)
+                // A copy: the handlers of DataPointChanged may add or remove objects.
+                foreach (ChartPanelObject o in panel.Children.OfType<ChartPanelObject>().ToList())
                 {
-                    if (child is ChartPanelObject o && o.Action == ChartPanelAction.MouseMove && !o.IsDragging)
+                    if (o.Action == ChartPanelAction.MouseMove && !o.IsDragging)
                     {
                         panel.MoveTo(o, e.GetPosition(panel));
                     }
