@@ -256,6 +256,7 @@ namespace PAUIModule.DataBrowser
             {
                 SheetDataSet view = new SheetDataSet();
                 view.SheetData = DataSet.GetSheetData();
+                view.Surface = SelectParam.Surface;
                 view.SheetResult = e;
                 view.PieceResults = DataSet.GetPieceResult(e.ResultID, DataSet.GetPieceDataAll().Select(pi => pi.PieceNum_Abs));
 

@@ -253,6 +253,7 @@ namespace PAUIModule.DataBrowser
             {
                 SheetDataSet view = new SheetDataSet();
                 view.SheetData = SelectSheet;
+                view.Surface = SelectParam.Surface;
 
                 switch (SelectParam.StatUnit)
                 {

@@ -590,6 +590,25 @@ namespace PAUIModule.DataBrowser
 
         public class StepGridManager_SD : StepGridManager
         {
+            /// <summary>
+            /// The column IDs as this grid names them; each is the StepGridManager.eColID of its
+            /// column.
+            /// </summary>
+            public enum ColType
+            {
+                S_D = (int)eColID.SingularityDegree,
+                StepNum = (int)eColID.StepNum_AllAbs,
+                ElementNumInPieceClass = (int)eColID.StepNum_AllPcRel,
+                ElementName = (int)eColID.StepName,
+                V = (int)eColID.MeasValue,
+                Ave = (int)eColID.Mean,
+                Sigma = (int)eColID.StDev,
+                Max = (int)eColID.Max,
+                Min = (int)eColID.Min,
+                Range = (int)eColID.StepMeasRange,
+                Cp = (int)eColID.Cp,
+            }
+
             public StepGridManager_SD(GridDef.enOrderType OrderType, Func<DataSelectParameter.Select, IEnumerable<StepDataSet>> funcSetStepDataSet, Func<NowSelectedData> funcSetNowSelectData, Action funcSelectDataNum) : base(OrderType, funcSetStepDataSet, funcSetNowSelectData, funcSelectDataNum)
             {
             }

@@ -437,11 +437,12 @@ namespace PAUIModule.DataBrowser
 
 				//マシンID
 				PAData.ResultDetail rel = DataSet.GetResultDetail(e.ResultID);
-				// The machine ID is set only when the result detail has a nonzero ResultID.
-				// Otherwise the row keeps the default value.
+				// The machine ID and the test time are set only when the result detail has a
+				// nonzero ResultID. Otherwise the row keeps the default values.
 				if (rel.ResultID != 0)
 				{
 					NewDataSet.MachineID = rel.MachineID;
+					NewDataSet.TestStart = rel.TestStart;
 				}	
 				return NewDataSet;
 			});

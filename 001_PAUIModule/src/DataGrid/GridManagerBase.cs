@@ -831,6 +831,7 @@ namespace PAUIModule.DataGrid
         public StepMeasStat StepMeasStat { get; set; }
         public StepResultIDStat StepResultIDStat { get; set; }
         public string MachineID { get; set; }
+        public DateTime TestStart { get; set; }
         public uint CustomDataNum { get; set; }
     }
     public class PieceDataSet
@@ -846,6 +847,7 @@ namespace PAUIModule.DataGrid
     }
     public class SheetDataSet
     {
+        public eSurface Surface { get; set; }
         public eStatRange StatRange { get; set; }
         public uint StatRangeIDNum { get; set; }
         public string StatRangeOutLine { get; set; }

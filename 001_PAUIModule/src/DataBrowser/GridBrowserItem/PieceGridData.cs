@@ -155,6 +155,13 @@ namespace PAUIModule.DataBrowser.GridBrowserItem
             get { return m_PieceData.AssignedBlockNum; }
         }
         /// <summary>
+        /// ブロックNo-ブロック内No
+        /// </summary>
+        public string PieceName
+        {
+            get { return AssignedBlockNum + "-" + PieceNum_Rel; }
+        }
+        /// <summary>
         /// 判定結果
         /// </summary>
         public PAData.eJudge Judgement

@@ -37,6 +37,28 @@ namespace PAUIModule.DataBrowser.GridBrowserItem
             MachineID,
 
             AssignedPieceClassNum,
+
+            CustomDataCount,
+            UnitNum,
+            PieceName,
+            PieceType,
+        }
+
+        /// <summary>
+        /// The column IDs as the piece result and statistics lists name them; each is the eColID
+        /// of its column.
+        /// </summary>
+        public enum eColID_Cla
+        {
+            PieceNum_Abs = (int)eColID.PieceNum_Abs,
+            PieceNum_Rel = (int)eColID.PieceNum_Rel,
+            PieceClassNum = (int)eColID.AssignedPieceClassNum,
+            BlockNum = (int)eColID.AssignedBlockNum,
+            StatRangeIDNum = (int)eColID.SheetSetID,
+            CustomDataCount = (int)eColID.CustomDataCount,
+            UnitNum = (int)eColID.UnitNum,
+            PieceName = (int)eColID.PieceName,
+            PieceType = (int)eColID.PieceType,
         }
 
         public enum eColID_DyJudge
@@ -109,8 +131,8 @@ namespace PAUIModule.DataBrowser.GridBrowserItem
         /// <summary>
         /// This builds the column ID space: first the fixed eColID values, then dynamic columns
         /// numbered on from there. There is one dynamic column for each judge type, each code from
-        /// 0 to MAX_JUDGE_CODE_VALUE, and each display type. With 10 fixed IDs and codes 0..3,
-        /// PieceJudge code 0 gets Num 10 and Ratio 11, and code 1 gets 12 and 13.
+        /// 0 to MAX_JUDGE_CODE_VALUE, and each display type. With 14 fixed IDs and codes 0..3,
+        /// PieceJudge code 0 gets Num 14 and Ratio 15, and code 1 gets 16 and 17.
         /// </summary>
         private void InitializeColIDList()
         {
@@ -435,6 +457,41 @@ namespace PAUIModule.DataBrowser.GridBrowserItem
             Define.SetHeader(PAUIModule.Properties.Resources.StepDataGrid_Header_MachineID);
             Define.HorizAlignment = HorizontalAlignment.Left;
             Define.Filter = enFilterWindowType.Values;
+            ColDefDict.Add((int)ColID, Define);
+
+            // The running row number of the list.
+            ColID = eColID.CustomDataCount;
+            Define = new ColInfoData(nameof(PieceGridData.DataNum));
+            Define.SetWidth_Num(6);
+            Define.SetHeader("No.");
+            Define.HorizAlignment = HorizontalAlignment.Right;
+            Define.Filter = enFilterWindowType.ValuesAndConditionNum;
+            ColDefDict.Add((int)ColID, Define);
+
+            // The piece inside its block: the unit that block statistics are pooled by.
+            ColID = eColID.UnitNum;
+            Define = new ColInfoData(nameof(PieceGridData.PieceNum_Rel));
+            Define.SetWidth_Num(7);
+            Define.SetHeader("Unit");
+            Define.HorizAlignment = HorizontalAlignment.Right;
+            Define.Filter = enFilterWindowType.ValuesAndConditionNum;
+            ColDefDict.Add((int)ColID, Define);
+
+            ColID = eColID.PieceName;
+            Define = new ColInfoData(nameof(PieceGridData.PieceName));
+            Define.SetWidh_HalfAlphameric(6);
+            Define.SetHeader("Name");
+            Define.HorizAlignment = HorizontalAlignment.Left;
+            Define.Filter = enFilterWindowType.Values;
+            ColDefDict.Add((int)ColID, Define);
+
+            // The piece class is the type (model) of the piece.
+            ColID = eColID.PieceType;
+            Define = new ColInfoData(nameof(PieceGridData.PieceClassNum));
+            Define.SetWidth_Num(7);
+            Define.SetHeader("Type");
+            Define.HorizAlignment = HorizontalAlignment.Right;
+            Define.Filter = enFilterWindowType.ValuesAndConditionNum;
             ColDefDict.Add((int)ColID, Define);
 
             foreach (int i in ColIDList)

@@ -148,6 +148,18 @@ namespace PAUIModule.DataBrowser.GridBrowserItem
         /// </summary>
         public string MachineID => m_ResultDetail.MachineID;
 
+        /// <summary>試験時間（終了－開始）</summary>
+        public TimeSpan ElapsedTime => TestEnd - TestStart;
+
+        /// <summary>試験時間（文字列）</summary>
+        public string ElapsedTimeStr => ElapsedTime.ToString(@"h\:mm\:ss", CultureInfo.InvariantCulture);
+
+        /// <summary>パネル内のシート位置</summary>
+        public uint SheetLocationID => m_ResultDetail.SheetLocationID;
+
+        /// <summary>面</summary>
+        public eSurface Surface { get; private set; }
+
         # endregion
 
         #region Dynamicプロパティ実装
@@ -314,6 +326,7 @@ namespace PAUIModule.DataBrowser.GridBrowserItem
             m_StatRange = ShDataSet.StatRange;
             m_StatRangeIDNum = ShDataSet.StatRangeIDNum;
             m_StatRangeOutLine = ShDataSet.StatRangeOutLine;
+            Surface = ShDataSet.Surface;
 
             m_ResultDetail = ShDataSet.ResultDetail != null ? ShDataSet.ResultDetail : new ResultDetail();
             // Copies the pieces into a new list, so later changes to the source collection do not

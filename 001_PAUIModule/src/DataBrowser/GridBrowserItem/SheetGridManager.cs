@@ -169,7 +169,12 @@ namespace PAUIModule.DataBrowser.GridBrowserItem
             TestStart,
             TestEnd,
             MachineID,
-            TotalCount
+            TotalCount,
+            Stage,
+            Shot,
+            ElapsedTime,
+            UseDevice,
+            Layer
         }
 
 
@@ -424,6 +429,52 @@ namespace PAUIModule.DataBrowser.GridBrowserItem
             _ColInfo.SetHeader(Properties.Resources.SheetDataGrid_Header_TotalCount);
             _ColInfo.HorizAlignment = HorizontalAlignment.Right;
             _ColInfo.Filter = enFilterWindowType.Condition_Num;
+            ColDefDict.Add((int)_ColID, _ColInfo);
+
+            //試験した面
+            _ColID = eColID.Stage;
+            _ColInfo = new ColInfoData(nameof(SheetGridData.Surface));
+            _ColInfo.SetWidh_HalfAlphameric(5);
+            _ColInfo.SetHeader("Stage");
+            _ColInfo.HorizAlignment = HorizontalAlignment.Center;
+            _ColInfo.Filter = enFilterWindowType.Values;
+            ColDefDict.Add((int)_ColID, _ColInfo);
+
+            //パネル内のシート位置
+            _ColID = eColID.Shot;
+            _ColInfo = new ColInfoData(nameof(SheetGridData.SheetLocationID));
+            _ColInfo.SetWidth_Num(5);
+            _ColInfo.SetHeader("Shot");
+            _ColInfo.HorizAlignment = HorizontalAlignment.Right;
+            _ColInfo.Filter = enFilterWindowType.ValuesAndConditionNum;
+            ColDefDict.Add((int)_ColID, _ColInfo);
+
+            //試験時間（終了－開始）
+            _ColID = eColID.ElapsedTime;
+            _ColInfo = new ColInfoData(nameof(SheetGridData.ElapsedTimeStr));
+            _ColInfo.SetWidth_Num(8);
+            _ColInfo.SetHeader("Elapsed Time");
+            _ColInfo.HorizAlignment = HorizontalAlignment.Right;
+            _ColInfo.RefDataName = nameof(SheetGridData.ElapsedTime);
+            _ColInfo.Filter = enFilterWindowType.Values;
+            ColDefDict.Add((int)_ColID, _ColInfo);
+
+            //使用装置
+            _ColID = eColID.UseDevice;
+            _ColInfo = new ColInfoData(nameof(SheetGridData.MachineID));
+            _ColInfo.SetWidh_HalfAlphameric(8);
+            _ColInfo.SetHeader(Properties.Resources.StepDataGrid_Header_MachineID);
+            _ColInfo.HorizAlignment = HorizontalAlignment.Left;
+            _ColInfo.Filter = enFilterWindowType.Values;
+            ColDefDict.Add((int)_ColID, _ColInfo);
+
+            //統計の面
+            _ColID = eColID.Layer;
+            _ColInfo = new ColInfoData(nameof(SheetGridData.Surface));
+            _ColInfo.SetWidh_HalfAlphameric(5);
+            _ColInfo.SetHeader("Layer");
+            _ColInfo.HorizAlignment = HorizontalAlignment.Center;
+            _ColInfo.Filter = enFilterWindowType.Values;
             ColDefDict.Add((int)_ColID, _ColInfo);
 
             //動的列数取得

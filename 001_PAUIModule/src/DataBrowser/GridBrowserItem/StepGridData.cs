@@ -622,6 +622,13 @@ namespace PAUIModule.DataBrowser.GridBrowserItem
 		public uint ResultNum { get { return _StepResult.ResultNum; } }
 
 		public string MachineID { get { return this._MachineID; } }
+
+		/// <summary>
+		/// 試験日・試験時刻
+		/// </summary>
+		public string WorkDate { get { return this._TestStart.ToString(Library.DateFormat_UI); } }
+
+		public string WorkTime { get { return this._TestStart.ToString(Library.ShortTimeFormat); } }
 		#endregion
 
 		#region StepStat使用データ部分
@@ -852,6 +859,162 @@ namespace PAUIModule.DataBrowser.GridBrowserItem
 				}
 			}
 		}
+
+		/// <summary>
+		/// 測定値の範囲 (Max - Min)
+		/// </summary>
+		public float Range
+		{
+			get
+			{
+				return Max - Min;
+			}
+		}
+
+		public string RangeStr
+		{
+			get
+			{
+				if (MeasModeInfo.DispMeas)
+				{
+					return Library.GetValueString(Range, DataDefine.GridDigit, MeasModeInfo.UnitKind);
+				}
+				else
+				{
+					return "----";
+				}
+			}
+		}
+
+		/// <summary>
+		/// 平均値の基準値からのずれ (Mean - RefValue)
+		/// </summary>
+		public float Offset
+		{
+			get
+			{
+				return Mean - RefValue;
+			}
+		}
+
+		public string OffsetStr
+		{
+			get
+			{
+				if (MeasModeInfo.DispMeas)
+				{
+					return Library.GetValueString(Offset, DataDefine.GridDigit, MeasModeInfo.UnitKind);
+				}
+				else
+				{
+					return "----";
+				}
+			}
+		}
+
+		/// <summary>
+		/// 範囲の中央の基準値からのずれ ((Max + Min) / 2 - RefValue)
+		/// </summary>
+		public float RangeOffset
+		{
+			get
+			{
+				return (Max + Min) / 2 - RefValue;
+			}
+		}
+
+		public string RangeOffsetStr
+		{
+			get
+			{
+				if (MeasModeInfo.DispMeas)
+				{
+					return Library.GetValueString(RangeOffset, DataDefine.GridDigit, MeasModeInfo.UnitKind);
+				}
+				else
+				{
+					return "----";
+				}
+			}
+		}
+
+		/// <summary>
+		/// 上限規格までの余裕 (UppLimAbs - Max)
+		/// </summary>
+		public float ClearanceUpp
+		{
+			get
+			{
+				return UppLimAbs - Max;
+			}
+		}
+
+		public string ClearanceUppStr
+		{
+			get
+			{
+				if (MeasModeInfo.DispMeas && MeasModeInfo.DispLim)
+				{
+					return Library.GetValueString(ClearanceUpp, DataDefine.GridDigit, MeasModeInfo.UnitKind);
+				}
+				else
+				{
+					return "----";
+				}
+			}
+		}
+
+		/// <summary>
+		/// 下限規格までの余裕 (Min - LowLimAbs)
+		/// </summary>
+		public float ClearanceLow
+		{
+			get
+			{
+				return Min - LowLimAbs;
+			}
+		}
+
+		public string ClearanceLowStr
+		{
+			get
+			{
+				if (MeasModeInfo.DispMeas && MeasModeInfo.DispLim)
+				{
+					return Library.GetValueString(ClearanceLow, DataDefine.GridDigit, MeasModeInfo.UnitKind);
+				}
+				else
+				{
+					return "----";
+				}
+			}
+		}
+
+		/// <summary>
+		/// 規格幅の余裕 (ClearanceUpp + ClearanceLow)
+		/// </summary>
+		public float ClearanceTotal
+		{
+			get
+			{
+				return ClearanceUpp + ClearanceLow;
+			}
+		}
+
+		public string ClearanceTotalStr
+		{
+			get
+			{
+				if (MeasModeInfo.DispMeas && MeasModeInfo.DispLim)
+				{
+					return Library.GetValueString(ClearanceTotal, DataDefine.GridDigit, MeasModeInfo.UnitKind);
+				}
+				else
+				{
+					return "----";
+				}
+			}
+		}
 		#endregion
 
 		public string SheetSetID { get { return this._StatRangeOutLine; } }
@@ -954,6 +1117,7 @@ namespace PAUIModule.DataBrowser.GridBrowserItem
 		//2015/30/27 MachineID 加えました…。getresuldataで当て込んでいるもので、DataGridのオブジェクトは
 		//こことあといくつかのXamlに、ポインタ特異ポインタに似たバインディングコードを書いているはず。
 		private string _MachineID = "";
+		private DateTime _TestStart;
 
 		#region DataGrid Method
 		/// <summary>
@@ -1016,6 +1180,7 @@ namespace PAUIModule.DataBrowser.GridBrowserItem
 			this._StatRangeIDNum = StepDataSet.StatRangeIDNum;
 			this._StatRangeOutLine = StepDataSet.StatRangeOutLine;
 			this._MachineID = StepDataSet.MachineID;
+			this._TestStart = StepDataSet.TestStart;
 			this._CustomDataNum = StepDataSet.CustomDataNum;
 			//ステップに登録しているポイントをデータを取得登録する
 			this._StepPoints = new Dictionary<ePot, PointData>();

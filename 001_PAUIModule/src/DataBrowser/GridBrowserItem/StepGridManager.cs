@@ -52,8 +52,8 @@ namespace PAUIModule.DataBrowser.GridBrowserItem
 		}
 
 		/// <summary>
-		/// Fixed column IDs are the enum values 0..44. Generated judge-count columns are numbered
-		/// from 45 upward, so adding a member here shifts every generated ID.
+		/// Fixed column IDs are the enum values 0..67. Generated judge-count columns are numbered
+		/// from 68 upward, so adding a member here shifts every generated ID.
 		/// </summary>
 		public enum eColID
 		{
@@ -101,7 +101,30 @@ namespace PAUIModule.DataBrowser.GridBrowserItem
 			MAD,
 			Cp,
 			Cpk,
-			SheetSetID
+			SheetSetID,
+			Rank,
+			Sheet,
+			SheetRel,
+			PanelRel,
+			PieceClassAbs,
+			Panel,
+			Judge,
+			WorkDate,
+			WorkTime,
+			Value,
+			UppLim,
+			LowLim,
+			StepMeasAVG,
+			StepMeasSD,
+			StepMeasMax,
+			StepMeasMin,
+			StepMeasRange,
+			StepMeasOffset,
+			StepMeasRngOfst,
+			StepMeasRngCrePos,
+			StepMeasRngCreNeg,
+			StepMeasRngCreTotal,
+			StepMachineID
 		}
 
 		/// <summary>
@@ -183,8 +206,8 @@ namespace PAUIModule.DataBrowser.GridBrowserItem
 		/// <summary>
 		/// Fills ColIDList and ColGrpIDList. The fixed enums go first, then the generated columns.
 		/// For each judge type, each code from 0 to MAX_JUDGE_CODE_VALUE gets two adjacent IDs, Num
-		/// then Ratio. Example: StepJudge code 0 gets 45 (count) and 46 (ratio), code 1 gets 47 and
-		/// 48. One group ID is added per code, starting at 6 after the six eColGrID values.
+		/// then Ratio. Example: StepJudge code 0 gets 68 (count) and 69 (ratio), code 1 gets 70 and
+		/// 71. One group ID is added per code, starting at 6 after the six eColGrID values.
 		/// </summary>
 		private void InitializeColIDList()
 		{
@@ -746,6 +769,181 @@ namespace PAUIModule.DataBrowser.GridBrowserItem
 			colInfoData = new ColInfoData("SheetSetID");
 			colInfoData.SetWidth_SheetSetID();
 			colInfoData.SetHeader(Resources.StepDataGrid_Header_ResultGroup);
+			colInfoData.HorizAlignment = new HorizontalAlignment?(HorizontalAlignment.Left);
+			colInfoData.Filter = enFilterWindowType.Values;
+			ColDefDict.Add((int)index, colInfoData);
+			// The columns of the step result list (StepResultGrid): one step over the results.
+			index = eColID.Rank;
+			colInfoData = new ColInfoData("DataNum");
+			colInfoData.SetWidth_Num(6);
+			colInfoData.SetHeader("No.");
+			colInfoData.HorizAlignment = new HorizontalAlignment?(HorizontalAlignment.Right);
+			colInfoData.Filter = enFilterWindowType.ValuesAndConditionNum;
+			ColDefDict.Add((int)index, colInfoData);
+			index = eColID.Sheet;
+			colInfoData = new ColInfoData("ResultNum");
+			colInfoData.SetWidth_Num(10);
+			colInfoData.SetHeader(Resources.PieceDataGrid_Header_ResultNum);
+			colInfoData.HorizAlignment = new HorizontalAlignment?(HorizontalAlignment.Right);
+			colInfoData.Filter = enFilterWindowType.ValuesAndConditionNum;
+			ColDefDict.Add((int)index, colInfoData);
+			index = eColID.SheetRel;
+			colInfoData = new ColInfoData("StepNum_AllAbs");
+			colInfoData.SetWidth_Num(7);
+			colInfoData.SetHeader(Resources.StepDataGrid_Header_StepNo);
+			colInfoData.HorizAlignment = new HorizontalAlignment?(HorizontalAlignment.Right);
+			colInfoData.Filter = enFilterWindowType.ValuesAndConditionNum;
+			ColDefDict.Add((int)index, colInfoData);
+			index = eColID.PanelRel;
+			colInfoData = new ColInfoData("AssignedBlockNum");
+			colInfoData.SetWidth_Num(6);
+			colInfoData.SetHeader(Resources.StepDataGrid_Header_BlockNo);
+			colInfoData.HorizAlignment = new HorizontalAlignment?(HorizontalAlignment.Right);
+			colInfoData.Filter = enFilterWindowType.ValuesAndConditionNum;
+			ColDefDict.Add((int)index, colInfoData);
+			index = eColID.PieceClassAbs;
+			colInfoData = new ColInfoData("AssignedPieceNum_Abs");
+			colInfoData.SetWidth_Num(6);
+			colInfoData.SetHeader(Resources.StepDataGrid_Header_PieceNo);
+			colInfoData.HorizAlignment = new HorizontalAlignment?(HorizontalAlignment.Right);
+			colInfoData.Filter = enFilterWindowType.ValuesAndConditionNum;
+			ColDefDict.Add((int)index, colInfoData);
+			index = eColID.Panel;
+			colInfoData = new ColInfoData("AssignedBlockNum");
+			colInfoData.SetWidth_Num(6);
+			colInfoData.SetHeader(Resources.StepDataGrid_Header_BlockNo);
+			colInfoData.HorizAlignment = new HorizontalAlignment?(HorizontalAlignment.Right);
+			colInfoData.Filter = enFilterWindowType.ValuesAndConditionNum;
+			ColDefDict.Add((int)index, colInfoData);
+			index = eColID.Judge;
+			colInfoData = new ColInfoData("JudgmentCodeStr");
+			colInfoData.SetWidth_Judge();
+			colInfoData.SetHeader(Resources.StepDataGrid_Header_JudgmentCode);
+			colInfoData.HorizAlignment = new HorizontalAlignment?(HorizontalAlignment.Center);
+			colInfoData.Filter = enFilterWindowType.Values;
+			ColDefDict.Add((int)index, colInfoData);
+			index = eColID.WorkDate;
+			colInfoData = new ColInfoData("WorkDate");
+			colInfoData.SetWidh_HalfAlphameric(8);
+			colInfoData.SetHeader("Date");
+			colInfoData.HorizAlignment = new HorizontalAlignment?(HorizontalAlignment.Right);
+			colInfoData.Filter = enFilterWindowType.Values;
+			ColDefDict.Add((int)index, colInfoData);
+			index = eColID.WorkTime;
+			colInfoData = new ColInfoData("WorkTime");
+			colInfoData.SetWidh_HalfAlphameric(5);
+			colInfoData.SetHeader("Time");
+			colInfoData.HorizAlignment = new HorizontalAlignment?(HorizontalAlignment.Right);
+			colInfoData.Filter = enFilterWindowType.Values;
+			ColDefDict.Add((int)index, colInfoData);
+			index = eColID.Value;
+			colInfoData = new ColInfoData("MeasValueStr");
+			colInfoData.RefDataName = "MeasValue";
+			colInfoData.SetWidth_ValueWithUnit();
+			colInfoData.SetHeader(Resources.StepDataGrid_Header_MeasValue);
+			colInfoData.HorizAlignment = new HorizontalAlignment?(HorizontalAlignment.Right);
+			colInfoData.Filter = enFilterWindowType.Condition_NumUnit;
+			ColDefDict.Add((int)index, colInfoData);
+			index = eColID.UppLim;
+			colInfoData = new ColInfoData("UppLimAbsStr");
+			colInfoData.RefDataName = "UppLimAbs";
+			colInfoData.SetWidth_ValueWithUnit();
+			colInfoData.SetHeader(Resources.StepDataGrid_Header_UppLim);
+			colInfoData.HorizAlignment = new HorizontalAlignment?(HorizontalAlignment.Right);
+			colInfoData.Filter = enFilterWindowType.Condition_NumUnit;
+			ColDefDict.Add((int)index, colInfoData);
+			index = eColID.LowLim;
+			colInfoData = new ColInfoData("LowLimAbsStr");
+			colInfoData.RefDataName = "LowLimAbs";
+			colInfoData.SetWidth_ValueWithUnit();
+			colInfoData.SetHeader(Resources.StepDataGrid_Header_LowLim);
+			colInfoData.HorizAlignment = new HorizontalAlignment?(HorizontalAlignment.Right);
+			colInfoData.Filter = enFilterWindowType.Condition_NumUnit;
+			ColDefDict.Add((int)index, colInfoData);
+			index = eColID.StepMeasAVG;
+			colInfoData = new ColInfoData("MeanStr");
+			colInfoData.RefDataName = "Mean";
+			colInfoData.SetWidth_ValueWithUnit();
+			colInfoData.SetHeader(Resources.StepDataGrid_Header_Mean);
+			colInfoData.HorizAlignment = new HorizontalAlignment?(HorizontalAlignment.Right);
+			colInfoData.Filter = enFilterWindowType.Condition_NumUnit;
+			ColDefDict.Add((int)index, colInfoData);
+			index = eColID.StepMeasSD;
+			colInfoData = new ColInfoData("StDevStr");
+			colInfoData.RefDataName = "StDev";
+			colInfoData.SetWidth_ValueWithUnit();
+			colInfoData.SetHeader(Resources.StepDataGrid_Header_StDev);
+			colInfoData.HorizAlignment = new HorizontalAlignment?(HorizontalAlignment.Right);
+			colInfoData.Filter = enFilterWindowType.Condition_NumUnit;
+			ColDefDict.Add((int)index, colInfoData);
+			index = eColID.StepMeasMax;
+			colInfoData = new ColInfoData("MaxStr");
+			colInfoData.RefDataName = "Max";
+			colInfoData.SetWidth_ValueWithUnit();
+			colInfoData.SetHeader(Resources.StepDataGrid_Header_Max);
+			colInfoData.HorizAlignment = new HorizontalAlignment?(HorizontalAlignment.Right);
+			colInfoData.Filter = enFilterWindowType.Condition_NumUnit;
+			ColDefDict.Add((int)index, colInfoData);
+			index = eColID.StepMeasMin;
+			colInfoData = new ColInfoData("MinStr");
+			colInfoData.RefDataName = "Min";
+			colInfoData.SetWidth_ValueWithUnit();
+			colInfoData.SetHeader(Resources.StepDataGrid_Header_Min);
+			colInfoData.HorizAlignment = new HorizontalAlignment?(HorizontalAlignment.Right);
+			colInfoData.Filter = enFilterWindowType.Condition_NumUnit;
+			ColDefDict.Add((int)index, colInfoData);
+			index = eColID.StepMeasRange;
+			colInfoData = new ColInfoData("RangeStr");
+			colInfoData.RefDataName = "Range";
+			colInfoData.SetWidth_ValueWithUnit();
+			colInfoData.SetHeader("Range");
+			colInfoData.HorizAlignment = new HorizontalAlignment?(HorizontalAlignment.Right);
+			colInfoData.Filter = enFilterWindowType.Condition_NumUnit;
+			ColDefDict.Add((int)index, colInfoData);
+			index = eColID.StepMeasOffset;
+			colInfoData = new ColInfoData("OffsetStr");
+			colInfoData.RefDataName = "Offset";
+			colInfoData.SetWidth_ValueWithUnit();
+			colInfoData.SetHeader("Offset");
+			colInfoData.HorizAlignment = new HorizontalAlignment?(HorizontalAlignment.Right);
+			colInfoData.Filter = enFilterWindowType.Condition_NumUnit;
+			ColDefDict.Add((int)index, colInfoData);
+			index = eColID.StepMeasRngOfst;
+			colInfoData = new ColInfoData("RangeOffsetStr");
+			colInfoData.RefDataName = "RangeOffset";
+			colInfoData.SetWidth_ValueWithUnit();
+			colInfoData.SetHeader("Range Offset");
+			colInfoData.HorizAlignment = new HorizontalAlignment?(HorizontalAlignment.Right);
+			colInfoData.Filter = enFilterWindowType.Condition_NumUnit;
+			ColDefDict.Add((int)index, colInfoData);
+			index = eColID.StepMeasRngCrePos;
+			colInfoData = new ColInfoData("ClearanceUppStr");
+			colInfoData.RefDataName = "ClearanceUpp";
+			colInfoData.SetWidth_ValueWithUnit();
+			colInfoData.SetHeader("Clearance +");
+			colInfoData.HorizAlignment = new HorizontalAlignment?(HorizontalAlignment.Right);
+			colInfoData.Filter = enFilterWindowType.Condition_NumUnit;
+			ColDefDict.Add((int)index, colInfoData);
+			index = eColID.StepMeasRngCreNeg;
+			colInfoData = new ColInfoData("ClearanceLowStr");
+			colInfoData.RefDataName = "ClearanceLow";
+			colInfoData.SetWidth_ValueWithUnit();
+			colInfoData.SetHeader("Clearance -");
+			colInfoData.HorizAlignment = new HorizontalAlignment?(HorizontalAlignment.Right);
+			colInfoData.Filter = enFilterWindowType.Condition_NumUnit;
+			ColDefDict.Add((int)index, colInfoData);
+			index = eColID.StepMeasRngCreTotal;
+			colInfoData = new ColInfoData("ClearanceTotalStr");
+			colInfoData.RefDataName = "ClearanceTotal";
+			colInfoData.SetWidth_ValueWithUnit();
+			colInfoData.SetHeader("Clearance");
+			colInfoData.HorizAlignment = new HorizontalAlignment?(HorizontalAlignment.Right);
+			colInfoData.Filter = enFilterWindowType.Condition_NumUnit;
+			ColDefDict.Add((int)index, colInfoData);
+			index = eColID.StepMachineID;
+			colInfoData = new ColInfoData("MachineID");
+			colInfoData.SetWidh_HalfAlphameric(8);
+			colInfoData.SetHeader(Resources.StepDataGrid_Header_MachineID);
 			colInfoData.HorizAlignment = new HorizontalAlignment?(HorizontalAlignment.Left);
 			colInfoData.Filter = enFilterWindowType.Values;
 			ColDefDict.Add((int)index, colInfoData);
