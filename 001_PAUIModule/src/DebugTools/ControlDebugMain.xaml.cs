@@ -19,7 +19,7 @@ namespace PAUIModule.DebugTools
     public partial class ControlDebugMain : System.Windows.Controls.UserControl
     {
         /// <summary>
-        /// Only loads the XAML; the tab control declared there starts with no tabs.
+        /// Only loads the XAML; the tab control declared there holds the three debug tools.
         /// </summary>
         public ControlDebugMain()
         {
