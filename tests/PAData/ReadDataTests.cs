@@ -109,9 +109,8 @@ namespace Tests.PAData
             WriteResult(folderB, "S2_step.csv", "Step", "S2", "board_b", t0, StepRows(2));
 
             var main = new MainData();
-            var progress = new SyncProgress();
             var reported = new List<double>();
-            progress.Handler = reported.Add;
+            var progress = new SyncProgress { Handler = reported.Add };
             Assert.True(main.LoadNewDataSet(progress, progress, progress, CancellationToken.None, null, Param(front, folderF), Param(back, folderB)));
 
             Assert.True(main.HasBack);
@@ -239,6 +238,21 @@ namespace Tests.PAData
             Assert.True(main.LoadNewTestData(null, CancellationToken.None, null, Param(WriteTestData("board.xyf"), Dir), null));
             Assert.False(main.DataSet_Front.AutoSetPieceLocation());
             Assert.Equal(-1, main.DataSet_Front.GetPieceLocation_Abs(main.DataSet_Front.GetPieceData(1)).X);
+        }
+
+        [Fact]
+        public void GetStepLocationInPiece_ByPointsOrByHand()
+        {
+            var main = new MainData();
+            Assert.True(main.LoadNewTestData(null, CancellationToken.None, null, Param(WriteTestData("board.xyf"), Dir), null));
+            var f = main.DataSet_Front;
+            // Steps 1 and 2 of piece 1 have their high points side by side (x 1000 and 2000).
+            Assert.Equal(new uint[,] { { 1, 2 } }, f.GetStepLocationInPiece(1, new uint[] { 1, 2 }, null, false, false));
+
+            f.AnalyzingConfig.UseManualStepLocation = true;
+            f.AnalyzingConfig.ManualStepLocation_Abs = new Dictionary<uint, global::PAData.Common.IntPoint> { { 1, new global::PAData.Common.IntPoint(0, 1) }, { 2, new global::PAData.Common.IntPoint(0, 0) } };
+            var grid = f.GetStepLocationInPiece(1, new uint[] { 1, 2 }, null, false, false);
+            Assert.Equal((2, 1, 2u, 1u), (grid.GetLength(0), grid.GetLength(1), grid[0, 0], grid[1, 0]));
         }
     }
 }
