@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Threading;
 using PALicense;
@@ -249,7 +248,10 @@ namespace PAData
             {
                 ret = new TestDataReaderXyFly().Read(DataSet, DataConfig, Path, Token);
             }
-            DataSet.AnalyzingConfig.TestDataPath = OriginalPath;
+            if (ret)
+            {
+                DataSet.AnalyzingConfig.TestDataPath = OriginalPath;
+            }
             return ret;
         }
 
@@ -317,14 +319,7 @@ namespace PAData
             }
             foreach (var path in ResultFileReader.GetResultFilePaths(Param.ResultFileFolder, Param.IncludeSubdirectories))
             {
-                ResultFileReader file = null;
-                try
-                {
-                    file = ResultFileReader.Read(path, true);
-                }
-                catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
-                {
-                }
+                var file = ResultFileReader.Read(path, true);
                 if (file != null)
                 {
                     yield return new ResultFileMetadata(path, file.IsEditedByExcel, file.TestDataName);
