@@ -147,6 +147,11 @@ namespace PAData
                     return ids;
                 case eStatRange.Result:
                     return ids.Where(e => e == StatRangeID);
+                case eStatRange.Period:
+                case eStatRange.Lot:
+                case eStatRange.Panel:
+                    var group = GetResultGroup(StatRange, StatRangeID);
+                    return ids.Where(e => group != null && group.HasResultID(Surface, e));
                 default:
                     return Enumerable.Empty<uint>();
             }
@@ -162,6 +167,7 @@ namespace PAData
             HasBack = false;
             DataConfig = new DataConfig();
             ResultIDOfSheet.Clear();
+            ClearSheetSets();
         }
 
         /// <summary>
@@ -173,13 +179,14 @@ namespace PAData
         }
 
         /// <summary>
-        /// Drops the results of both surfaces before they are read again.
+        /// Drops the results and the statistics of both surfaces before the results are read again.
         /// </summary>
         public void DeleteResultsAndClearStatic()
         {
             DataSet_Front.ClearResults();
             DataSet_Back.ClearResults();
             ResultIDOfSheet.Clear();
+            ClearStatData();
         }
 
         /// <summary>
