@@ -162,6 +162,7 @@ namespace PAData
             HasBack = false;
             DataConfig = new DataConfig();
             ResultIDOfSheet.Clear();
+            InitializeHPA(AppConfig);
         }
 
         /// <summary>
@@ -206,22 +207,28 @@ namespace PAData
 
         /// <summary>
         /// Reads the test data of the front and, when Param_Back is given, of the back. A back without a file of
-        /// its own reads the front file.
+        /// its own reads the front file. With LoadTestDataFromHPA the test data kept in the open analysis is read,
+        /// the back only when the analysis has one.
         /// </summary>
         public bool LoadNewTestData(IProgress<double> Progress, CancellationToken Token, AppConfig AppConfig, LoadNewDataSetParam Param_Front, LoadNewDataSetParam Param_Back)
         {
             Progress?.Report(0d);
+            if (Param_Back != null && Param_Back.LoadTestDataFromHPA && !HPMData.HasBack)
+            {
+                Param_Back = null;
+            }
             var front = new AllDataSet(eSurface.Front) { AnalyzingConfig = DataSet_Front.AnalyzingConfig };
             var back = new AllDataSet(eSurface.Back) { AnalyzingConfig = DataSet_Back.AnalyzingConfig };
 
-            if (!ReadTestData(front, Param_Front.TestDataPath, Param_Front.TestDataPath_Original, Token))
+            if (!ReadTestData(front, GetReadPath(Param_Front, eSurface.Front), Param_Front.TestDataPath_Original, Token))
             {
                 return false;
             }
             Progress?.Report(50d);
             if (Param_Back != null)
             {
-                var path = string.IsNullOrEmpty(Param_Back.TestDataPath) ? Param_Front.TestDataPath : Param_Back.TestDataPath;
+                var path = GetReadPath(Param_Back, eSurface.Back);
+                path = string.IsNullOrEmpty(path) ? Param_Front.TestDataPath : path;
                 var original = string.IsNullOrEmpty(Param_Back.TestDataPath_Original) ? Param_Front.TestDataPath_Original : Param_Back.TestDataPath_Original;
                 if (!ReadTestData(back, path, original, Token))
                 {
@@ -233,8 +240,14 @@ namespace PAData
             DataSet_Front = front;
             DataSet_Back = back;
             HasBack = Param_Back != null;
+            ReadOriginalPointNum();
             Progress?.Report(100d);
             return true;
+        }
+
+        private string GetReadPath(LoadNewDataSetParam Param, eSurface Surface)
+        {
+            return Param.LoadTestDataFromHPA ? HPAData.GetTestDataPath(Surface) : Param.TestDataPath;
         }
 
         private bool ReadTestData(AllDataSet DataSet, string Path, string OriginalPath, CancellationToken Token)
@@ -251,6 +264,7 @@ namespace PAData
             if (ret)
             {
                 DataSet.AnalyzingConfig.TestDataPath = OriginalPath;
+                HPAData.SetTestData(DataSet.Surface, Path);
             }
             return ret;
         }

@@ -54,6 +54,13 @@ namespace PAData.Common
             }
         }
 
+        /// <summary>Deletes this instance's work folder and the folder the open analysis is kept in.</summary>
+        public static void DeleteWorkDir(AppConfig Config, MainData Data)
+        {
+            if (Data != null) DeleteDirectory(Data.HPAData.WorkDir);
+            if (Config != null) DeleteDirectory(Config.TmpWorkDir);
+        }
+
         /// <summary>Deletes the folder of the downloaded update files.</summary>
         public static void DeleteInstallerDir(AppConfig Config)
         {

@@ -45,7 +45,8 @@ namespace PAData.Reader
 
         /// <summary>
         /// Reads the file into DataSet. False when it can't be read or the user declined to read it. The piece unit
-        /// already in DataSet.AnalyzingConfig is kept, so that reading the data again gives the same pieces.
+        /// already in DataSet.AnalyzingConfig is kept, so that reading the data again gives the same pieces; such
+        /// data was read before, as one block if need be, so it is read so again without asking.
         /// </summary>
         internal bool Read(AllDataSet DataSet, DataConfig DataConfig, string Path, CancellationToken Token)
         {
@@ -54,7 +55,8 @@ namespace PAData.Reader
                 var text = TestDataText.Read(Path);
                 var unit = DataSet.AnalyzingConfig.PieceUnit ?? GetPieceUnitFunc?.Invoke() ?? ePieceUnit.Group;
                 int column = unit == ePieceUnit.Group ? 2 : unit == ePieceUnit.Module ? 3 : 13;
-                if (!text.Build(DataSet, DataConfig, e => e[column], MatchToBlock1Func, Token))
+                var matchToBlock1 = DataSet.AnalyzingConfig.PieceUnit == null ? MatchToBlock1Func : () => true;
+                if (!text.Build(DataSet, DataConfig, e => e[column], matchToBlock1, Token))
                 {
                     return false;
                 }
