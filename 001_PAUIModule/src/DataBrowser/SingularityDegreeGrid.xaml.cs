@@ -591,15 +591,18 @@ namespace PAUIModule.DataBrowser
         public class StepGridManager_SD : StepGridManager
         {
             /// <summary>
-            /// The column IDs as this grid names them; each is the StepGridManager.eColID of its
-            /// column.
+            /// The column IDs as this grid names them. Most are StepGridManager.eColID columns; the
+            /// ones from SDColBase on are columns of this grid only, made in InitializeColData.
             /// </summary>
             public enum ColType
             {
                 S_D = (int)eColID.SingularityDegree,
                 StepNum = (int)eColID.StepNum_AllAbs,
+                RowNum_PieceClass = (int)eColID.AssignedPieceClassNum,
                 ElementNumInPieceClass = (int)eColID.StepNum_AllPcRel,
                 ElementName = (int)eColID.StepName,
+                H = (int)eColID.HPointNum_Rel,
+                HNum = (int)eColID.HNetNum,
                 V = (int)eColID.MeasValue,
                 Ave = (int)eColID.Mean,
                 Sigma = (int)eColID.StDev,
@@ -607,16 +610,71 @@ namespace PAUIModule.DataBrowser
                 Min = (int)eColID.Min,
                 Range = (int)eColID.StepMeasRange,
                 Cp = (int)eColID.Cp,
+                RowNum_Block = SDColBase,
+                ColNum_Block,
+                ElementCount,
+                PNum,
+                TLPNum,
+                BLPNum,
+                JudgeCount,
+                OJudgeCount,
+                HMeasNum,
+                HMaxPointNum,
+                H_MaxPointNum,
+                PFNum,
+                PFMeasNum,
+                PFMaxPointNum,
+                P_MaxPointNum,
+                Ps,
+                NMH,
+                NMX,
+                NMY,
+                NMXY,
             }
+
+            /// <summary>
+            /// Above every StepGridManager column ID, the fixed ones and the generated ones.
+            /// </summary>
+            const int SDColBase = 10000;
 
             public StepGridManager_SD(GridDef.enOrderType OrderType, Func<DataSelectParameter.Select, IEnumerable<StepDataSet>> funcSetStepDataSet, Func<NowSelectedData> funcSetNowSelectData, Action funcSelectDataNum) : base(OrderType, funcSetStepDataSet, funcSetNowSelectData, funcSelectDataNum)
             {
+                foreach (ColType Col in Enum.GetValues(typeof(ColType)))
+                {
+                    if ((int)Col >= SDColBase) ColIDList.Add((int)Col);
+                }
             }
 
             protected override void InitializeColData()
             {
                 base.InitializeColData();
                 this.ColDefDict[(int)ColType.ElementName].IsHeaderCol = true;
+
+                // The place of the step's piece in the sheet matrix, and counts of the step's
+                // values, judgments and points.
+                AddColData(ColType.RowNum_Block, nameof(StepGridData.PieceRow), "Row");
+                AddColData(ColType.ColNum_Block, nameof(StepGridData.PieceColumn), "Col");
+                AddColData(ColType.ElementCount, nameof(StepGridData.ElementCount), "Count");
+                AddColData(ColType.PNum, nameof(StepGridData.PointCount), "P");
+                AddColData(ColType.TLPNum, nameof(StepGridData.TopPointCount), "TLP");
+                AddColData(ColType.BLPNum, nameof(StepGridData.BottomPointCount), "BLP");
+                AddColData(ColType.JudgeCount, nameof(StepGridData.JudgeCount), Properties.Resources.StepDataGrid_Header_JudgmentCode);
+                AddColData(ColType.OJudgeCount, nameof(StepGridData.OJudgeCount), Properties.Resources.StepDataGrid_Header_OJudgment);
+                // Figures the data model has no value for: shown as "----".
+                foreach (var Col in new[] { ColType.HMeasNum, ColType.HMaxPointNum, ColType.H_MaxPointNum, ColType.PFNum, ColType.PFMeasNum, ColType.PFMaxPointNum, ColType.P_MaxPointNum, ColType.Ps, ColType.NMH, ColType.NMX, ColType.NMY, ColType.NMXY })
+                {
+                    AddColData(Col, nameof(StepGridData.NoValue), Col.ToString());
+                }
+            }
+
+            private void AddColData(ColType Col, string BindName, string Header)
+            {
+                ColInfoData ColInfo = new ColInfoData(BindName);
+                ColInfo.SetWidth_Num(6);
+                ColInfo.SetHeader(Header);
+                ColInfo.HorizAlignment = HorizontalAlignment.Right;
+                ColInfo.Filter = enFilterWindowType.ValuesAndConditionNum;
+                this.ColDefDict.Add((int)Col, ColInfo);
             }
         }
 

@@ -160,6 +160,9 @@ namespace PAUIModule.DataBrowser.GridBrowserItem
         /// <summary>面</summary>
         public eSurface Surface { get; private set; }
 
+        /// <summary>面（文字列）</summary>
+        public string SurfaceStr => Surface == eSurface.Back ? PAUIModule.Properties.Resources._Back : PAUIModule.Properties.Resources._Front;
+
         # endregion
 
         #region Dynamicプロパティ実装

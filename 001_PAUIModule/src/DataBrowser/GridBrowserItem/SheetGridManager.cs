@@ -433,7 +433,7 @@ namespace PAUIModule.DataBrowser.GridBrowserItem
 
             //試験した面
             _ColID = eColID.Stage;
-            _ColInfo = new ColInfoData(nameof(SheetGridData.Surface));
+            _ColInfo = new ColInfoData(nameof(SheetGridData.SurfaceStr));
             _ColInfo.SetWidh_HalfAlphameric(5);
             _ColInfo.SetHeader("Stage");
             _ColInfo.HorizAlignment = HorizontalAlignment.Center;
@@ -470,7 +470,7 @@ namespace PAUIModule.DataBrowser.GridBrowserItem
 
             //統計の面
             _ColID = eColID.Layer;
-            _ColInfo = new ColInfoData(nameof(SheetGridData.Surface));
+            _ColInfo = new ColInfoData(nameof(SheetGridData.SurfaceStr));
             _ColInfo.SetWidh_HalfAlphameric(5);
             _ColInfo.SetHeader("Layer");
             _ColInfo.HorizAlignment = HorizontalAlignment.Center;

@@ -1019,6 +1019,41 @@ namespace PAUIModule.DataBrowser.GridBrowserItem
 
 		public string SheetSetID { get { return this._StatRangeOutLine; } }
 
+		#region 特異度一覧用データ部分
+		/// <summary>
+		/// シート配置での個片の行・列 (未配置は-1)
+		/// </summary>
+		public int PieceRow { get { return this._PieceLocation.Y; } }
+
+		public int PieceColumn { get { return this._PieceLocation.X; } }
+
+		/// <summary>
+		/// 統計の対象となった数
+		/// </summary>
+		public uint ElementCount { get { return this._StepStat.TotalCount; } }
+
+		/// <summary>
+		/// ステップの測定点数 (全体・表面・裏面)
+		/// </summary>
+		public int PointCount { get { return this._StepPoints.Count; } }
+
+		public int TopPointCount { get { return this._StepPoints.Values.Count(e => e.Surface == eSurface.Front); } }
+
+		public int BottomPointCount { get { return this._StepPoints.Values.Count(e => e.Surface == eSurface.Back); } }
+
+		/// <summary>
+		/// 統計範囲でこの行と同じ判定・出力判定になった数
+		/// </summary>
+		public uint JudgeCount { get { return this._StepStat.GetJudgmentCodeCount(this.JudgmentCode); } }
+
+		public uint OJudgeCount { get { return this._StepStat.GetOJudgmentIDCount(this._StepResult.OJudgmentID); } }
+
+		/// <summary>
+		/// 値の無い項目
+		/// </summary>
+		public string NoValue { get { return "----"; } }
+		#endregion
+
 		/// <summary>
 		/// 動的プロパティへのアクセスをするためのオーバーライド
 		/// </summary>
@@ -1118,6 +1153,7 @@ namespace PAUIModule.DataBrowser.GridBrowserItem
 		//こことあといくつかのXamlに、ポインタ特異ポインタに似たバインディングコードを書いているはず。
 		private string _MachineID = "";
 		private DateTime _TestStart;
+		private IntPoint _PieceLocation;
 
 		#region DataGrid Method
 		/// <summary>
@@ -1181,6 +1217,8 @@ namespace PAUIModule.DataBrowser.GridBrowserItem
 			this._StatRangeOutLine = StepDataSet.StatRangeOutLine;
 			this._MachineID = StepDataSet.MachineID;
 			this._TestStart = StepDataSet.TestStart;
+			AllDataSet DataSet = MainData.GetAllDataSet(StepDataSet.Surface);
+			this._PieceLocation = DataSet.GetPieceLocation_Abs(DataSet.GetPieceData(this._StepData.AssignedPieceNum_Abs));
 			this._CustomDataNum = StepDataSet.CustomDataNum;
 			//ステップに登録しているポイントをデータを取得登録する
 			this._StepPoints = new Dictionary<ePot, PointData>();
