@@ -42,11 +42,15 @@ namespace PAData
 
         /// <summary>
         /// Opens a result buffer: Create writes the results held now into a new buffer at Path; otherwise the results
-        /// are read from it, in place of those held. A buffer that is unreadable or doesn't fit the test data throws
-        /// InvalidDataException and leaves the results as they were.
+        /// are read from it, in place of those held, unless it is open already. A buffer that is unreadable or doesn't
+        /// fit the test data throws InvalidDataException and leaves the results as they were.
         /// </summary>
         public void OpenResultBuffer(string Path, bool Create)
         {
+            if (!Create && ResultBufferOpened && Path == HPRFilePath)
+            {
+                return;
+            }
             if (Create)
             {
                 WriteResultBuffer(Path);

@@ -20,8 +20,8 @@ namespace PAData
     ///     &lt;Front&gt;&lt;AnalyzingConfig&gt;…&lt;/AnalyzingConfig&gt;&lt;/Front&gt;   AnalyzingConfig.ConvertToXmlString of each surface
     ///     &lt;Back&gt;&lt;AnalyzingConfig&gt;…&lt;/AnalyzingConfig&gt;&lt;/Back&gt;
     ///   &lt;/HPM&gt;
-    /// The test data is not kept here but as the file that was read (see HPAFileData); the results are in the .hpr
-    /// buffers. A file of a later Format is not read; its header still is.
+    /// The test data is not kept here but as the file that was read, the results in the .hpr buffers (see
+    /// HPAFileData). A file of a later Format is not read; its header still is.
     /// </summary>
     public class HPMFileData
     {
@@ -51,10 +51,11 @@ namespace PAData
         public bool HasBack { get; private set; }
 
         /// <summary>
-        /// Always false: the project keeps the test data as the file that was read, never as read data, so an opened
-        /// analysis reads it again from the archive (LoadNewDataSetParam.LoadTestDataFromHPA).
+        /// True when MainData.LoadHPMData found the test data in the analysis and read it with the results; when
+        /// false, the test data is still to be read (LoadNewDataSetParam.LoadTestDataFromHPA) and the result buffers
+        /// to be opened.
         /// </summary>
-        public bool TestDataSaved => false;
+        public bool TestDataSaved { get; internal set; }
 
         //==============================================================================================================
         #endregion

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 
 namespace PAData
 {
@@ -63,9 +64,10 @@ namespace PAData
         }
 
         /// <summary>
-        /// Reads the project of an unpacked analysis: the data configuration and how each surface was read. The test
-        /// data is read next (LoadNewTestData with LoadTestDataFromHPA), then the result buffers are opened. False
-        /// when the file is no project this program can read.
+        /// Reads the project of an unpacked analysis: the data configuration and how each surface was read, and with
+        /// them the test data and the result buffers kept in the work folder (HPMData.TestDataSaved). Without test
+        /// data there, these are left to be read. False when the file is no project this program can read, or what
+        /// it names is damaged.
         /// </summary>
         public bool LoadHPMData(string HPMPath)
         {
@@ -80,6 +82,29 @@ namespace PAData
             HasBack = hpm.HasBack;
             ResultIDOfSheet.Clear();
             HPMData = hpm;
+            if (HPAData.GetTestDataPath(eSurface.Front) == "" || HasBack && HPAData.GetTestDataPath(eSurface.Back) == "")
+            {
+                return true;
+            }
+
+            try
+            {
+                var param_Back = HasBack ? new LoadNewDataSetParam { TestDataPath_Original = back.TestDataPath, LoadTestDataFromHPA = true } : null;
+                if (!LoadNewTestData(null, CancellationToken.None, null, new LoadNewDataSetParam { TestDataPath_Original = front.TestDataPath, LoadTestDataFromHPA = true }, param_Back))
+                {
+                    return false;
+                }
+                DataSet_Front.OpenResultBuffer(HPAData.GetHPRPath(eSurface.Front), false);
+                if (HasBack)
+                {
+                    DataSet_Back.OpenResultBuffer(HPAData.GetHPRPath(eSurface.Back), false);
+                }
+            }
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is InvalidDataException)
+            {
+                return false;
+            }
+            hpm.TestDataSaved = true;
             return true;
         }
 

@@ -207,16 +207,11 @@ namespace PAData
 
         /// <summary>
         /// Reads the test data of the front and, when Param_Back is given, of the back. A back without a file of
-        /// its own reads the front file. With LoadTestDataFromHPA the test data kept in the open analysis is read,
-        /// the back only when the analysis has one.
+        /// its own reads the front file. With LoadTestDataFromHPA the test data kept in the open analysis is read.
         /// </summary>
         public bool LoadNewTestData(IProgress<double> Progress, CancellationToken Token, AppConfig AppConfig, LoadNewDataSetParam Param_Front, LoadNewDataSetParam Param_Back)
         {
             Progress?.Report(0d);
-            if (Param_Back != null && Param_Back.LoadTestDataFromHPA && !HPMData.HasBack)
-            {
-                Param_Back = null;
-            }
             var front = new AllDataSet(eSurface.Front) { AnalyzingConfig = DataSet_Front.AnalyzingConfig };
             var back = new AllDataSet(eSurface.Back) { AnalyzingConfig = DataSet_Back.AnalyzingConfig };
 

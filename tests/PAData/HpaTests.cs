@@ -84,7 +84,7 @@ namespace Tests.PAData
         }
 
         /// <summary>
-        /// The main window's open path: unpack, read the project, read the test data again, open the result buffers.
+        /// The main window's open path: unpack, read the project (and with it the test data), open the result buffers.
         /// </summary>
         private bool Open(MainData Main, string HPAPath)
         {
@@ -93,12 +93,7 @@ namespace Tests.PAData
             {
                 return false;
             }
-            if (!Main.HPMData.TestDataSaved)
-            {
-                Assert.True(Main.LoadNewTestData(null, CancellationToken.None, Config,
-                    new MainData.LoadNewDataSetParam { TestDataPath_Original = Main.DataSet_Front.AnalyzingConfig.TestDataPath, LoadTestDataFromHPA = true },
-                    new MainData.LoadNewDataSetParam { TestDataPath_Original = Main.DataSet_Back.AnalyzingConfig.TestDataPath, LoadTestDataFromHPA = true }));
-            }
+            Assert.True(Main.HPMData.TestDataSaved);
             Main.DataSet_Front.OpenResultBuffer(Main.HPAData.GetHPRPath(eSurface.Front), false);
             if (Main.HasBack)
             {
@@ -182,8 +177,8 @@ namespace Tests.PAData
             var saved = ReadNew();
             saved.SaveHPMData(saved.HPMData.HPMFilePath, null);
             File.WriteAllText(saved.HPAData.GetHPRPath(eSurface.Front), "<HPR Format=\"1\" Pieces=\"1\" Steps=\"1\"/>");
-            Assert.Throws<InvalidDataException>(() => saved.DataSet_Front.OpenResultBuffer(saved.HPAData.GetHPRPath(eSurface.Front), false));
-            Assert.Equal(3, saved.GetResultIDAll(eSurface.Front).Count());
+            Assert.True(saved.HPAData.Create(foreign));
+            Assert.False(Open(main, foreign));
         }
 
         [Fact]
