@@ -99,14 +99,14 @@ namespace PAData
         public DateTime From
         {
             get { return _From; }
-            set { _From = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(From))); }
+            set { _From = value; RaisePropertyChanged(nameof(From)); }
         }
         private DateTime _From;
 
         public DateTime To
         {
             get { return _To; }
-            set { _To = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(To))); }
+            set { _To = value; RaisePropertyChanged(nameof(To)); }
         }
         private DateTime _To;
 
@@ -114,6 +114,12 @@ namespace PAData
         /// The period ends after it starts.
         /// </summary>
         public bool IsValid => From < To;
+
+        private void RaisePropertyChanged(string Name)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(Name));
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsValid)));
+        }
 
         internal override bool Contains(ResultDetail Detail) => From <= Detail.TestMiddle && Detail.TestMiddle < To;
 
