@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -19,6 +20,8 @@ namespace PAData
     ///     &lt;DataConfig&gt;…&lt;/DataConfig&gt;            DataConfig.ConvertToXmlString
     ///     &lt;Front&gt;&lt;AnalyzingConfig&gt;…&lt;/AnalyzingConfig&gt;&lt;/Front&gt;   AnalyzingConfig.ConvertToXmlString of each surface
     ///     &lt;Back&gt;&lt;AnalyzingConfig&gt;…&lt;/AnalyzingConfig&gt;&lt;/Back&gt;
+    ///     &lt;Periods&gt;&lt;Period From="2024-03-01T00:00:00.0000000" To="…"/&gt;…&lt;/Periods&gt;   in the order of their IDs
+    ///     &lt;Lots&gt;&lt;Lot&gt;lot name&lt;/Lot&gt;…&lt;/Lots&gt;                                        in the order of their IDs
     ///   &lt;/HPM&gt;
     /// The test data is not kept here but as the file that was read, the results in the .hpr buffers (see
     /// HPAFileData). A file of a later Format is not read; its header still is.
@@ -97,10 +100,13 @@ namespace PAData
         /// <summary>
         /// Reads the project. False when the file is no project, is of a later Format or is damaged.
         /// </summary>
-        internal bool Read(string Path, out DataConfig DataConfig, out AnalyzingConfig Front, out AnalyzingConfig Back)
+        internal bool Read(string Path, out DataConfig DataConfig, out AnalyzingConfig Front, out AnalyzingConfig Back,
+            out List<SheetSet_Period> Periods, out List<SheetSet_Lot> Lots)
         {
             DataConfig = null;
             Front = Back = null;
+            Periods = null;
+            Lots = null;
             try
             {
                 var root = XElement.Load(Path);
@@ -113,6 +119,9 @@ namespace PAData
                 DataConfig = ReadDataConfig(root.Element(nameof(DataConfig)));
                 Front = ReadAnalyzingConfig(root.Element(nameof(Front))?.Element(nameof(AnalyzingConfig)));
                 Back = ReadAnalyzingConfig(root.Element(nameof(Back))?.Element(nameof(AnalyzingConfig)));
+                Periods = (root.Element(nameof(Periods))?.Elements("Period") ?? Enumerable.Empty<XElement>())
+                    .Select(e => new SheetSet_Period { From = ReadDate(e.Attribute("From")), To = ReadDate(e.Attribute("To")) }).ToList();
+                Lots = (root.Element(nameof(Lots))?.Elements("Lot") ?? Enumerable.Empty<XElement>()).Select(e => new SheetSet_Lot(e.Value)).ToList();
                 return true;
             }
             catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is XmlException || e is FormatException
@@ -134,7 +143,15 @@ namespace PAData
                 new XElement(nameof(HasBack), HasBack),
                 XElement.Parse(MainData.DataConfig.ConvertToXmlString()),
                 new XElement("Front", XElement.Parse(MainData.DataSet_Front.AnalyzingConfig.ConvertToXmlString())),
-                new XElement("Back", XElement.Parse(MainData.DataSet_Back.AnalyzingConfig.ConvertToXmlString()))).Save(Path);
+                new XElement("Back", XElement.Parse(MainData.DataSet_Back.AnalyzingConfig.ConvertToXmlString())),
+                new XElement("Periods", MainData.GetSheetSetAll_Period().Cast<SheetSet_Period>().Select(e =>
+                    new XElement("Period", new XAttribute("From", e.From.ToString("o", CultureInfo.InvariantCulture)), new XAttribute("To", e.To.ToString("o", CultureInfo.InvariantCulture))))),
+                new XElement("Lots", MainData.GetSheetSetAll_Lot().Cast<SheetSet_Lot>().Select(e => new XElement("Lot", e.LotName)))).Save(Path);
+        }
+
+        private static DateTime ReadDate(XAttribute Attribute)
+        {
+            return DateTime.Parse((string)Attribute, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
         }
 
         private static DataConfig ReadDataConfig(XElement Element)

@@ -72,7 +72,7 @@ namespace PAData
         public bool LoadHPMData(string HPMPath)
         {
             var hpm = new HPMFileData();
-            if (!hpm.Read(HPMPath, out var dataConfig, out var front, out var back))
+            if (!hpm.Read(HPMPath, out var dataConfig, out var front, out var back, out var periods, out var lots))
             {
                 return false;
             }
@@ -81,16 +81,30 @@ namespace PAData
             DataConfig = dataConfig;
             HasBack = hpm.HasBack;
             ResultIDOfSheet.Clear();
+            ClearSheetSets();
             HPMData = hpm;
-            if (HPAData.GetTestDataPath(eSurface.Front) == "" || HasBack && HPAData.GetTestDataPath(eSurface.Back) == "")
+            if (HPAData.GetTestDataPath(eSurface.Front) != "" && (!HasBack || HPAData.GetTestDataPath(eSurface.Back) != ""))
             {
-                return true;
+                if (!LoadKeptData(front, back))
+                {
+                    return false;
+                }
+                hpm.TestDataSaved = true;
             }
+            AddRangeSheetSet_Period(periods);
+            AddRangeSheetSet_Lot(lots);
+            return true;
+        }
 
+        /// <summary>
+        /// Reads the test data and opens the result buffers kept in the work folder. False when they are damaged.
+        /// </summary>
+        private bool LoadKeptData(AnalyzingConfig Front, AnalyzingConfig Back)
+        {
             try
             {
-                var param_Back = HasBack ? new LoadNewDataSetParam { TestDataPath_Original = back.TestDataPath, LoadTestDataFromHPA = true } : null;
-                if (!LoadNewTestData(null, CancellationToken.None, null, new LoadNewDataSetParam { TestDataPath_Original = front.TestDataPath, LoadTestDataFromHPA = true }, param_Back))
+                var param_Back = HasBack ? new LoadNewDataSetParam { TestDataPath_Original = Back.TestDataPath, LoadTestDataFromHPA = true } : null;
+                if (!LoadNewTestData(null, CancellationToken.None, null, new LoadNewDataSetParam { TestDataPath_Original = Front.TestDataPath, LoadTestDataFromHPA = true }, param_Back))
                 {
                     return false;
                 }
@@ -104,7 +118,6 @@ namespace PAData
             {
                 return false;
             }
-            hpm.TestDataSaved = true;
             return true;
         }
 

@@ -61,7 +61,8 @@ namespace Tests.PAData
         }
 
         /// <summary>
-        /// Front and back read from three sheets in two lots; sheet S2 fails step 2 on the front.
+        /// Front and back read from three sheets in two lots, grouped by lots, with a period holding S1 and S2, and
+        /// the statistics worked out; sheet S2 fails step 2 on the front.
         /// </summary>
         private MainData ReadNew()
         {
@@ -80,6 +81,10 @@ namespace Tests.PAData
                 new MainData.LoadNewDataSetParam { TestDataPath = front, ResultFileFolder = new List<string> { Path.Combine(Dir, "F") } },
                 new MainData.LoadNewDataSetParam { TestDataPath = back, ResultFileFolder = new List<string> { Path.Combine(Dir, "B") } }));
             Assert.True(main.DataSet_Front.AutoSetPieceLocation());
+            main.DataConfig.StatRange = eStatRange.AllLots;
+            main.AddRangeSheetSet_Lot(main.GetDefaultSheetSet_Lot());
+            main.AddRangeSheetSet_Period(new[] { new SheetSet_Period { From = t0, To = t0.AddHours(2.5) } });
+            Assert.True(main.CalcStatData(null, CancellationToken.None, Config));
             return main;
         }
 
@@ -99,7 +104,8 @@ namespace Tests.PAData
             {
                 Main.DataSet_Back.OpenResultBuffer(Main.HPAData.GetHPRPath(eSurface.Back), false);
             }
-            return true;
+            Main.ClearStatData();
+            return Main.CalcStatData(null, CancellationToken.None, Config);
         }
 
         /// <summary>
@@ -108,6 +114,11 @@ namespace Tests.PAData
         private static string Describe(MainData Main)
         {
             var sb = new StringBuilder($"{Main.HasBack}\n{Main.DataConfig.ConvertToXmlString()}\n");
+            foreach (var group in Main.GetSheetSetAll_Period().Concat(Main.GetSheetSetAll_Lot()))
+            {
+                var name = group is SheetSet_Period p ? $"{p.From:o}-{p.To:o}" : ((SheetSet_Lot)group).LotName;
+                sb.AppendLine($"{group.StatRange}{group.SheetSetID}:{name}:{string.Join(",", group.GetResultID(eSurface.All, Main.AllowedResultID))}");
+            }
             foreach (var set in new[] { Main.DataSet_Front, Main.DataSet_Back })
             {
                 sb.AppendLine(set.AnalyzingConfig.ConvertToXmlString());
@@ -119,6 +130,15 @@ namespace Tests.PAData
                     sb.AppendLine($"{id},{d.ResultNum},{d.SheetName},{d.TestStart:o},{d.LotName},{string.Join("|", d.ResultFile.GetAllFileList())},{set.GetSheetResult(id).Judgment}");
                     sb.AppendLine(string.Join(";", set.GetPieceResult(id, set.GetPieceDataAll().Select(e => e.PieceNum_Abs)).Select(e => $"{e.Judgment},{e.OJudgmentID}")));
                     sb.AppendLine(string.Join(";", set.GetStepResult(id, set.GetStepDataAll().Select(e => e.StepNum_AllAbs)).Select(e => $"{e.MeasValue_NotFiltered:R},{e.JudgmentCode},{e.OJudgmentID}")));
+                }
+                foreach (var range in new[] { eStatRange.All, eStatRange.Period, eStatRange.Lot })
+                {
+                    foreach (var id in Main.GetStatRangeIDAll(set.Surface, range))
+                    {
+                        var sheet = set.GetSheetStat_UnitSheet(range, id);
+                        sb.Append($"{range}{id}:{sheet.TotalCount},{sheet.GetJudgmentCount(eJudge.NG)}:");
+                        sb.AppendLine(string.Join(";", set.GetStepDataAll().Select(e => set.GetStepMeasStat_UnitSheet(range, id, e.StepNum_AllAbs)).Select(e => $"{e.Mean:R},{e.Var:R}")));
+                    }
                 }
             }
             return sb.ToString();
@@ -140,6 +160,8 @@ namespace Tests.PAData
 
             Assert.True(Open(main, hpa));
             Assert.Equal(before, Describe(main));
+            Assert.Contains("Lot2:L2:3", before);
+            Assert.Contains("Period1:", before);
             Assert.Equal(hpa, main.HPAData.HPAFilePath);
             Assert.True(File.Exists(main.HPMData.HPMFilePath));
             Assert.Contains("Short", main.DataConfig.OJudgementID.StepOutputJudgmentID.GetElement(2));
@@ -209,6 +231,20 @@ namespace Tests.PAData
             main.HPAData.RemoveFVData(main, 1);
             Assert.Equal("", main.HPAData.GetFVPath(1));
             Assert.Equal("", main.DataConfig.GetOriginalFVDataPath(1));
+        }
+
+        [Fact]
+        public void ReadHPS_MakesTheModelsOfTheFile()
+        {
+            var path = Path.Combine(Dir, "model.hps");
+            File.WriteAllText(path, "; two steps\n[Model 3]\nSteps=2,5\n1.0,10\n1.1,11\n0.9,9.5\n1.0,NaN\n");
+            var models = new Dictionary<int, global::PAData.SerializeModel.IModel>();
+            new HPSFileData().ReadHPS(ref models, path);
+            var model = Assert.IsType<PiecePCAModel>(models[3]);
+            Assert.Equal(new Dictionary<int, uint> { { 0, 2 }, { 1, 5 } }, model.GetDict_ElemIndex());
+
+            File.WriteAllText(path, "Steps=1\n1.0\n");
+            Assert.Throws<FormatException>(() => new HPSFileData().ReadHPS(ref models, path));
         }
     }
 }
