@@ -234,6 +234,16 @@ namespace Tests.PAData
         }
 
         [Fact]
+        public void SampleAnalysis_ShipsAndOpens()
+        {
+            var main = new MainData();
+            Assert.True(Open(main, Directory.GetFiles(Library.SampleDataDir, "*.hpa").First()));
+            Assert.Equal(8, main.GetResultIDAll(eSurface.Front).Count());
+            Assert.Equal(2, main.GetSheetSetAll_Lot().Count());
+            Assert.Equal(8u, main.DataSet_Front.GetSheetStat_UnitSheet(eStatRange.All, 0).TotalCount);
+        }
+
+        [Fact]
         public void ReadHPS_MakesTheModelsOfTheFile()
         {
             var path = Path.Combine(Dir, "model.hps");
