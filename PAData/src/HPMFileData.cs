@@ -81,7 +81,7 @@ namespace PAData
                     {
                         return false;
                     }
-                    ReadHeader(Path, (string)reader.GetAttribute("PCVer"));
+                    ReadHeader(Path, reader.GetAttribute("PCVer"));
                     return true;
                 }
             }
