@@ -442,6 +442,12 @@ namespace PAUIModule.DataBrowser
                     return;
 
                 var StepData = DataSet.GetStepData(this.StepNum);
+                // A step that no longer exists (after the file is closed) counts nothing.
+                if (null == StepData)
+                {
+                    this.DataCount.Clear();
+                    return;
+                }
                 var MeasMode = PAData.Common.Library.GetMeasModeInfo(StepData.MeasMode);
 
                 this.DataCount.Clear();
