@@ -95,17 +95,21 @@ namespace PAData
         Undefined = 255,
     }
 
-    /// <summary>Rotation of a view or a block. Degrees* and the direction names are aliases.</summary>
+    /// <summary>
+    /// Rotation of a view or a block. Degrees* and the direction names are aliases: Degrees* turn
+    /// counter-clockwise (the judgment map turns Degrees90 by -90° on screen), the direction names
+    /// clockwise (the point viewer turns Right by +90°), so Degrees90 is UpLeft.
+    /// </summary>
     public enum eRotation
     {
         UpRight = 0,
         Degrees0 = UpRight,
         Right = 1,
-        Degrees90 = Right,
+        Degrees90 = UpLeft,
         DownLeft = 2,
         Degrees180 = DownLeft,
         UpLeft = 3,
-        Degrees270 = UpLeft,
+        Degrees270 = Right,
     }
 
     /// <summary>Mirror of a view or of the back data.</summary>
