@@ -10,7 +10,7 @@ namespace PAUIModule.DataBrowser.Tools
     /// <summary>
     /// SpdSelector.xaml の相互作用ロジック
     /// Picks the front and back SPD files for the singularity degree. Result is Yes when OK is
-    /// pressed with both files chosen, Cancel otherwise.
+    /// pressed with the files chosen (the back one may stay empty), Cancel otherwise.
     /// </summary>
     public partial class SpdSelector : Window
     {
@@ -83,11 +83,12 @@ namespace PAUIModule.DataBrowser.Tools
             }
 
             /// <summary>
-            /// OK needs an existing file for both surfaces.
+            /// OK needs an existing front file, and an existing back file unless none is given
+            /// (data without a back surface has no back SPD file; CopySPD adds none for "").
             /// </summary>
             public override bool CanExecuteOKCommand()
             {
-                return File.Exists(SPDPath_F) && File.Exists(SPDPath_B);
+                return File.Exists(SPDPath_F) && (SPDPath_B == "" || File.Exists(SPDPath_B));
             }
         }
     }
