@@ -31,7 +31,7 @@ namespace C1.WPF.C1Chart
     /// when a ConnectionFill is given) or, in a HighLow chart, bars. View's layers lie over the plot area, and
     /// their objects that follow the mouse are moved as it moves.
     /// </summary>
-    public class C1Chart : Control
+    public class C1Chart : UserControl
     {
         private static readonly Brush[] Palette = { Brushes.SteelBlue, Brushes.OrangeRed, Brushes.SeaGreen, Brushes.Goldenrod, Brushes.MediumPurple };
 
@@ -69,7 +69,7 @@ namespace C1.WPF.C1Chart
             Add(_xTitle, 2, 2);
             _plotArea.Children.Add(_plot);
             _plotArea.SizeChanged += (s, e) => Invalidate();
-            AddVisualChild(_root);
+            Content = _root;
 
             Data = new ChartData();
             Data.Changed += Invalidate;
@@ -122,22 +122,6 @@ namespace C1.WPF.C1Chart
             Grid.SetRow(element, row);
             Grid.SetColumn(element, col);
             _root.Children.Add(element);
-        }
-
-        protected override int VisualChildrenCount => 1;
-
-        protected override Visual GetVisualChild(int index) => _root;
-
-        protected override Size MeasureOverride(Size constraint)
-        {
-            _root.Measure(constraint);
-            return _root.DesiredSize;
-        }
-
-        protected override Size ArrangeOverride(Size arrangeBounds)
-        {
-            _root.Arrange(new Rect(arrangeBounds));
-            return arrangeBounds;
         }
 
         /// <summary>Objects whose action is MouseMove follow the pointer.</summary>

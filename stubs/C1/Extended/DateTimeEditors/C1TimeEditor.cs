@@ -15,7 +15,7 @@ namespace C1.WPF.DateTimeEditors
     }
 
     /// <summary>A text box for a time of day. The text is read back into Value on Enter or when focus leaves; empty text gives null.</summary>
-    public class C1TimeEditor : Control
+    public class C1TimeEditor : UserControl
     {
         public static readonly DependencyProperty ValueProperty = DependencyProperty.Register(
             "Value", typeof(TimeSpan?), typeof(C1TimeEditor),
@@ -35,7 +35,7 @@ namespace C1.WPF.DateTimeEditors
                     ReadText();
                 }
             };
-            AddVisualChild(_box);
+            Content = _box;
         }
 
         public TimeSpan? Value
@@ -80,22 +80,6 @@ namespace C1.WPF.DateTimeEditors
                 Value = span;
             }
             ShowValue();
-        }
-
-        protected override int VisualChildrenCount => 1;
-
-        protected override System.Windows.Media.Visual GetVisualChild(int index) => _box;
-
-        protected override Size MeasureOverride(Size constraint)
-        {
-            _box.Measure(constraint);
-            return _box.DesiredSize;
-        }
-
-        protected override Size ArrangeOverride(Size arrangeBounds)
-        {
-            _box.Arrange(new Rect(arrangeBounds));
-            return arrangeBounds;
         }
     }
 }

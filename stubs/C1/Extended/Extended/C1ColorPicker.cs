@@ -8,7 +8,7 @@ using System.Windows.Media;
 namespace C1.WPF.Extended
 {
     /// <summary>A swatch of SelectedColor; a click opens the colours of Palette, and picking one sets SelectedColor.</summary>
-    public class C1ColorPicker : Control
+    public class C1ColorPicker : UserControl
     {
         public static readonly DependencyProperty SelectedColorProperty = DependencyProperty.Register(
             "SelectedColor", typeof(Color), typeof(C1ColorPicker),
@@ -26,7 +26,7 @@ namespace C1.WPF.Extended
             _button.SetBinding(ToggleButton.IsCheckedProperty, new Binding(nameof(Popup.IsOpen)) { Source = _popup, Mode = BindingMode.TwoWay });
             _popup.PlacementTarget = _button;
             _popup.Opened += (s, e) => FillPopup();
-            AddVisualChild(_button);
+            Content = _button;
         }
 
         public Color SelectedColor
@@ -62,22 +62,6 @@ namespace C1.WPF.Extended
                 Padding = new Thickness(4),
                 Child = new StackPanel { Children = { new TextBlock { Text = _palette.Name, Margin = new Thickness(0, 0, 0, 4) }, colors } },
             };
-        }
-
-        protected override int VisualChildrenCount => 1;
-
-        protected override Visual GetVisualChild(int index) => _button;
-
-        protected override Size MeasureOverride(Size constraint)
-        {
-            _button.Measure(constraint);
-            return _button.DesiredSize;
-        }
-
-        protected override Size ArrangeOverride(Size arrangeBounds)
-        {
-            _button.Arrange(new Rect(arrangeBounds));
-            return arrangeBounds;
         }
 
         private class ColorToBrush : IValueConverter

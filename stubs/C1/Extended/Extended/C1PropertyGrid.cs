@@ -6,14 +6,14 @@ using System.Windows.Controls;
 namespace C1.WPF.Extended
 {
     /// <summary>Lists the public properties of SelectedObject with their values (read-only).</summary>
-    public class C1PropertyGrid : Control
+    public class C1PropertyGrid : UserControl
     {
         private readonly ScrollViewer _scroller = new ScrollViewer { HorizontalScrollBarVisibility = ScrollBarVisibility.Auto };
         private object _selectedObject;
 
         public C1PropertyGrid()
         {
-            AddVisualChild(_scroller);
+            Content = _scroller;
         }
 
         public object SelectedObject
@@ -56,22 +56,6 @@ namespace C1.WPF.Extended
                 }
             }
             _scroller.Content = grid;
-        }
-
-        protected override int VisualChildrenCount => 1;
-
-        protected override System.Windows.Media.Visual GetVisualChild(int index) => _scroller;
-
-        protected override Size MeasureOverride(Size constraint)
-        {
-            _scroller.Measure(constraint);
-            return _scroller.DesiredSize;
-        }
-
-        protected override Size ArrangeOverride(Size arrangeBounds)
-        {
-            _scroller.Arrange(new Rect(arrangeBounds));
-            return arrangeBounds;
         }
     }
 }
