@@ -27,7 +27,7 @@ namespace C1.WPF.C1Chart
     /// A layer over the plot area that places its ChartPanelObjects at their data points. Along each axis an
     /// object is centred on its coordinate (Left/Top: starts there, Right/Bottom: ends there); where the
     /// coordinate is NaN, or the object is stretched and has no size of its own along that axis, it spans the
-    /// whole plot area.
+    /// whole plot area. An object attached to X without an X value is not shown.
     /// </summary>
     public class ChartPanel : Panel
     {
@@ -52,6 +52,11 @@ namespace C1.WPF.C1Chart
                     continue;
                 }
                 Point p = o.DataPoint;
+                if (o.Attach == ChartPanelAttach.X && double.IsNaN(p.X))
+                {
+                    child.Arrange(new Rect());
+                    continue;
+                }
                 if (o.Attach == ChartPanelAttach.X)
                 {
                     p.Y = double.NaN;
