@@ -96,7 +96,8 @@ namespace PAData.Common
 
         /// <summary>
         /// The given folders and all their subfolders, each once (folders that don't exist are
-        /// passed on as they are).
+        /// passed on as they are). A subfolder that can't be read throws, as it would when the
+        /// result files are looked for in it.
         /// </summary>
         public static IEnumerable<string> GetUniqRecursiveDirectory(IEnumerable<string> Dirs)
         {
@@ -104,14 +105,7 @@ namespace PAData.Common
             foreach (var dir in Dirs)
             {
                 var all = new List<string> { dir };
-                try
-                {
-                    if (Directory.Exists(dir)) all.AddRange(Directory.GetDirectories(dir, "*", SearchOption.AllDirectories));
-                }
-                catch
-                {
-                    // Unreadable subfolders are left out.
-                }
+                if (Directory.Exists(dir)) all.AddRange(Directory.GetDirectories(dir, "*", SearchOption.AllDirectories));
                 foreach (var d in all)
                 {
                     var key = Path.GetFullPath(d).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
