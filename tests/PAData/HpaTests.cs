@@ -234,6 +234,42 @@ namespace Tests.PAData
         }
 
         [Fact]
+        public void CloseAndExit_EmptyTheAnalysisAndDeleteTheWorkFolders()
+        {
+            var main = ReadNew();
+            main.SaveHPMData(main.HPMData.HPMFilePath, null);
+            var work = Path.GetDirectoryName(main.HPMData.HPMFilePath);
+
+            // Close: the main window counts the analysis open while its project file exists.
+            main.CloseData(Config);
+            Assert.False(File.Exists(main.HPMData.HPMFilePath));
+            Assert.Empty(main.GetResultIDAll(eSurface.Front));
+
+            // Start-up clears what ended instances left; exit clears this instance's own.
+            var left = Path.Combine(Config.TmpRootDir, "Work_999999");
+            Directory.CreateDirectory(left);
+            Library.DeleteWorkDirAllUnused(Config);
+            Assert.False(Directory.Exists(left));
+            Assert.True(Directory.Exists(work));
+            Library.DeleteWorkDir(Config, main);
+            Assert.False(Directory.Exists(work));
+        }
+
+        [Fact]
+        public void RecentFiles_LatestFirstOnceEach()
+        {
+            var history = new AppConfig().History;
+            history.Add(@"C:\a.hpa");
+            history.Add(@"C:\b.hpa");
+            history.Add(@"c:\A.HPA");
+            Assert.Equal(new[] { @"c:\A.HPA", @"C:\b.hpa" }, history.HistItems);
+            history.Remove(@"C:\B.hpa");
+            Assert.False(history.Has(@"C:\b.hpa"));
+            history.Clear();
+            Assert.Empty(history.HistItems);
+        }
+
+        [Fact]
         public void SampleAnalysis_ShipsAndOpens()
         {
             var main = new MainData();
