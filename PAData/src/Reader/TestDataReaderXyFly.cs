@@ -8,7 +8,8 @@ namespace PAData.Reader
     /// <summary>
     /// Reads XY-fly test data: the layout of a sheet and its measurement steps.
     ///
-    /// Format: a text file of sections; blank lines and lines starting with ';' are skipped. Lengths are in 0.1 µm.
+    /// Format: a text file of sections; blank lines and lines starting with ';' are skipped. Lengths are in 0.1 µm,
+    /// but for the pad sizes PadX and PadY, in µm.
     ///   [Sheet]                     "Key=Value" lines: Left, Right, Top, Bottom, Thickness (Y grows upward) and,
     ///   Left=0                      optionally, RevFlip (None, LeftRight or UpsideDown: the mirror of the back side)
     ///   [Block]                     title line, then: Block, Rotate (an eRotation name), numbered 1 to n
