@@ -114,7 +114,7 @@ namespace PAUIModule.Version
             WebClient_SetupDownload.DownloadFileCompleted += WebClient_SetupDownload_DownloadFileCompleted;
         }
         /// <summary>
-        /// インターネット接続をチェック
+        /// 更新サーバへの接続をチェック
         /// </summary>
         public bool CheckInternetConnection()
         {
@@ -124,7 +124,7 @@ namespace PAUIModule.Version
             }
             try
             {
-                var request = WebRequest.Create("https://app.vendor.example/") as HttpWebRequest;
+                var request = WebRequest.Create(VersionUpDefine.GetServerURL_Cloud(AppConfig.VersionUpServer) + "/version.json") as HttpWebRequest;
                 request.Method = "GET";
                 request.Proxy = null;
                 request.Timeout = 1000;
