@@ -28,7 +28,7 @@ namespace PAUIModule.AppConfigEdit
 
 		#region ViewModel
 
-		class ControlAppConfigEditVM : ViewModelBase
+		internal class ControlAppConfigEditVM : ViewModelBase
 		{
             public class MeasCategoryString
             {
