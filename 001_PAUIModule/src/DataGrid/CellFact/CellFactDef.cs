@@ -1,13 +1,14 @@
 using C1.WPF.FlexGrid;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Documents;
 
 namespace PAUIModule.DataGrid.CellFact
 {
     /// <summary>
     /// Cell factory of the managed grids: the cells of the bottom header row get a
-    /// ControlGridHeader with the sort and filter marks of their column; every other cell is made
-    /// as usual.
+    /// ControlGridHeader with the sort and filter marks of their column; the data cells take the
+    /// RowForeground of their row's data; every other cell is made as usual.
     /// </summary>
     public class CellFactDef : CellFactory
     {
@@ -31,6 +32,10 @@ namespace PAUIModule.DataGrid.CellFact
                 && grid.Columns[rng.Column].Visible)
             {
                 Bdr.Child = Headers.GetHeader(System.Math.Max(rng.Row, rng.Row2), rng.Column);
+            }
+            else if (Cell != null && cellType == CellType.Cell && grid.Rows[rng.Row].DataItem is IGridData Data && Data.RowForeground != null)
+            {
+                Cell.SetValue(TextElement.ForegroundProperty, Data.RowForeground);
             }
             return Cell;
         }
