@@ -1,0 +1,82 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using PAData;
+using PAData.Common;
+using PAUIModule;
+using Xunit;
+
+namespace Tests.PAUIModule
+{
+    /// <summary>
+    /// The Analyze page's selection: a pane (the selector bar or a grid row click) notifies the DataSelectObserver,
+    /// which works out the whole selection and hands the same Select to every pane. On the shipped sample: 8 results
+    /// (result n is the n-th tested), lots 1 (results 1-4) and 2 (5-8), 4 pieces of 3 steps; statistics by lot.
+    /// </summary>
+    public class DataSelectTests : IDisposable
+    {
+        private readonly AppConfig Config = new AppConfig { TmpRootDir = Path.Combine(Path.GetTempPath(), "PASelect_" + Guid.NewGuid().ToString("N")) };
+        private readonly MainData Main = new MainData();
+        private readonly DataSelectObserver Observer = new DataSelectObserver();
+        private readonly Pane Selector = new Pane(), Grid = new Pane();
+
+        private class Pane : IDataSelectable
+        {
+            public DataSelectSubject DataSelect { get; } = new DataSelectSubject();
+            public List<DataSelectParameter.Select> Received { get; } = new List<DataSelectParameter.Select>();
+            public Pane() { DataSelect.DataSelected += e => Received.Add(e); }
+        }
+
+        public DataSelectTests()
+        {
+            Main.CloseData(Config);
+            Assert.True(Main.HPAData.Extract(Config.TmpHPADir, Directory.GetFiles(Library.SampleDataDir, "*.hpa").First()));
+            Assert.True(Main.LoadHPMData(Main.HPAData.GetHPMPath()));
+            Main.DataSet_Front.OpenResultBuffer(Main.HPAData.GetHPRPath(eSurface.Front), false);
+            Observer.Add(Selector);
+            Observer.Add(Grid);
+            // What the selector sends once new data is read.
+            Selector.DataSelect.Notify(new DataSelectParameter.Notify { IsStatRangeChanged = true, IsStatUnitChanged = true, IsSurfaceChanged = true }, Main);
+        }
+
+        public void Dispose()
+        {
+            Main.DataSet_Front.CloseResultBuffer();
+            Directory.Delete(Config.TmpRootDir, true);
+        }
+
+        [Fact]
+        public void Notify_ReachesEveryPaneAsOneSelect()
+        {
+            // New data: the range kind of the data config, the oldest result and its lot, the first step.
+            var first = Grid.Received.Last();
+            Assert.Equal(new object[] { eStatRange.Lot, 1u, 1u, 1u }, new object[] { first.StatRange, first.StatRangeID, first.ResultID, first.StepNum_AllAbs });
+
+            // The selector picks step 2; a row click on result 6, piece 4 keeps the place in the piece and follows the lot.
+            // The selector's echo from inside the delivery is dropped.
+            Selector.DataSelect.Notify(new DataSelectParameter.Notify { IsElementNumChanged = true, ElementNum = 2 }, Main);
+            Selector.DataSelect.DataSelected += e => Selector.DataSelect.Notify(new DataSelectParameter.Notify { IsResultIDChanged = true, ResultID = 3 }, Main);
+            Grid.DataSelect.Notify(new DataSelectParameter.Notify { IsResultIDChanged = true, ResultID = 6, IsElementNumChanged = true, ElementKind = DataSelectParameter.eElementKind.Piece, ElementNum = 4 }, Main);
+            var last = Grid.Received.Last();
+            Assert.Equal(new object[] { 2u, 6u, 11u }, new object[] { last.StatRangeID, last.ResultID, last.StepNum_AllAbs });
+            Assert.Equal(4, Grid.Received.Count);
+            Assert.Equal(Grid.Received.Select(e => e.ResultID), Selector.Received.Select(e => e.ResultID));
+        }
+
+        [Fact]
+        public void Notify_UnknownResultOrOtherGroup_FallsBack()
+        {
+            // An ID that doesn't exist gives the result with the smallest number; the second result, 0 at first, too.
+            Grid.DataSelect.Notify(new DataSelectParameter.Notify { IsResultIDChanged = true, ResultID = 99 }, Main);
+            Assert.Equal(new[] { 1u, 1u, 1u }, new[] { Grid.Received.Last().ResultID, Grid.Received.Last().ResultID2nd, Grid.Received.Last().StatRangeID });
+
+            // Another lot that doesn't hold the result: its oldest result; one that holds it: the result stays.
+            Selector.DataSelect.Notify(new DataSelectParameter.Notify { IsStatRangeIDChanged = true, StatRangeID = 2 }, Main);
+            Assert.Equal(5u, Grid.Received.Last().ResultID);
+            Grid.DataSelect.Notify(new DataSelectParameter.Notify { IsResultIDChanged = true, ResultID = 7 }, Main);
+            Selector.DataSelect.Notify(new DataSelectParameter.Notify { IsStatRangeIDChanged = true, StatRangeID = 2 }, Main);
+            Assert.Equal(new[] { 7u, 2u }, new[] { Grid.Received.Last().ResultID, Grid.Received.Last().StatRangeID });
+        }
+    }
+}
