@@ -77,29 +77,22 @@ namespace PAData
         /// <summary>
         /// Takes the periods, numbered on from those held, with the results each holds.
         /// </summary>
-        public void AddRangeSheetSet_Period(IEnumerable<SheetSet_Period> Periods)
-        {
-            foreach (var period in Periods.ToList())
-            {
-                period.SheetSetID = (uint)SheetSets_Period.Count + 1;
-                period.Refresh(DataSet_Front, DataSet_Back);
-                SheetSets_Period.Add(period);
-            }
-            ClearStatData(eStatRange.Period);
-        }
+        public void AddRangeSheetSet_Period(IEnumerable<SheetSet_Period> Periods) => AddRangeSheetSet(SheetSets_Period, Periods, eStatRange.Period);
 
         /// <summary>
         /// Takes the lots, numbered on from those held, with the results each holds.
         /// </summary>
-        public void AddRangeSheetSet_Lot(IEnumerable<SheetSet_Lot> Lots)
+        public void AddRangeSheetSet_Lot(IEnumerable<SheetSet_Lot> Lots) => AddRangeSheetSet(SheetSets_Lot, Lots, eStatRange.Lot);
+
+        private void AddRangeSheetSet<T>(List<T> Sets, IEnumerable<T> NewSets, eStatRange StatRange) where T : SheetSetBase
         {
-            foreach (var lot in Lots.ToList())
+            foreach (var set in NewSets.ToList())
             {
-                lot.SheetSetID = (uint)SheetSets_Lot.Count + 1;
-                lot.Refresh(DataSet_Front, DataSet_Back);
-                SheetSets_Lot.Add(lot);
+                set.SheetSetID = (uint)Sets.Count + 1;
+                set.Refresh(DataSet_Front, DataSet_Back);
+                Sets.Add(set);
             }
-            ClearStatData(eStatRange.Lot);
+            ClearStatData(StatRange);
         }
 
         public void ClearSheetSet_Period()

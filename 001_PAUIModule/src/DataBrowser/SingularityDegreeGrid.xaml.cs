@@ -669,12 +669,7 @@ namespace PAUIModule.DataBrowser
 
             private void AddColData(ColType Col, string BindName, string Header)
             {
-                ColInfoData ColInfo = new ColInfoData(BindName);
-                ColInfo.SetWidth_Num(6);
-                ColInfo.SetHeader(Header);
-                ColInfo.HorizAlignment = HorizontalAlignment.Right;
-                ColInfo.Filter = enFilterWindowType.ValuesAndConditionNum;
-                this.ColDefDict.Add((int)Col, ColInfo);
+                AddColInfo((int)Col, BindName, Header, HorizontalAlignment.Right, enFilterWindowType.ValuesAndConditionNum).SetWidth_Num(6);
             }
         }
 

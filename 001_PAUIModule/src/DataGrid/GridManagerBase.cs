@@ -437,6 +437,33 @@ namespace PAUIModule.DataGrid
             colData.SetHeader(grpID1, header1, header2);
         }
 
+        /// <summary>
+        /// Defines the column ColID bound to BindName, with its header, alignment and filter
+        /// window; the caller sets its width.
+        /// </summary>
+        protected ColInfoData AddColInfo(int ColID, string BindName, string Header, HorizontalAlignment? Align, enFilterWindowType Filter)
+        {
+            ColInfoData colInfo = new ColInfoData(BindName);
+            colInfo.SetHeader(Header);
+            colInfo.HorizAlignment = Align;
+            colInfo.Filter = Filter;
+            ColDefDict.Add(ColID, colInfo);
+            return colInfo;
+        }
+
+        /// <summary>
+        /// Defines the column ColID as a second showing of the column OrgColID: its binding,
+        /// reference data, width, alignment, filter window and, unless another is given, header.
+        /// </summary>
+        protected ColInfoData AddColInfo(int ColID, int OrgColID, string Header = null)
+        {
+            ColInfoData orgInfo = ColDefDict[OrgColID];
+            ColInfoData colInfo = AddColInfo(ColID, orgInfo.BindName, Header ?? orgInfo.GetHeaderString1(), orgInfo.HorizAlignment, orgInfo.Filter);
+            colInfo.RefDataName = orgInfo.RefDataName;
+            colInfo.WidthValue = orgInfo.WidthValue;
+            return colInfo;
+        }
+
         private void C1Grid_SelectionChanged(object sender, CellRangeEventArgs e)
         {
             // The previous highlighted row is cleared only if it is still in range, since the row

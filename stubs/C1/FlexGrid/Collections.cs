@@ -6,9 +6,13 @@ using C1.WPF.FlexGrid.Util.Collections;
 
 namespace C1.WPF.FlexGrid
 {
-    public class RowCollection : Collection<Row>, IRowColOwner
+    /// <summary>
+    /// What the row and column collections share: each item knows the collection it is in, and every change asks
+    /// the grid to redraw.
+    /// </summary>
+    public abstract class RowColCollection<T> : Collection<T>, IRowColOwner where T : RowCol
     {
-        internal RowCollection(C1FlexGrid grid)
+        internal RowColCollection(C1FlexGrid grid)
         {
             Grid = grid;
         }
@@ -16,6 +20,48 @@ namespace C1.WPF.FlexGrid
         internal C1FlexGrid Grid { get; }
 
         C1FlexGrid IRowColOwner.Grid => Grid;
+
+        int IRowColOwner.IndexOf(RowCol item) => IndexOf(item as T);
+
+        protected override void InsertItem(int index, T item)
+        {
+            base.InsertItem(index, item);
+            item.Owner = this;
+            Grid?.Invalidate(false);
+        }
+
+        protected override void SetItem(int index, T item)
+        {
+            this[index].Owner = null;
+            base.SetItem(index, item);
+            item.Owner = this;
+            Grid?.Invalidate(false);
+        }
+
+        protected override void RemoveItem(int index)
+        {
+            this[index].Owner = null;
+            base.RemoveItem(index);
+            Grid?.Invalidate(false);
+        }
+
+        protected override void ClearItems()
+        {
+            foreach (T item in this)
+            {
+                item.Owner = null;
+            }
+            base.ClearItems();
+            Grid?.Invalidate(false);
+        }
+    }
+
+    public class RowCollection : RowColCollection<Row>
+    {
+        internal RowCollection(C1FlexGrid grid)
+            : base(grid)
+        {
+        }
 
         /// <summary>The rows inside the grid's selection.</summary>
         public IEnumerable<Row> Selected
@@ -39,54 +85,16 @@ namespace C1.WPF.FlexGrid
         {
             return Grid == null ? new DeferToken(null) : Grid.Defer();
         }
-
-        int IRowColOwner.IndexOf(RowCol item) => IndexOf(item as Row);
-
-        protected override void InsertItem(int index, Row item)
-        {
-            base.InsertItem(index, item);
-            item.Owner = this;
-            Grid?.Invalidate(false);
-        }
-
-        protected override void SetItem(int index, Row item)
-        {
-            this[index].Owner = null;
-            base.SetItem(index, item);
-            item.Owner = this;
-            Grid?.Invalidate(false);
-        }
-
-        protected override void RemoveItem(int index)
-        {
-            this[index].Owner = null;
-            base.RemoveItem(index);
-            Grid?.Invalidate(false);
-        }
-
-        protected override void ClearItems()
-        {
-            foreach (Row row in this)
-            {
-                row.Owner = null;
-            }
-            base.ClearItems();
-            Grid?.Invalidate(false);
-        }
     }
 
-    public class ColumnCollection : Collection<Column>, IRowColOwner
+    public class ColumnCollection : RowColCollection<Column>
     {
         private int _frozen;
 
         internal ColumnCollection(C1FlexGrid grid)
+            : base(grid)
         {
-            Grid = grid;
         }
-
-        internal C1FlexGrid Grid { get; }
-
-        C1FlexGrid IRowColOwner.Grid => Grid;
 
         /// <summary>Number of leading columns that stay in place when the grid scrolls sideways.</summary>
         public int Frozen
@@ -100,40 +108,6 @@ namespace C1.WPF.FlexGrid
             Column col = this[oldIndex];
             base.RemoveItem(oldIndex);
             base.InsertItem(newIndex, col);
-            Grid?.Invalidate(false);
-        }
-
-        int IRowColOwner.IndexOf(RowCol item) => IndexOf(item as Column);
-
-        protected override void InsertItem(int index, Column item)
-        {
-            base.InsertItem(index, item);
-            item.Owner = this;
-            Grid?.Invalidate(false);
-        }
-
-        protected override void SetItem(int index, Column item)
-        {
-            this[index].Owner = null;
-            base.SetItem(index, item);
-            item.Owner = this;
-            Grid?.Invalidate(false);
-        }
-
-        protected override void RemoveItem(int index)
-        {
-            this[index].Owner = null;
-            base.RemoveItem(index);
-            Grid?.Invalidate(false);
-        }
-
-        protected override void ClearItems()
-        {
-            foreach (Column col in this)
-            {
-                col.Owner = null;
-            }
-            base.ClearItems();
             Grid?.Invalidate(false);
         }
     }

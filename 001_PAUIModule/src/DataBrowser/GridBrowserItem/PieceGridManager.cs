@@ -460,39 +460,15 @@ namespace PAUIModule.DataBrowser.GridBrowserItem
             ColDefDict.Add((int)ColID, Define);
 
             // The running row number of the list.
-            ColID = eColID.CustomDataCount;
-            Define = new ColInfoData(nameof(PieceGridData.DataNum));
-            Define.SetWidth_Num(6);
-            Define.SetHeader("No.");
-            Define.HorizAlignment = HorizontalAlignment.Right;
-            Define.Filter = enFilterWindowType.ValuesAndConditionNum;
-            ColDefDict.Add((int)ColID, Define);
+            AddColInfo((int)eColID.CustomDataCount, nameof(PieceGridData.DataNum), "No.", HorizontalAlignment.Right, enFilterWindowType.ValuesAndConditionNum).SetWidth_Num(6);
 
             // The piece inside its block: the unit that block statistics are pooled by.
-            ColID = eColID.UnitNum;
-            Define = new ColInfoData(nameof(PieceGridData.PieceNum_Rel));
-            Define.SetWidth_Num(7);
-            Define.SetHeader("Unit");
-            Define.HorizAlignment = HorizontalAlignment.Right;
-            Define.Filter = enFilterWindowType.ValuesAndConditionNum;
-            ColDefDict.Add((int)ColID, Define);
+            AddColInfo((int)eColID.UnitNum, (int)eColID.PieceNum_Rel, "Unit");
 
-            ColID = eColID.PieceName;
-            Define = new ColInfoData(nameof(PieceGridData.PieceName));
-            Define.SetWidh_HalfAlphameric(6);
-            Define.SetHeader("Name");
-            Define.HorizAlignment = HorizontalAlignment.Left;
-            Define.Filter = enFilterWindowType.Values;
-            ColDefDict.Add((int)ColID, Define);
+            AddColInfo((int)eColID.PieceName, nameof(PieceGridData.PieceName), "Name", HorizontalAlignment.Left, enFilterWindowType.Values).SetWidh_HalfAlphameric(6);
 
             // The piece class is the type (model) of the piece.
-            ColID = eColID.PieceType;
-            Define = new ColInfoData(nameof(PieceGridData.PieceClassNum));
-            Define.SetWidth_Num(7);
-            Define.SetHeader("Type");
-            Define.HorizAlignment = HorizontalAlignment.Right;
-            Define.Filter = enFilterWindowType.ValuesAndConditionNum;
-            ColDefDict.Add((int)ColID, Define);
+            AddColInfo((int)eColID.PieceType, (int)eColID.AssignedPieceClassNum, "Type");
 
             foreach (int i in ColIDList)
             {

@@ -432,50 +432,21 @@ namespace PAUIModule.DataBrowser.GridBrowserItem
             ColDefDict.Add((int)_ColID, _ColInfo);
 
             //試験した面
-            _ColID = eColID.Stage;
-            _ColInfo = new ColInfoData(nameof(SheetGridData.SurfaceStr));
-            _ColInfo.SetWidh_HalfAlphameric(5);
-            _ColInfo.SetHeader("Stage");
-            _ColInfo.HorizAlignment = HorizontalAlignment.Center;
-            _ColInfo.Filter = enFilterWindowType.Values;
-            ColDefDict.Add((int)_ColID, _ColInfo);
+            AddColInfo((int)eColID.Stage, nameof(SheetGridData.SurfaceStr), "Stage", HorizontalAlignment.Center, enFilterWindowType.Values).SetWidh_HalfAlphameric(5);
 
             //パネル内のシート位置
-            _ColID = eColID.Shot;
-            _ColInfo = new ColInfoData(nameof(SheetGridData.SheetLocationID));
-            _ColInfo.SetWidth_Num(5);
-            _ColInfo.SetHeader("Shot");
-            _ColInfo.HorizAlignment = HorizontalAlignment.Right;
-            _ColInfo.Filter = enFilterWindowType.ValuesAndConditionNum;
-            ColDefDict.Add((int)_ColID, _ColInfo);
+            AddColInfo((int)eColID.Shot, nameof(SheetGridData.SheetLocationID), "Shot", HorizontalAlignment.Right, enFilterWindowType.ValuesAndConditionNum).SetWidth_Num(5);
 
             //試験時間（終了－開始）
-            _ColID = eColID.ElapsedTime;
-            _ColInfo = new ColInfoData(nameof(SheetGridData.ElapsedTimeStr));
+            _ColInfo = AddColInfo((int)eColID.ElapsedTime, nameof(SheetGridData.ElapsedTimeStr), "Elapsed Time", HorizontalAlignment.Right, enFilterWindowType.Values);
             _ColInfo.SetWidth_Num(8);
-            _ColInfo.SetHeader("Elapsed Time");
-            _ColInfo.HorizAlignment = HorizontalAlignment.Right;
             _ColInfo.RefDataName = nameof(SheetGridData.ElapsedTime);
-            _ColInfo.Filter = enFilterWindowType.Values;
-            ColDefDict.Add((int)_ColID, _ColInfo);
 
             //使用装置
-            _ColID = eColID.UseDevice;
-            _ColInfo = new ColInfoData(nameof(SheetGridData.MachineID));
-            _ColInfo.SetWidh_HalfAlphameric(8);
-            _ColInfo.SetHeader(Properties.Resources.StepDataGrid_Header_MachineID);
-            _ColInfo.HorizAlignment = HorizontalAlignment.Left;
-            _ColInfo.Filter = enFilterWindowType.Values;
-            ColDefDict.Add((int)_ColID, _ColInfo);
+            AddColInfo((int)eColID.UseDevice, (int)eColID.MachineID);
 
             //統計の面
-            _ColID = eColID.Layer;
-            _ColInfo = new ColInfoData(nameof(SheetGridData.SurfaceStr));
-            _ColInfo.SetWidh_HalfAlphameric(5);
-            _ColInfo.SetHeader("Layer");
-            _ColInfo.HorizAlignment = HorizontalAlignment.Center;
-            _ColInfo.Filter = enFilterWindowType.Values;
-            ColDefDict.Add((int)_ColID, _ColInfo);
+            AddColInfo((int)eColID.Layer, (int)eColID.Stage, "Layer");
 
             //動的列数取得
             int _GrpColCount = Enum.GetNames(typeof(eColGrID)).Length;

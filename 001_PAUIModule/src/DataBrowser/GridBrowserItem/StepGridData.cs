@@ -863,156 +863,57 @@ namespace PAUIModule.DataBrowser.GridBrowserItem
 		/// <summary>
 		/// 測定値の範囲 (Max - Min)
 		/// </summary>
-		public float Range
-		{
-			get
-			{
-				return Max - Min;
-			}
-		}
+		public float Range { get { return Max - Min; } }
 
-		public string RangeStr
-		{
-			get
-			{
-				if (MeasModeInfo.DispMeas)
-				{
-					return Library.GetValueString(Range, DataDefine.GridDigit, MeasModeInfo.UnitKind);
-				}
-				else
-				{
-					return "----";
-				}
-			}
-		}
+		public string RangeStr { get { return this.GetMeasString(this.Range, false); } }
 
 		/// <summary>
 		/// 平均値の基準値からのずれ (Mean - RefValue)
 		/// </summary>
-		public float Offset
-		{
-			get
-			{
-				return Mean - RefValue;
-			}
-		}
+		public float Offset { get { return Mean - RefValue; } }
 
-		public string OffsetStr
-		{
-			get
-			{
-				if (MeasModeInfo.DispMeas)
-				{
-					return Library.GetValueString(Offset, DataDefine.GridDigit, MeasModeInfo.UnitKind);
-				}
-				else
-				{
-					return "----";
-				}
-			}
-		}
+		public string OffsetStr { get { return this.GetMeasString(this.Offset, false); } }
 
 		/// <summary>
 		/// 範囲の中央の基準値からのずれ ((Max + Min) / 2 - RefValue)
 		/// </summary>
-		public float RangeOffset
-		{
-			get
-			{
-				return (Max + Min) / 2 - RefValue;
-			}
-		}
+		public float RangeOffset { get { return (Max + Min) / 2 - RefValue; } }
 
-		public string RangeOffsetStr
-		{
-			get
-			{
-				if (MeasModeInfo.DispMeas)
-				{
-					return Library.GetValueString(RangeOffset, DataDefine.GridDigit, MeasModeInfo.UnitKind);
-				}
-				else
-				{
-					return "----";
-				}
-			}
-		}
+		public string RangeOffsetStr { get { return this.GetMeasString(this.RangeOffset, false); } }
 
 		/// <summary>
 		/// 上限規格までの余裕 (UppLimAbs - Max)
 		/// </summary>
-		public float ClearanceUpp
-		{
-			get
-			{
-				return UppLimAbs - Max;
-			}
-		}
+		public float ClearanceUpp { get { return UppLimAbs - Max; } }
 
-		public string ClearanceUppStr
-		{
-			get
-			{
-				if (MeasModeInfo.DispMeas && MeasModeInfo.DispLim)
-				{
-					return Library.GetValueString(ClearanceUpp, DataDefine.GridDigit, MeasModeInfo.UnitKind);
-				}
-				else
-				{
-					return "----";
-				}
-			}
-		}
+		public string ClearanceUppStr { get { return this.GetMeasString(this.ClearanceUpp, true); } }
 
 		/// <summary>
 		/// 下限規格までの余裕 (Min - LowLimAbs)
 		/// </summary>
-		public float ClearanceLow
-		{
-			get
-			{
-				return Min - LowLimAbs;
-			}
-		}
+		public float ClearanceLow { get { return Min - LowLimAbs; } }
 
-		public string ClearanceLowStr
-		{
-			get
-			{
-				if (MeasModeInfo.DispMeas && MeasModeInfo.DispLim)
-				{
-					return Library.GetValueString(ClearanceLow, DataDefine.GridDigit, MeasModeInfo.UnitKind);
-				}
-				else
-				{
-					return "----";
-				}
-			}
-		}
+		public string ClearanceLowStr { get { return this.GetMeasString(this.ClearanceLow, true); } }
 
 		/// <summary>
 		/// 規格幅の余裕 (ClearanceUpp + ClearanceLow)
 		/// </summary>
-		public float ClearanceTotal
-		{
-			get
-			{
-				return ClearanceUpp + ClearanceLow;
-			}
-		}
+		public float ClearanceTotal { get { return ClearanceUpp + ClearanceLow; } }
 
-		public string ClearanceTotalStr
+		public string ClearanceTotalStr { get { return this.GetMeasString(this.ClearanceTotal, true); } }
+
+		/// <summary>
+		/// 測定値の表示文字列 (単位付き)。測定値を表示しないモード、または規格を使う値で規格を表示しないモードでは "----"
+		/// </summary>
+		private string GetMeasString(float Value, bool UseLim)
 		{
-			get
+			if (MeasModeInfo.DispMeas && (!UseLim || MeasModeInfo.DispLim))
 			{
-				if (MeasModeInfo.DispMeas && MeasModeInfo.DispLim)
-				{
-					return Library.GetValueString(ClearanceTotal, DataDefine.GridDigit, MeasModeInfo.UnitKind);
-				}
-				else
-				{
-					return "----";
-				}
+				return Library.GetValueString(Value, DataDefine.GridDigit, MeasModeInfo.UnitKind);
+			}
+			else
+			{
+				return "----";
 			}
 		}
 		#endregion

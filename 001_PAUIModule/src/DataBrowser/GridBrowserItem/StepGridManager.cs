@@ -772,181 +772,28 @@ namespace PAUIModule.DataBrowser.GridBrowserItem
 			colInfoData.HorizAlignment = new HorizontalAlignment?(HorizontalAlignment.Left);
 			colInfoData.Filter = enFilterWindowType.Values;
 			ColDefDict.Add((int)index, colInfoData);
-			// The columns of the step result list (StepResultGrid): one step over the results.
-			index = eColID.Rank;
-			colInfoData = new ColInfoData("DataNum");
-			colInfoData.SetWidth_Num(6);
-			colInfoData.SetHeader("No.");
-			colInfoData.HorizAlignment = new HorizontalAlignment?(HorizontalAlignment.Right);
-			colInfoData.Filter = enFilterWindowType.ValuesAndConditionNum;
-			ColDefDict.Add((int)index, colInfoData);
-			index = eColID.Sheet;
-			colInfoData = new ColInfoData("ResultNum");
-			colInfoData.SetWidth_Num(10);
-			colInfoData.SetHeader(Resources.PieceDataGrid_Header_ResultNum);
-			colInfoData.HorizAlignment = new HorizontalAlignment?(HorizontalAlignment.Right);
-			colInfoData.Filter = enFilterWindowType.ValuesAndConditionNum;
-			ColDefDict.Add((int)index, colInfoData);
-			index = eColID.SheetRel;
-			colInfoData = new ColInfoData("StepNum_AllAbs");
-			colInfoData.SetWidth_Num(7);
-			colInfoData.SetHeader(Resources.StepDataGrid_Header_StepNo);
-			colInfoData.HorizAlignment = new HorizontalAlignment?(HorizontalAlignment.Right);
-			colInfoData.Filter = enFilterWindowType.ValuesAndConditionNum;
-			ColDefDict.Add((int)index, colInfoData);
-			index = eColID.PanelRel;
-			colInfoData = new ColInfoData("AssignedBlockNum");
-			colInfoData.SetWidth_Num(6);
-			colInfoData.SetHeader(Resources.StepDataGrid_Header_BlockNo);
-			colInfoData.HorizAlignment = new HorizontalAlignment?(HorizontalAlignment.Right);
-			colInfoData.Filter = enFilterWindowType.ValuesAndConditionNum;
-			ColDefDict.Add((int)index, colInfoData);
-			index = eColID.PieceClassAbs;
-			colInfoData = new ColInfoData("AssignedPieceNum_Abs");
-			colInfoData.SetWidth_Num(6);
-			colInfoData.SetHeader(Resources.StepDataGrid_Header_PieceNo);
-			colInfoData.HorizAlignment = new HorizontalAlignment?(HorizontalAlignment.Right);
-			colInfoData.Filter = enFilterWindowType.ValuesAndConditionNum;
-			ColDefDict.Add((int)index, colInfoData);
-			index = eColID.Panel;
-			colInfoData = new ColInfoData("AssignedBlockNum");
-			colInfoData.SetWidth_Num(6);
-			colInfoData.SetHeader(Resources.StepDataGrid_Header_BlockNo);
-			colInfoData.HorizAlignment = new HorizontalAlignment?(HorizontalAlignment.Right);
-			colInfoData.Filter = enFilterWindowType.ValuesAndConditionNum;
-			ColDefDict.Add((int)index, colInfoData);
-			index = eColID.Judge;
-			colInfoData = new ColInfoData("JudgmentCodeStr");
-			colInfoData.SetWidth_Judge();
-			colInfoData.SetHeader(Resources.StepDataGrid_Header_JudgmentCode);
-			colInfoData.HorizAlignment = new HorizontalAlignment?(HorizontalAlignment.Center);
-			colInfoData.Filter = enFilterWindowType.Values;
-			ColDefDict.Add((int)index, colInfoData);
-			index = eColID.WorkDate;
-			colInfoData = new ColInfoData("WorkDate");
-			colInfoData.SetWidh_HalfAlphameric(8);
-			colInfoData.SetHeader("Date");
-			colInfoData.HorizAlignment = new HorizontalAlignment?(HorizontalAlignment.Right);
-			colInfoData.Filter = enFilterWindowType.Values;
-			ColDefDict.Add((int)index, colInfoData);
-			index = eColID.WorkTime;
-			colInfoData = new ColInfoData("WorkTime");
-			colInfoData.SetWidh_HalfAlphameric(5);
-			colInfoData.SetHeader("Time");
-			colInfoData.HorizAlignment = new HorizontalAlignment?(HorizontalAlignment.Right);
-			colInfoData.Filter = enFilterWindowType.Values;
-			ColDefDict.Add((int)index, colInfoData);
-			index = eColID.Value;
-			colInfoData = new ColInfoData("MeasValueStr");
-			colInfoData.RefDataName = "MeasValue";
-			colInfoData.SetWidth_ValueWithUnit();
-			colInfoData.SetHeader(Resources.StepDataGrid_Header_MeasValue);
-			colInfoData.HorizAlignment = new HorizontalAlignment?(HorizontalAlignment.Right);
-			colInfoData.Filter = enFilterWindowType.Condition_NumUnit;
-			ColDefDict.Add((int)index, colInfoData);
-			index = eColID.UppLim;
-			colInfoData = new ColInfoData("UppLimAbsStr");
-			colInfoData.RefDataName = "UppLimAbs";
-			colInfoData.SetWidth_ValueWithUnit();
-			colInfoData.SetHeader(Resources.StepDataGrid_Header_UppLim);
-			colInfoData.HorizAlignment = new HorizontalAlignment?(HorizontalAlignment.Right);
-			colInfoData.Filter = enFilterWindowType.Condition_NumUnit;
-			ColDefDict.Add((int)index, colInfoData);
-			index = eColID.LowLim;
-			colInfoData = new ColInfoData("LowLimAbsStr");
-			colInfoData.RefDataName = "LowLimAbs";
-			colInfoData.SetWidth_ValueWithUnit();
-			colInfoData.SetHeader(Resources.StepDataGrid_Header_LowLim);
-			colInfoData.HorizAlignment = new HorizontalAlignment?(HorizontalAlignment.Right);
-			colInfoData.Filter = enFilterWindowType.Condition_NumUnit;
-			ColDefDict.Add((int)index, colInfoData);
-			index = eColID.StepMeasAVG;
-			colInfoData = new ColInfoData("MeanStr");
-			colInfoData.RefDataName = "Mean";
-			colInfoData.SetWidth_ValueWithUnit();
-			colInfoData.SetHeader(Resources.StepDataGrid_Header_Mean);
-			colInfoData.HorizAlignment = new HorizontalAlignment?(HorizontalAlignment.Right);
-			colInfoData.Filter = enFilterWindowType.Condition_NumUnit;
-			ColDefDict.Add((int)index, colInfoData);
-			index = eColID.StepMeasSD;
-			colInfoData = new ColInfoData("StDevStr");
-			colInfoData.RefDataName = "StDev";
-			colInfoData.SetWidth_ValueWithUnit();
-			colInfoData.SetHeader(Resources.StepDataGrid_Header_StDev);
-			colInfoData.HorizAlignment = new HorizontalAlignment?(HorizontalAlignment.Right);
-			colInfoData.Filter = enFilterWindowType.Condition_NumUnit;
-			ColDefDict.Add((int)index, colInfoData);
-			index = eColID.StepMeasMax;
-			colInfoData = new ColInfoData("MaxStr");
-			colInfoData.RefDataName = "Max";
-			colInfoData.SetWidth_ValueWithUnit();
-			colInfoData.SetHeader(Resources.StepDataGrid_Header_Max);
-			colInfoData.HorizAlignment = new HorizontalAlignment?(HorizontalAlignment.Right);
-			colInfoData.Filter = enFilterWindowType.Condition_NumUnit;
-			ColDefDict.Add((int)index, colInfoData);
-			index = eColID.StepMeasMin;
-			colInfoData = new ColInfoData("MinStr");
-			colInfoData.RefDataName = "Min";
-			colInfoData.SetWidth_ValueWithUnit();
-			colInfoData.SetHeader(Resources.StepDataGrid_Header_Min);
-			colInfoData.HorizAlignment = new HorizontalAlignment?(HorizontalAlignment.Right);
-			colInfoData.Filter = enFilterWindowType.Condition_NumUnit;
-			ColDefDict.Add((int)index, colInfoData);
-			index = eColID.StepMeasRange;
-			colInfoData = new ColInfoData("RangeStr");
-			colInfoData.RefDataName = "Range";
-			colInfoData.SetWidth_ValueWithUnit();
-			colInfoData.SetHeader("Range");
-			colInfoData.HorizAlignment = new HorizontalAlignment?(HorizontalAlignment.Right);
-			colInfoData.Filter = enFilterWindowType.Condition_NumUnit;
-			ColDefDict.Add((int)index, colInfoData);
-			index = eColID.StepMeasOffset;
-			colInfoData = new ColInfoData("OffsetStr");
-			colInfoData.RefDataName = "Offset";
-			colInfoData.SetWidth_ValueWithUnit();
-			colInfoData.SetHeader("Offset");
-			colInfoData.HorizAlignment = new HorizontalAlignment?(HorizontalAlignment.Right);
-			colInfoData.Filter = enFilterWindowType.Condition_NumUnit;
-			ColDefDict.Add((int)index, colInfoData);
-			index = eColID.StepMeasRngOfst;
-			colInfoData = new ColInfoData("RangeOffsetStr");
-			colInfoData.RefDataName = "RangeOffset";
-			colInfoData.SetWidth_ValueWithUnit();
-			colInfoData.SetHeader("Range Offset");
-			colInfoData.HorizAlignment = new HorizontalAlignment?(HorizontalAlignment.Right);
-			colInfoData.Filter = enFilterWindowType.Condition_NumUnit;
-			ColDefDict.Add((int)index, colInfoData);
-			index = eColID.StepMeasRngCrePos;
-			colInfoData = new ColInfoData("ClearanceUppStr");
-			colInfoData.RefDataName = "ClearanceUpp";
-			colInfoData.SetWidth_ValueWithUnit();
-			colInfoData.SetHeader("Clearance +");
-			colInfoData.HorizAlignment = new HorizontalAlignment?(HorizontalAlignment.Right);
-			colInfoData.Filter = enFilterWindowType.Condition_NumUnit;
-			ColDefDict.Add((int)index, colInfoData);
-			index = eColID.StepMeasRngCreNeg;
-			colInfoData = new ColInfoData("ClearanceLowStr");
-			colInfoData.RefDataName = "ClearanceLow";
-			colInfoData.SetWidth_ValueWithUnit();
-			colInfoData.SetHeader("Clearance -");
-			colInfoData.HorizAlignment = new HorizontalAlignment?(HorizontalAlignment.Right);
-			colInfoData.Filter = enFilterWindowType.Condition_NumUnit;
-			ColDefDict.Add((int)index, colInfoData);
-			index = eColID.StepMeasRngCreTotal;
-			colInfoData = new ColInfoData("ClearanceTotalStr");
-			colInfoData.RefDataName = "ClearanceTotal";
-			colInfoData.SetWidth_ValueWithUnit();
-			colInfoData.SetHeader("Clearance");
-			colInfoData.HorizAlignment = new HorizontalAlignment?(HorizontalAlignment.Right);
-			colInfoData.Filter = enFilterWindowType.Condition_NumUnit;
-			ColDefDict.Add((int)index, colInfoData);
-			index = eColID.StepMachineID;
-			colInfoData = new ColInfoData("MachineID");
-			colInfoData.SetWidh_HalfAlphameric(8);
-			colInfoData.SetHeader(Resources.StepDataGrid_Header_MachineID);
-			colInfoData.HorizAlignment = new HorizontalAlignment?(HorizontalAlignment.Left);
-			colInfoData.Filter = enFilterWindowType.Values;
-			ColDefDict.Add((int)index, colInfoData);
+			// The columns of the step result list (StepResultGrid): one step over the results. Most
+			// show a column of the step lists a second time.
+			foreach (var copy in new[] {
+				(eColID.Sheet, eColID.ResultNum), (eColID.SheetRel, eColID.StepNum_AllAbs), (eColID.PanelRel, eColID.AssignedBlockNum),
+				(eColID.PieceClassAbs, eColID.AssignedPieceNum_Abs), (eColID.Panel, eColID.AssignedBlockNum), (eColID.Judge, eColID.JudgmentCode),
+				(eColID.Value, eColID.MeasValue), (eColID.UppLim, eColID.UppLimAbs), (eColID.LowLim, eColID.LowLimAbs),
+				(eColID.StepMeasAVG, eColID.Mean), (eColID.StepMeasSD, eColID.StDev), (eColID.StepMeasMax, eColID.Max),
+				(eColID.StepMeasMin, eColID.Min), (eColID.StepMachineID, eColID.MachineID) }) {
+				AddColInfo((int)copy.Item1, (int)copy.Item2);
+			}
+			AddColInfo((int)eColID.Rank, "DataNum", "No.", HorizontalAlignment.Right, enFilterWindowType.ValuesAndConditionNum).SetWidth_Num(6);
+			AddColInfo((int)eColID.WorkDate, "WorkDate", "Date", HorizontalAlignment.Right, enFilterWindowType.Values).SetWidh_HalfAlphameric(8);
+			AddColInfo((int)eColID.WorkTime, "WorkTime", "Time", HorizontalAlignment.Right, enFilterWindowType.Values).SetWidh_HalfAlphameric(5);
+			// Figures of the measured values over the results: the text with its unit is shown, the
+			// number is filtered and sorted.
+			foreach (var figure in new[] {
+				(eColID.StepMeasRange, "Range", "Range"), (eColID.StepMeasOffset, "Offset", "Offset"), (eColID.StepMeasRngOfst, "RangeOffset", "Range Offset"),
+				(eColID.StepMeasRngCrePos, "ClearanceUpp", "Clearance +"), (eColID.StepMeasRngCreNeg, "ClearanceLow", "Clearance -"), (eColID.StepMeasRngCreTotal, "ClearanceTotal", "Clearance") }) {
+				colInfoData = AddColInfo((int)figure.Item1, figure.Item2 + "Str", figure.Item3, HorizontalAlignment.Right, enFilterWindowType.Condition_NumUnit);
+				colInfoData.RefDataName = figure.Item2;
+				colInfoData.SetWidth_ValueWithUnit();
+			}
 			// Only generated IDs are in m_DynamicColIDDict. The fixed columns were added above.
 			foreach (int colID in ColIDList) {
 				if (!m_DynamicColIDDict.ContainsKey(colID)) {
