@@ -286,7 +286,7 @@ namespace PAUIModule.DataBrowser
         private void ResetDispButton_Click(object sender, RoutedEventArgs e)
         {
             // Resets both the filters and the sort order; does nothing if Manager is null.
-            this.Manager?.UpdateFilterDefine();
+            this.Manager?.UpdateFilterDefine(true);
             this.Manager?.ResetSort();
         }
 
