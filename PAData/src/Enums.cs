@@ -26,6 +26,8 @@ namespace PAData
         SheetSet = All,
         NoClassification = All,
         AllPieces = All,
+        /// <summary>The whole data set, as the piece statistics list names it.</summary>
+        Day = All,
         Period = 1,
         SheetSet_Period = Period,
         Lot = 2,
@@ -37,7 +39,6 @@ namespace PAData
         /// <summary>A single result (one sheet).</summary>
         Result = 4,
         Sheet = Result,
-        Day = 5,
         Custom = 6,
         SearchResult = 7,
     }
