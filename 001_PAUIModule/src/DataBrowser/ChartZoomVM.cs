@@ -18,10 +18,6 @@ namespace PAUIModule.DataBrowser
 
         public C1Chart Chart { get; set; }
 
-        public ChartZoomVM()
-        {
-        }
-
         #region コマンド
 
         private DelegateCommand _ZoomInCommand;
