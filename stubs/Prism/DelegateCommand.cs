@@ -37,9 +37,7 @@ namespace Prism.Commands
 
         public void Execute() => execute();
 
-        public bool CanExecute() => canExecute();
-
-        protected override bool CanExecuteCore(object parameter) => CanExecute();
+        protected override bool CanExecuteCore(object parameter) => canExecute();
 
         protected override void ExecuteCore(object parameter) => Execute();
     }
@@ -59,13 +57,9 @@ namespace Prism.Commands
 
         public void Execute(T parameter) => execute(parameter);
 
-        public bool CanExecute(T parameter) => canExecute(parameter);
+        // A binding hands on an object, cast to T (a reference or nullable type in this code, so null stays null).
+        protected override bool CanExecuteCore(object parameter) => canExecute((T)parameter);
 
-        protected override bool CanExecuteCore(object parameter) => CanExecute(Convert(parameter));
-
-        protected override void ExecuteCore(object parameter) => Execute(Convert(parameter));
-
-        // A binding hands on an object: null becomes default(T), anything else is cast.
-        private static T Convert(object parameter) => parameter == null ? default(T) : (T)parameter;
+        protected override void ExecuteCore(object parameter) => Execute((T)parameter);
     }
 }
