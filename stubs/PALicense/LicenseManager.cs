@@ -10,16 +10,14 @@ namespace PALicense
     {
         private static readonly LicenseState NoLicense = new LicenseState();
 
-        private LicenseState state = NoLicense;
+        /// <summary>Raised when the licence state changes; it never does, as no licence is ever held.</summary>
+        public event EventHandler LicenseChanged { add { } remove { } }
 
-        /// <summary>Raised only when the licence state really changes.</summary>
-        public event EventHandler LicenseChanged;
+        /// <summary>The licence text to keep in the settings; always empty, as no licence is ever held.</summary>
+        public string LicenseText => "";
 
-        /// <summary>The licence text to keep in the settings; empty while no licence is held.</summary>
-        public string LicenseText { get; private set; } = "";
-
-        /// <summary>The states of the licences held; "no licence" when none is.</summary>
-        public IEnumerable<LicenseState> States => new[] { state };
+        /// <summary>The states of the licences held: only "no licence".</summary>
+        public IEnumerable<LicenseState> States => new[] { NoLicense };
 
         /// <summary>
         /// Checks a stored licence text. Never Valid: without a key no signature can be verified.
@@ -52,23 +50,14 @@ namespace PALicense
         {
         }
 
-        /// <summary>Re-checks the held licence: an expired one falls back to "no licence".</summary>
+        /// <summary>Re-checks the held licence for expiry; "no licence" never runs out, so nothing changes.</summary>
         public void Check()
         {
-            if (state.IsExpired) SetState(NoLicense, "");
         }
 
+        /// <summary>Drops the held licence; none is held, so the state stays "no licence".</summary>
         public void ClearLicense()
         {
-            SetState(NoLicense, "");
-        }
-
-        private void SetState(LicenseState newState, string newText)
-        {
-            if (newState == state && newText == LicenseText) return;
-            state = newState;
-            LicenseText = newText;
-            LicenseChanged?.Invoke(this, EventArgs.Empty);
         }
     }
 }
