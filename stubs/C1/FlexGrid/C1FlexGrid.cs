@@ -10,7 +10,6 @@ using System.Linq;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
@@ -22,7 +21,7 @@ namespace C1.WPF.FlexGrid
 {
     /// <summary>
     /// A grid of rows and columns. Its rows come from ItemsSource (one per item, plus one per group when the
-    /// source is a grouped collection view) or are added by hand; its columns are added by hand or generated.
+    /// source is a grouped collection view) or are added by hand; its columns are added by hand.
     /// It draws the column headers, the row headers, the cells and the column footers, each cell made by the
     /// CellFactory; the leading Frozen columns stay in place when the cells scroll sideways, and only the rows
     /// in view are drawn.
@@ -53,7 +52,6 @@ namespace C1.WPF.FlexGrid
         private int _deferCount;
         private bool _pending;
         private bool _layoutValid;
-        private int _headerDownColumn = -1;
 
         public C1FlexGrid()
         {
@@ -94,8 +92,8 @@ namespace C1.WPF.FlexGrid
         /// <summary>The DataItem of the selected row.</summary>
         public object SelectedItem => _selection.Row >= 0 && _selection.Row < Rows.Count ? Rows[_selection.Row].DataItem : null;
 
-        /// <summary>When set, a click on a column header sorts the collection view by that column.</summary>
-        public bool AllowSorting { get; set; } = true;
+        /// <summary>Not acted on: a header click sorts nothing, and every grid here showing a collection view turns sorting off.</summary>
+        public bool AllowSorting { get; set; }
 
         public AllowMerging AllowMerging
         {
@@ -103,8 +101,8 @@ namespace C1.WPF.FlexGrid
             set { _allowMerging = value; Invalidate(false); }
         }
 
-        /// <summary>When set, a column is made for each public property of the items when ItemsSource is given to a grid without columns.</summary>
-        public bool AutoGenerateColumns { get; set; } = true;
+        /// <summary>Not acted on: no column is generated, and every grid here turns this off and adds its own columns.</summary>
+        public bool AutoGenerateColumns { get; set; }
 
         /// <summary>When set, a frame is drawn around the selection.</summary>
         public bool ShowMarquee
@@ -138,10 +136,6 @@ namespace C1.WPF.FlexGrid
                 if (_itemsSource is INotifyCollectionChanged newSource)
                 {
                     newSource.CollectionChanged += ItemsSource_CollectionChanged;
-                }
-                if (AutoGenerateColumns && Columns.Count == 0)
-                {
-                    GenerateColumns();
                 }
                 LoadRows();
             }
@@ -268,19 +262,6 @@ namespace C1.WPF.FlexGrid
         private void ItemsSource_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             LoadRows();
-        }
-
-        private void GenerateColumns()
-        {
-            object first = _itemsSource?.Cast<object>().FirstOrDefault();
-            if (first == null)
-            {
-                return;
-            }
-            foreach (PropertyDescriptor p in TypeDescriptor.GetProperties(first))
-            {
-                Columns.Add(new Column { Binding = new Binding(p.Name), Header = p.Name });
-            }
         }
 
         private void LoadRows()
@@ -726,19 +707,6 @@ namespace C1.WPF.FlexGrid
             }
             Place(cell, panel, rng, frozen, scroll);
             cell.MouseLeftButtonDown += (s, e) => Cell_MouseLeftButtonDown(panel, rng);
-            if (panel.CellType == CellType.ColumnHeader)
-            {
-                cell.MouseLeftButtonUp += (s, e) => Header_MouseLeftButtonUp(rng.Column);
-                Column col = Columns[rng.Column2];
-                if (col.AllowResizing)
-                {
-                    var thumb = new Thumb { Width = 5, Height = cell.Height, Opacity = 0, Cursor = Cursors.SizeWE };
-                    thumb.DragDelta += (s, e) => col.Width = new GridLength(Math.Max(5, col.ActualWidth + e.HorizontalChange));
-                    Canvas.SetLeft(thumb, Canvas.GetLeft(cell) + cell.Width - 3);
-                    Canvas.SetTop(thumb, Canvas.GetTop(cell));
-                    ((Canvas)cell.Parent).Children.Add(thumb);
-                }
-            }
         }
 
         private void Place(FrameworkElement element, GridPanel panel, CellRange rng, Canvas frozen, Canvas scroll)
@@ -772,11 +740,6 @@ namespace C1.WPF.FlexGrid
         private void Cell_MouseLeftButtonDown(GridPanel panel, CellRange rng)
         {
             Focus();
-            if (panel.CellType == CellType.ColumnHeader)
-            {
-                _headerDownColumn = rng.Column;
-                return;
-            }
             if (panel.CellType != CellType.Cell && panel.CellType != CellType.RowHeader)
             {
                 return;
@@ -784,33 +747,6 @@ namespace C1.WPF.FlexGrid
             int col = panel.CellType == CellType.Cell ? rng.Column : Math.Max(0, _selection.Column);
             bool extend = _selectionMode == SelectionMode.RowRange && (Keyboard.Modifiers & ModifierKeys.Shift) != 0 && _selection.Row >= 0;
             Select(extend ? new CellRange(_selection.Row, _selection.Column, rng.Row, col) : new CellRange(rng.Row, col), false);
-        }
-
-        /// <summary>A click on a header sorts by its column; a drag from another header moves that column here.</summary>
-        private void Header_MouseLeftButtonUp(int col)
-        {
-            int from = _headerDownColumn;
-            _headerDownColumn = -1;
-            if (from < 0 || from >= Columns.Count)
-            {
-                return;
-            }
-            if (from != col)
-            {
-                if (Columns[from].AllowDragging)
-                {
-                    Columns.Move(from, col);
-                }
-                return;
-            }
-            string path = Columns[col].Binding?.Path?.Path;
-            if (AllowSorting && path != null && _itemsSource is ICollectionView view && view.CanSort)
-            {
-                SortDescription current = view.SortDescriptions.FirstOrDefault();
-                var dir = current.PropertyName == path && current.Direction == ListSortDirection.Ascending ? ListSortDirection.Descending : ListSortDirection.Ascending;
-                view.SortDescriptions.Clear();
-                view.SortDescriptions.Add(new SortDescription(path, dir));
-            }
         }
 
         #endregion

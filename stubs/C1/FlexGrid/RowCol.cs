@@ -15,17 +15,17 @@ namespace C1.WPF.FlexGrid
     {
         internal IRowColOwner Owner;
 
-        private bool _allowDragging;
         private bool _allowMerging;
-        private bool _allowResizing;
         private bool _isReadOnly;
         private bool _visible = true;
         private HorizontalAlignment? _horizontalAlignment;
         private HorizontalAlignment? _headerHorizontalAlignment;
 
-        public bool AllowDragging { get => _allowDragging; set { _allowDragging = value; Changed(); } }
+        /// <summary>Not acted on: no row or column here is dragged or resized by hand.</summary>
+        public bool AllowDragging { get; set; }
         public bool AllowMerging { get => _allowMerging; set { _allowMerging = value; Changed(); } }
-        public bool AllowResizing { get => _allowResizing; set { _allowResizing = value; Changed(); } }
+        /// <summary>Not acted on, as AllowDragging.</summary>
+        public bool AllowResizing { get; set; }
         public bool IsReadOnly { get => _isReadOnly; set { _isReadOnly = value; Changed(); } }
         public bool Visible { get => _visible; set { if (_visible != value) { _visible = value; Changed(); } } }
 
