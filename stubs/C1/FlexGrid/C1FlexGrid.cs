@@ -170,7 +170,7 @@ namespace C1.WPF.FlexGrid
             if (old.Row != rng.Row || old.Column != rng.Column || old.Row2 != rng.Row2 || old.Column2 != rng.Column2)
             {
                 Invalidate(false);
-                SelectionChanged?.Invoke(this, new CellRangeEventArgs(_cells, rng));
+                SelectionChanged?.Invoke(this, new CellRangeEventArgs(rng));
             }
             if (!Equals(oldItem, SelectedItem))
             {
@@ -294,13 +294,8 @@ namespace C1.WPF.FlexGrid
 
         private void AddGroupRows(IEnumerable groups, int level)
         {
-            foreach (object g in groups)
+            foreach (CollectionViewGroup group in groups)
             {
-                if (!(g is CollectionViewGroup group))
-                {
-                    Rows.Add(new Row(g));
-                    continue;
-                }
                 Rows.Add(new Row(group) { Group = group, Level = level });
                 if (group.IsBottomLevel)
                 {
@@ -321,9 +316,8 @@ namespace C1.WPF.FlexGrid
         #region Sizing and saving
 
         /// <summary>
-        /// Sets the width of the columns from firstColumn to lastColumn to their widest text plus extraSpace;
-        /// allowShrink lets a column become narrower than it is, includeHeaders measures the header and footer
-        /// texts too.
+        /// Sets the width of the columns from firstColumn to lastColumn to their widest text (cells, headers and
+        /// footers) plus extraSpace; this code always passes allowShrink and includeHeaders true.
         /// </summary>
         public void AutoSizeColumns(int firstColumn, int lastColumn, double extraSpace, bool allowShrink, bool includeHeaders)
         {
@@ -342,16 +336,13 @@ namespace C1.WPF.FlexGrid
                             texts.Add(_cells.GetText(r, c));
                         }
                     }
-                    if (includeHeaders)
+                    for (int r = 0; r < ColumnHeaders.Rows.Count; r++)
                     {
-                        for (int r = 0; r < ColumnHeaders.Rows.Count; r++)
-                        {
-                            texts.Add(ColumnHeaders.GetText(r, c));
-                        }
-                        for (int r = 0; r < ColumnFooters.Rows.Count; r++)
-                        {
-                            texts.Add(ColumnFooters.GetText(r, c));
-                        }
+                        texts.Add(ColumnHeaders.GetText(r, c));
+                    }
+                    for (int r = 0; r < ColumnFooters.Rows.Count; r++)
+                    {
+                        texts.Add(ColumnFooters.GetText(r, c));
                     }
                     double width = 0;
                     foreach (string t in texts.Distinct())
@@ -361,10 +352,6 @@ namespace C1.WPF.FlexGrid
                     }
                     // Cell padding and grid line.
                     width += 7 + extraSpace;
-                    if (!allowShrink)
-                    {
-                        width = Math.Max(width, Columns[c].ActualWidth);
-                    }
                     Columns[c].Width = new GridLength(Math.Ceiling(width));
                 }
             }
@@ -422,15 +409,10 @@ namespace C1.WPF.FlexGrid
 
         #region Drawing
 
-        /// <summary>Redraws the grid: at once when immediate (on the grid's thread), otherwise once the calls in progress are done.</summary>
+        /// <summary>Redraws the grid once the calls in progress are done (this code never asks for it at once).</summary>
         public void Invalidate(bool immediate)
         {
             _layoutValid = false;
-            if (immediate && Dispatcher.CheckAccess())
-            {
-                Render();
-                return;
-            }
             if (_pending)
             {
                 return;

@@ -28,24 +28,15 @@ namespace C1.WPF.FlexGrid
         internal int BottomRow => Math.Max(Row, Row2);
         internal int LeftColumn => Math.Min(Column, Column2);
         internal int RightColumn => Math.Max(Column, Column2);
-
-        internal bool Contains(int row, int col)
-        {
-            return TopRow <= row && row <= BottomRow && LeftColumn <= col && col <= RightColumn;
-        }
     }
 
     public class CellRangeEventArgs : EventArgs
     {
-        internal CellRangeEventArgs(GridPanel panel, CellRange range)
+        internal CellRangeEventArgs(CellRange range)
         {
-            Panel = panel;
-            CellRange = range;
+            Row = range.Row;
         }
 
-        internal GridPanel Panel { get; }
-        internal CellRange CellRange { get; }
-
-        public int Row => CellRange.Row;
+        public int Row { get; }
     }
 }

@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using C1.WPF.FlexGrid.Util.Collections;
 
 namespace C1.WPF.FlexGrid
 {
@@ -27,7 +26,7 @@ namespace C1.WPF.FlexGrid
         {
             base.InsertItem(index, item);
             item.Owner = this;
-            Grid?.Invalidate(false);
+            Grid.Invalidate(false);
         }
 
         protected override void SetItem(int index, T item)
@@ -35,14 +34,14 @@ namespace C1.WPF.FlexGrid
             this[index].Owner = null;
             base.SetItem(index, item);
             item.Owner = this;
-            Grid?.Invalidate(false);
+            Grid.Invalidate(false);
         }
 
         protected override void RemoveItem(int index)
         {
             this[index].Owner = null;
             base.RemoveItem(index);
-            Grid?.Invalidate(false);
+            Grid.Invalidate(false);
         }
 
         protected override void ClearItems()
@@ -52,7 +51,7 @@ namespace C1.WPF.FlexGrid
                 item.Owner = null;
             }
             base.ClearItems();
-            Grid?.Invalidate(false);
+            Grid.Invalidate(false);
         }
     }
 
@@ -68,7 +67,7 @@ namespace C1.WPF.FlexGrid
         {
             get
             {
-                if (Grid == null || this != Grid.Rows || Grid.Selection.Row < 0)
+                if (Grid.Selection.Row < 0)
                 {
                     yield break;
                 }
@@ -83,7 +82,7 @@ namespace C1.WPF.FlexGrid
         /// <summary>Holds back redrawing until the returned object is disposed, then redraws once.</summary>
         public IDisposable DeferNotifications()
         {
-            return Grid == null ? new DeferToken(null) : Grid.Defer();
+            return Grid.Defer();
         }
     }
 
@@ -100,7 +99,7 @@ namespace C1.WPF.FlexGrid
         public int Frozen
         {
             get => _frozen;
-            set { _frozen = Math.Max(0, value); Grid?.Invalidate(false); }
+            set { _frozen = Math.Max(0, value); Grid.Invalidate(false); }
         }
 
         public void Move(int oldIndex, int newIndex)
@@ -108,7 +107,7 @@ namespace C1.WPF.FlexGrid
             Column col = this[oldIndex];
             base.RemoveItem(oldIndex);
             base.InsertItem(newIndex, col);
-            Grid?.Invalidate(false);
+            Grid.Invalidate(false);
         }
     }
 }

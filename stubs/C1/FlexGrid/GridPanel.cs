@@ -23,25 +23,12 @@ namespace C1.WPF.FlexGrid
         public RowCollection Rows { get; }
         public ColumnCollection Columns { get; }
 
-        /// <summary>
-        /// A bound cell reads and writes its row's DataItem through the column's binding path; any other cell
-        /// keeps its own value.
-        /// </summary>
+        /// <summary>Sets a header or footer cell's own value (this code sets no other cells).</summary>
         public object this[int row, int col]
         {
-            get => GetValue(row, col);
             set
             {
-                Row r = Rows[row];
-                Column c = Columns[col];
-                if (IsBound(r, c))
-                {
-                    CellValue.Set(r.DataItem, c.Binding.Path.Path, value);
-                }
-                else
-                {
-                    r.Values[c] = value;
-                }
+                Rows[row].Values[Columns[col]] = value;
                 Grid.Invalidate(false);
             }
         }

@@ -1,4 +1,4 @@
-// Stand-in for ComponentOne's WPF FlexGrid (reading and writing cell values), written from this code's calls; not the maker's code.
+// Stand-in for ComponentOne's WPF FlexGrid (reading cell values), written from this code's calls; not the maker's code.
 using System;
 using System.Globalization;
 using System.Reflection;
@@ -25,30 +25,6 @@ namespace C1.WPF.FlexGrid.Cells
                 item = p.GetValue(item);
             }
             return item;
-        }
-
-        public static void Set(object item, string path, object value)
-        {
-            string[] names = Split(path);
-            if (names.Length == 0)
-            {
-                return;
-            }
-            for (int i = 0; i < names.Length - 1 && item != null; i++)
-            {
-                item = item.GetType().GetProperty(names[i])?.GetValue(item);
-            }
-            PropertyInfo p = item?.GetType().GetProperty(names[names.Length - 1]);
-            if (p == null || !p.CanWrite)
-            {
-                return;
-            }
-            if (value != null && !p.PropertyType.IsInstanceOfType(value))
-            {
-                Type t = Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType;
-                value = Convert.ChangeType(value, t, CultureInfo.CurrentCulture);
-            }
-            p.SetValue(item, value);
         }
 
         public static Type PathType(Type type, string path)
