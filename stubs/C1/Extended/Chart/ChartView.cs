@@ -12,35 +12,37 @@ namespace C1.WPF.C1Chart
     {
         private bool _inverted;
         private Axis _axisX;
-        private Axis _axisY;
 
         public ChartView()
         {
             AxisX = new Axis();
-            AxisY = new Axis();
+            AxisY.Changed += OnAxisChanged;
             Layers.CollectionChanged += (s, e) => Changed?.Invoke();
         }
 
         /// <summary>In a HighLow chart: the bars lie along the X axis, one series per place on the Y axis.</summary>
         public bool Inverted { get => _inverted; set { _inverted = value; Changed?.Invoke(); } }
 
-        public Axis AxisX { get => _axisX; set { SetAxis(ref _axisX, value); } }
-        public Axis AxisY { get => _axisY; set { SetAxis(ref _axisY, value); } }
+        public Axis AxisX
+        {
+            get => _axisX;
+            set
+            {
+                if (_axisX != null)
+                {
+                    _axisX.Changed -= OnAxisChanged;
+                }
+                _axisX = value;
+                _axisX.Changed += OnAxisChanged;
+                Changed?.Invoke();
+            }
+        }
+
+        public Axis AxisY { get; } = new Axis();
 
         public ObservableCollection<ChartPanel> Layers { get; } = new ObservableCollection<ChartPanel>();
 
         internal event Action Changed;
-
-        private void SetAxis(ref Axis field, Axis value)
-        {
-            if (field != null)
-            {
-                field.Changed -= OnAxisChanged;
-            }
-            field = value ?? new Axis();
-            field.Changed += OnAxisChanged;
-            Changed?.Invoke();
-        }
 
         private void OnAxisChanged()
         {
