@@ -9,7 +9,7 @@ using C1.WPF.FlexGrid.Cells;
 namespace C1.WPF.FlexGrid
 {
     /// <summary>
-    /// What rows and columns share. Every setter asks the owning grid to redraw.
+    /// What rows and columns share. Every setter the grid acts on asks it to redraw.
     /// </summary>
     public class RowCol
     {
