@@ -82,15 +82,12 @@ namespace PAData
                     Center[j] = Scale[j] = double.NaN;
                     continue;
                 }
-                values.Sort();
-                Center[j] = StepMeasStat.MedianOfSorted(values);
-                var deviations = values.Select(e => (float)Math.Abs(e - Center[j])).ToList();
-                deviations.Sort();
-                Scale[j] = MADToSigma * StepMeasStat.MedianOfSorted(deviations);
+                var stat = new StepMeasStat(values);
+                Center[j] = stat.Median;
+                Scale[j] = MADToSigma * stat.MAD;
                 if (Scale[j] == 0)
                 {
-                    double mean = values.Average(e => (double)e);
-                    Scale[j] = Math.Sqrt(values.Sum(e => (e - mean) * (e - mean)) / (values.Count - 1));
+                    Scale[j] = Math.Sqrt(stat.Var);
                 }
             }
 

@@ -83,7 +83,7 @@ namespace PAData
             MAD = MedianOfSorted(deviations);
         }
 
-        internal static float MedianOfSorted(List<float> Sorted)
+        private static float MedianOfSorted(List<float> Sorted)
         {
             int n = Sorted.Count;
             return n % 2 == 1 ? Sorted[n / 2] : (Sorted[n / 2 - 1] + Sorted[n / 2]) / 2;
