@@ -19,16 +19,7 @@ namespace PAData
             Portable,
         }
 
-        static eEditionKind? _Kind;
-
-        static eEditionKind Kind
-        {
-            get
-            {
-                if (_Kind == null) _Kind = ReadKind();
-                return _Kind.Value;
-            }
-        }
+        static readonly eEditionKind Kind = ReadKind();
 
         static eEditionKind ReadKind()
         {
@@ -50,12 +41,12 @@ namespace PAData
         public static bool IsPortable => Kind == eEditionKind.Portable;
 
         /// <summary>
-        /// Settles the edition at start-up, before any window reads it. The licence itself is
-        /// checked later by the licence manager; nothing here lets it pass.
+        /// The edition is read once, from the program's settings; nothing is left to settle at
+        /// start-up. The licence itself is checked later by the licence manager; nothing here lets
+        /// it pass.
         /// </summary>
         public static void CheckEdition(Application App)
         {
-            _Kind = ReadKind();
         }
     }
 }
