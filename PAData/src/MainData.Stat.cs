@@ -125,13 +125,10 @@ namespace PAData
         /// </summary>
         public void UpdateSheetSet_Period()
         {
-            var periods = SheetSets_Period.ToList();
+            var details = DataSet_Front.GetResultDetailAll().Concat(DataSet_Back.GetResultDetailAll()).ToList();
+            var periods = SheetSets_Period.Where(e => details.Any(e.Contains)).ToList();
             SheetSets_Period.Clear();
-            foreach (var period in periods)
-            {
-                period.Refresh(DataSet_Front, DataSet_Back);
-            }
-            AddRangeSheetSet_Period(periods.Where(e => !e.IsEmpty));
+            AddRangeSheetSet_Period(periods);
         }
 
         /// <summary>
