@@ -242,7 +242,6 @@ namespace PAData
             DataSet_Front = front;
             DataSet_Back = back;
             HasBack = Param_Back != null;
-            ReadOriginalPointNum();
             Progress?.Report(100d);
             return true;
         }
