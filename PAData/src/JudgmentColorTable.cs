@@ -30,16 +30,13 @@ namespace PAData
                 }
             }
 
-            /// <summary>True for an output judgment the user added.</summary>
-            internal bool IsUserAdded { get; private set; }
-
             internal uint Argb { get; private set; }
 
+            /// <summary>IsUserAdded (true for an output judgment the user added) changes nothing in the table.</summary>
             public JudgColor(T Judg, Color Color, bool IsUserAdded)
             {
                 this.Judg = Judg;
                 this.Argb = ToArgb(Color);
-                this.IsUserAdded = IsUserAdded;
             }
 
             /// <summary>
@@ -47,12 +44,11 @@ namespace PAData
             /// constructor beside the one taking a WPF Color makes the runtime load WPF to tell them
             /// apart, and this path must also run where WPF is missing (tests under Mono).
             /// </summary>
-            internal static JudgColor<T> FromArgb(T Judg, uint Argb, bool IsUserAdded)
+            internal static JudgColor<T> FromArgb(T Judg, uint Argb)
             {
                 var ret = (JudgColor<T>)FormatterServices.GetUninitializedObject(typeof(JudgColor<T>));
                 ret.Judg = Judg;
                 ret.Argb = Argb;
-                ret.IsUserAdded = IsUserAdded;
                 return ret;
             }
 
@@ -109,7 +105,7 @@ namespace PAData
             foreach (var list in new[] { SheetOJudgColor, PieceOJudgColor, StepOJudgColor })
             {
                 list.Clear();
-                list.Add(JudgColor<string>.FromArgb("", DEFAULT_ARGB, false));
+                list.Add(JudgColor<string>.FromArgb("", DEFAULT_ARGB));
             }
         }
 
@@ -118,7 +114,7 @@ namespace PAData
             List.Clear();
             foreach (var pair in Defaults)
             {
-                List.Add(JudgColor<T>.FromArgb(pair.Key, pair.Value, false));
+                List.Add(JudgColor<T>.FromArgb(pair.Key, pair.Value));
             }
         }
 
@@ -162,8 +158,7 @@ namespace PAData
         {
             return new XElement(Name, List.Select(e => new XElement("Item",
                 new XAttribute("Judg", e.Judg.ToString()),
-                new XAttribute("Color", XmlHelper.ArgbToString(e.Argb)),
-                new XAttribute("User", e.IsUserAdded))));
+                new XAttribute("Color", XmlHelper.ArgbToString(e.Argb)))));
         }
 
         /// <summary>
@@ -191,7 +186,7 @@ namespace PAData
                 if (!Enum.TryParse<T>((string)item.Attribute("Judg"), out var judg)) continue;
                 if (!XmlHelper.TryParseArgb((string)item.Attribute("Color"), out var argb)) continue;
                 var index = List.ToList().FindIndex(e => e.Judg.Equals(judg));
-                var entry = JudgColor<T>.FromArgb(judg, argb, false);
+                var entry = JudgColor<T>.FromArgb(judg, argb);
                 if (index < 0) List.Add(entry); else List[index] = entry;
             }
         }
@@ -205,7 +200,7 @@ namespace PAData
                 var judg = (string)item.Attribute("Judg");
                 if (judg == null || List.Any(e => e.Judg == judg)) continue;
                 if (!XmlHelper.TryParseArgb((string)item.Attribute("Color"), out var argb)) continue;
-                List.Add(JudgColor<string>.FromArgb(judg, argb, (bool?)item.Attribute("User") ?? false));
+                List.Add(JudgColor<string>.FromArgb(judg, argb));
             }
         }
 

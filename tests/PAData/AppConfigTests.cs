@@ -32,7 +32,7 @@ namespace Tests.PAData
             config.StepMeasStatFilter.OmitJudgment.Add(eJudgmentCodeStep.Undefined);
             config.StepMeasStatFilter.OmitOJudgment.Add("Short");
             config.PieceMeasStatFilter.TargetCategory.Remove(eMeasCategory.Ins);
-            config.JudgmentColorTable.StepOJudgColor.Add(JudgmentColorTable.JudgColor<string>.FromArgb("Short", 0xFF00FF00u, true));
+            config.JudgmentColorTable.StepOJudgColor.Add(JudgmentColorTable.JudgColor<string>.FromArgb("Short", 0xFF00FF00u));
             config.SetPCVersion();
             return config;
         }
@@ -55,7 +55,6 @@ namespace Tests.PAData
             Assert.DoesNotContain(eMeasCategory.Ins, read.PieceMeasStatFilter.TargetCategory);
             var added = read.JudgmentColorTable.StepOJudgColor.Single(e => e.Judg == "Short");
             Assert.Equal(0xFF00FF00u, added.Argb);
-            Assert.True(added.IsUserAdded);
             Assert.Equal(config.UpdatedPCVer, read.UpdatedPCVer);
         }
 
