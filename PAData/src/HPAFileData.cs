@@ -14,7 +14,7 @@ namespace PAData
     ///   TestData_F.ext, TestData_B.ext the test data read for each surface, under the extension of the file read
     ///   Result_F.hpr, Result_B.hpr     the result buffers of each surface (see AllDataSet.OpenResultBuffer)
     ///   FV_n.ext                       the fail-viewer file (.wdf/.fvr) of piece class n, if one was added
-    ///   SPD_F.ext, SPD_B.ext           the SPD file of each surface, if one was added
+    ///   SPD_F.ext, SPD_B.ext           the SPD file of each surface, if one was added (see MainData.ReadOriginalPointNum)
     /// </summary>
     public class HPAFileData
     {

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Threading;
 
@@ -119,11 +121,36 @@ namespace PAData
         }
 
         /// <summary>
-        /// Called after the SPD files of the analysis changed. The SPD files are kept as they are (HPAData.CopySPD)
-        /// and no view shows point numbers taken from them, so there is nothing to read again.
+        /// Reads the original point numbers of each surface from its SPD file in the analysis: lines
+        /// "point number,original point number" (blank lines and lines starting with ';' are skipped). Points the
+        /// file doesn't name, and all points of a surface without a readable SPD file, get none (0).
         /// </summary>
         public void ReadOriginalPointNum()
         {
+            foreach (var dataSet in new[] { DataSet_Front, DataSet_Back })
+            {
+                var numbers = new Dictionary<uint, uint>();
+                var path = HPAData.GetSPDPath(dataSet.Surface);
+                try
+                {
+                    foreach (var line in path == "" ? new string[0] : File.ReadAllLines(path))
+                    {
+                        var cells = line.Split(',');
+                        if (line.Trim().Length != 0 && !line.TrimStart().StartsWith(";"))
+                        {
+                            numbers[uint.Parse(cells[0].Trim(), CultureInfo.InvariantCulture)] = uint.Parse(cells[1].Trim(), CultureInfo.InvariantCulture);
+                        }
+                    }
+                }
+                catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is FormatException || e is OverflowException || e is IndexOutOfRangeException)
+                {
+                    numbers.Clear();
+                }
+                foreach (var point in dataSet.GetPointDataAll())
+                {
+                    point.OriginalPointNum = numbers.TryGetValue(point.PointNum_Abs, out var num) ? num : 0;
+                }
+            }
         }
 
         //==============================================================================================================

@@ -242,6 +242,7 @@ namespace PAData
             DataSet_Front = front;
             DataSet_Back = back;
             HasBack = Param_Back != null;
+            ReadOriginalPointNum();
             Progress?.Report(100d);
             return true;
         }

@@ -78,5 +78,10 @@ namespace PAData
         /// 0 for a point on no net.
         /// </summary>
         public uint NetNum { get; internal set; }
+
+        /// <summary>
+        /// The number of the point in the SPD file of its surface; 0 for none (see MainData.ReadOriginalPointNum).
+        /// </summary>
+        public uint OriginalPointNum { get; internal set; }
     }
 }

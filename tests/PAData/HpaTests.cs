@@ -216,6 +216,7 @@ namespace Tests.PAData
             main.HPAData.CopySPD(spd, main, eSurface.Surface);
             main.HPAData.CopySPD("", main, eSurface.Back);
             main.ReadOriginalPointNum();
+            Assert.Equal(new uint[] { 101, 0, 103, 0 }, main.DataSet_Front.GetPointDataAll().Select(e => e.OriginalPointNum));
 
             var hpa = Path.Combine(Dir, "fv.hpa");
             main.SaveHPMData(main.HPMData.HPMFilePath, null);
@@ -225,6 +226,7 @@ namespace Tests.PAData
             Assert.Equal(fv, main.DataConfig.GetOriginalFVDataPath(1));
             Assert.Equal(spd, main.DataConfig.OriginalSPD_F_Path);
             Assert.Equal("", main.HPAData.GetSPDPath(eSurface.Back));
+            Assert.Equal(new uint[] { 101, 0, 103, 0 }, main.DataSet_Front.GetPointDataAll().Select(e => e.OriginalPointNum));
 
             main.HPAData.RemoveFVData(main, 1);
             Assert.Equal("", main.HPAData.GetFVPath(1));
