@@ -189,7 +189,7 @@ namespace Tests.PAData
             Assert.False(new HPMFileData().ReadHPMHeaderOnly(main.HPAData.GetHPMPath()));
 
             // A project of a later format: refused, but its header tells who wrote it.
-            File.WriteAllText(main.HPAData.GetHPMPath(), "<HPM Format=\"99\" PCVer=\"9.1.0.0\"><HasBack>true</HasBack>");
+            File.WriteAllText(main.HPAData.GetHPMPath(), "<HPM Format=\"99\" PCVer=\"9.1.0.0\"><HasBack>true</HasBack></HPM>");
             Assert.False(main.LoadHPMData(main.HPAData.GetHPMPath()));
             var header = new HPMFileData();
             Assert.True(header.ReadHPMHeaderOnly(main.HPAData.GetHPMPath()));
