@@ -112,6 +112,20 @@ namespace Tests.PAData
         }
 
         [Fact]
+        public void RecentFiles_LatestFirstOnceEach()
+        {
+            var history = new AppConfig().History;
+            history.Add(@"C:\a.hpa");
+            history.Add(@"C:\b.hpa");
+            history.Add(@"c:\A.HPA");
+            Assert.Equal(new[] { @"c:\A.HPA", @"C:\b.hpa" }, history.HistItems);
+            history.Remove(@"C:\B.hpa");
+            Assert.False(history.Has(@"C:\b.hpa"));
+            history.Clear();
+            Assert.Empty(history.HistItems);
+        }
+
+        [Fact]
         public void JudgmentColorTableAnswersSetColourAndDefaultForUnnamedJudgment()
         {
             var xml = "<AppConfig><JudgmentColorTable>"

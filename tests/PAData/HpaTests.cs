@@ -91,7 +91,7 @@ namespace Tests.PAData
         /// <summary>
         /// The main window's open path: unpack, read the project (and with it the test data), open the result buffers.
         /// </summary>
-        private bool Open(MainData Main, string HPAPath)
+        internal static bool Open(MainData Main, AppConfig Config, string HPAPath)
         {
             Main.CloseData(Config);
             if (!Main.HPAData.Extract(Config.TmpHPADir, HPAPath) || !Main.LoadHPMData(Main.HPAData.GetHPMPath()))
@@ -158,7 +158,7 @@ namespace Tests.PAData
             Assert.True(main.HPAData.Create(hpa));
             Assert.Equal(hpa, main.HPAData.HPAFilePath);
 
-            Assert.True(Open(main, hpa));
+            Assert.True(Open(main, Config, hpa));
             Assert.Equal(before, Describe(main));
             Assert.Contains("Lot2:L2:3", before);
             Assert.Contains("Period1:", before);
@@ -181,11 +181,11 @@ namespace Tests.PAData
             File.WriteAllText(Path.Combine(Path.GetDirectoryName(other.HPAData.GetHPMPath()), "readme.txt"), "");
             var foreign = Path.Combine(Dir, "foreign.hpa");
             Assert.True(other.HPAData.Create(foreign));
-            Assert.False(Open(main, foreign));
+            Assert.False(Open(main, Config, foreign));
             Assert.False(File.Exists(main.HPMData.HPMFilePath));
             File.WriteAllText(other.HPAData.GetHPMPath(), "<Settings/>");
             Assert.True(other.HPAData.Create(foreign));
-            Assert.False(Open(main, foreign));
+            Assert.False(Open(main, Config, foreign));
             Assert.False(new HPMFileData().ReadHPMHeaderOnly(main.HPAData.GetHPMPath()));
 
             // A project of a later format: refused, but its header tells who wrote it.
@@ -200,7 +200,7 @@ namespace Tests.PAData
             saved.SaveHPMData(saved.HPMData.HPMFilePath, null);
             File.WriteAllText(saved.HPAData.GetHPRPath(eSurface.Front), "<HPR Format=\"1\" Pieces=\"1\" Steps=\"1\"/>");
             Assert.True(saved.HPAData.Create(foreign));
-            Assert.False(Open(main, foreign));
+            Assert.False(Open(main, Config, foreign));
         }
 
         [Fact]
@@ -221,7 +221,7 @@ namespace Tests.PAData
             var hpa = Path.Combine(Dir, "fv.hpa");
             main.SaveHPMData(main.HPMData.HPMFilePath, null);
             Assert.True(main.HPAData.Create(hpa));
-            Assert.True(Open(main, hpa));
+            Assert.True(Open(main, Config, hpa));
             Assert.Equal("fv", File.ReadAllText(main.HPAData.GetFVPath(1)));
             Assert.Equal(fv, main.DataConfig.GetOriginalFVDataPath(1));
             Assert.Equal(spd, main.DataConfig.OriginalSPD_F_Path);
@@ -256,24 +256,10 @@ namespace Tests.PAData
         }
 
         [Fact]
-        public void RecentFiles_LatestFirstOnceEach()
-        {
-            var history = new AppConfig().History;
-            history.Add(@"C:\a.hpa");
-            history.Add(@"C:\b.hpa");
-            history.Add(@"c:\A.HPA");
-            Assert.Equal(new[] { @"c:\A.HPA", @"C:\b.hpa" }, history.HistItems);
-            history.Remove(@"C:\B.hpa");
-            Assert.False(history.Has(@"C:\b.hpa"));
-            history.Clear();
-            Assert.Empty(history.HistItems);
-        }
-
-        [Fact]
         public void SampleAnalysis_ShipsAndOpens()
         {
             var main = new MainData();
-            Assert.True(Open(main, Directory.GetFiles(Library.SampleDataDir, "*.hpa").First()));
+            Assert.True(Open(main, Config, Directory.GetFiles(Library.SampleDataDir, "*.hpa").First()));
             Assert.Equal(8, main.GetResultIDAll(eSurface.Front).Count());
             Assert.Equal(2, main.GetSheetSetAll_Lot().Count());
             Assert.Equal(8u, main.DataSet_Front.GetSheetStat_UnitSheet(eStatRange.All, 0).TotalCount);

@@ -30,10 +30,7 @@ namespace Tests.PAUIModule
 
         public DataSelectTests()
         {
-            Main.CloseData(Config);
-            Assert.True(Main.HPAData.Extract(Config.TmpHPADir, Directory.GetFiles(Library.SampleDataDir, "*.hpa").First()));
-            Assert.True(Main.LoadHPMData(Main.HPAData.GetHPMPath()));
-            Main.DataSet_Front.OpenResultBuffer(Main.HPAData.GetHPRPath(eSurface.Front), false);
+            Assert.True(Tests.PAData.HpaTests.Open(Main, Config, Directory.GetFiles(Library.SampleDataDir, "*.hpa").First()));
             Observer.Add(Selector);
             Observer.Add(Grid);
             // What the selector sends once new data is read.
