@@ -94,6 +94,11 @@ namespace Tests.PAData
             return new MainData.LoadNewDataSetParam { TestDataPath = TestData, ResultFileFolder = new List<string> { Folder } };
         }
 
+        private bool ReadTestData(MainData Main, bool Mismatch = false)
+        {
+            return Main.LoadNewTestData(null, CancellationToken.None, null, Param(WriteTestData("board.xyf", Mismatch), Dir), null);
+        }
+
         [Fact]
         public void LoadNewDataSet_TwoSheetsFrontAndBack_GivesCountsValuesLimitsAndJudgments()
         {
@@ -207,14 +212,13 @@ namespace Tests.PAData
         [Fact]
         public void XyFly_BlocksNotMatching_AskMatchToBlock1AndPieceUnit()
         {
-            var param = Param(WriteTestData("odd.xyf", true), Dir);
             var main = new MainData();
             TestDataReaderXyFly.MatchToBlock1Func = () => false;
-            Assert.False(main.LoadNewTestData(null, CancellationToken.None, null, param, null));
+            Assert.False(ReadTestData(main, true));
 
             TestDataReaderXyFly.MatchToBlock1Func = () => true;
             TestDataReaderXyFly.GetPieceUnitFunc = () => TestDataReaderXyFly.ePieceUnit.Module;
-            Assert.True(main.LoadNewTestData(null, CancellationToken.None, null, param, null));
+            Assert.True(ReadTestData(main, true));
             var f = main.DataSet_Front;
             // One block of all nine steps; the pieces are the modules M1 (4 steps), M2 (4) and M3 (1).
             Assert.Equal((1u, 3u, 9u, 3u), (f.MaxBlockNum, f.MaxPieceNum, f.MaxStepNum_All, f.MaxPieceClassNum));
@@ -226,7 +230,7 @@ namespace Tests.PAData
         public void AutoSetPieceLocation_PlacesPiecesByTheirPoints_FailsWhenTheyMeet()
         {
             var main = new MainData();
-            Assert.True(main.LoadNewTestData(null, CancellationToken.None, null, Param(WriteTestData("board.xyf"), Dir), null));
+            Assert.True(ReadTestData(main));
             var f = main.DataSet_Front;
             Assert.True(f.AutoSetPieceLocation());
             // Block 1 left of block 2; group 1 above group 2.
@@ -235,7 +239,7 @@ namespace Tests.PAData
             // By pin, the two pieces of a group lie 0.1 mm apart and fall on one place.
             main.InitializeAll(null);
             TestDataReaderXyFly.GetPieceUnitFunc = () => TestDataReaderXyFly.ePieceUnit.Pin;
-            Assert.True(main.LoadNewTestData(null, CancellationToken.None, null, Param(WriteTestData("board.xyf"), Dir), null));
+            Assert.True(ReadTestData(main));
             Assert.False(main.DataSet_Front.AutoSetPieceLocation());
             Assert.Equal(-1, main.DataSet_Front.GetPieceLocation_Abs(main.DataSet_Front.GetPieceData(1)).X);
         }
@@ -244,7 +248,7 @@ namespace Tests.PAData
         public void GetStepLocationInPiece_ByPointsOrByHand()
         {
             var main = new MainData();
-            Assert.True(main.LoadNewTestData(null, CancellationToken.None, null, Param(WriteTestData("board.xyf"), Dir), null));
+            Assert.True(ReadTestData(main));
             var f = main.DataSet_Front;
             // Steps 1 and 2 of piece 1 have their high points side by side (x 1000 and 2000).
             Assert.Equal(new uint[,] { { 1, 2 } }, f.GetStepLocationInPiece(1, new uint[] { 1, 2 }, null, false, false));
