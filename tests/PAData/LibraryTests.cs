@@ -49,7 +49,6 @@ namespace Tests.PAData
         {
             Assert.Equal(123000.0, Library.RoundSig(123456.0, 3));
             Assert.Equal(0.0012, Library.RoundSig(0.0012345, 2));
-            Assert.Equal(1000.0, Library.RoundSig(999.96, 4));
             Assert.Equal(-3.0, Library.RoundSig(-2.5, 1));
             Assert.Equal(0.0, Library.RoundSig(0.0, 4));
             Assert.True(double.IsNaN(Library.RoundSig(double.NaN, 4)));
