@@ -18,6 +18,7 @@ namespace Tests.PAData
     {
         private readonly string Dir = Path.Combine(Path.GetTempPath(), "PADataHpa_" + Guid.NewGuid().ToString("N"));
         private readonly AppConfig Config;
+        private static readonly DateTime T0 = new DateTime(2024, 3, 1, 8, 0, 0);
 
         public HpaTests()
         {
@@ -66,12 +67,11 @@ namespace Tests.PAData
         /// </summary>
         private MainData ReadNew()
         {
-            var t0 = new DateTime(2024, 3, 1, 8, 0, 0);
             string front = WriteTestData("board.xyf"), back = WriteTestData("board_b.xyf");
             for (int i = 1; i <= 3; i++)
             {
-                WriteResult(Path.Combine(Dir, "F"), "S" + i, t0.AddHours(i), i < 3 ? "L1" : "L2", i == 2 ? 2 : 0);
-                WriteResult(Path.Combine(Dir, "B"), "S" + i, t0.AddHours(i), i < 3 ? "L1" : "L2", 0);
+                WriteResult(Path.Combine(Dir, "F"), "S" + i, T0.AddHours(i), i < 3 ? "L1" : "L2", i == 2 ? 2 : 0);
+                WriteResult(Path.Combine(Dir, "B"), "S" + i, T0.AddHours(i), i < 3 ? "L1" : "L2", 0);
             }
             var main = new MainData();
             main.InitializeAll(Config);
@@ -83,7 +83,7 @@ namespace Tests.PAData
             Assert.True(main.DataSet_Front.AutoSetPieceLocation());
             main.DataConfig.StatRange = eStatRange.AllLots;
             main.AddRangeSheetSet_Lot(main.GetDefaultSheetSet_Lot());
-            main.AddRangeSheetSet_Period(new[] { new SheetSet_Period { From = t0, To = t0.AddHours(2.5) } });
+            main.AddRangeSheetSet_Period(new[] { new SheetSet_Period { From = T0, To = T0.AddHours(2.5) } });
             Assert.True(main.CalcStatData(null, CancellationToken.None, Config));
             return main;
         }
@@ -165,6 +165,33 @@ namespace Tests.PAData
             Assert.Equal(hpa, main.HPAData.HPAFilePath);
             Assert.True(File.Exists(main.HPMData.HPMFilePath));
             Assert.Contains("Short", main.DataConfig.OJudgementID.StepOutputJudgmentID.GetElement(2));
+        }
+
+        [Fact]
+        public void ReloadResults_GivesFreshResultsLotsAndStatistics()
+        {
+            var main = ReadNew();
+            Assert.Equal(1u, main.DataSet_Front.GetSheetStat_UnitSheet(eStatRange.All, 0).GetJudgmentCount(eJudge.NG));
+            // Since the first read S2 was tested again and passed, and S3 (lot L2) was taken away.
+            WriteResult(Path.Combine(Dir, "F"), "S2", T0.AddHours(2), "L1", 0);
+            File.Delete(Path.Combine(Dir, "F", "S3_step.csv"));
+            File.Delete(Path.Combine(Dir, "B", "S3_step.csv"));
+
+            // The reload as the main window runs it: the folders the analysis was read from, grouped by lots.
+            main.DeleteResultsAndClearStatic();
+            foreach (var set in new[] { main.DataSet_Front, main.DataSet_Back })
+            {
+                var param = new MainData.LoadNewDataSetParam { TestDataPath_Original = set.AnalyzingConfig.TestDataPath, ResultFileFolder = set.AnalyzingConfig.ResultFileFolder.ToList() };
+                Assert.True(main.LoadNewResultData(null, CancellationToken.None, Config, set.Surface, param));
+            }
+            main.UpdateSheetSet_Period();
+            main.ClearSheetSet_Lot();
+            main.AddRangeSheetSet_Lot(main.GetDefaultSheetSet_Lot());
+            Assert.True(main.CalcStatData(null, CancellationToken.None, Config));
+
+            Assert.Equal(new[] { "L1" }, main.GetSheetSetAll_Lot().Cast<SheetSet_Lot>().Select(e => e.LotName));
+            var sheets = main.DataSet_Front.GetSheetStat_UnitSheet(eStatRange.All, 0);
+            Assert.Equal((2u, 0u), (sheets.TotalCount, sheets.GetJudgmentCount(eJudge.NG)));
         }
 
         [Fact]
