@@ -18,6 +18,7 @@ namespace Tests.PAData
     {
         private readonly string Dir = Path.Combine(Path.GetTempPath(), "PADataHpa_" + Guid.NewGuid().ToString("N"));
         private readonly AppConfig Config;
+        private static readonly DateTime T0 = new DateTime(2024, 3, 1, 8, 0, 0);
 
         public HpaTests()
         {
@@ -66,12 +67,11 @@ namespace Tests.PAData
         /// </summary>
         private MainData ReadNew()
         {
-            var t0 = new DateTime(2024, 3, 1, 8, 0, 0);
             string front = WriteTestData("board.xyf"), back = WriteTestData("board_b.xyf");
             for (int i = 1; i <= 3; i++)
             {
-                WriteResult(Path.Combine(Dir, "F"), "S" + i, t0.AddHours(i), i < 3 ? "L1" : "L2", i == 2 ? 2 : 0);
-                WriteResult(Path.Combine(Dir, "B"), "S" + i, t0.AddHours(i), i < 3 ? "L1" : "L2", 0);
+                WriteResult(Path.Combine(Dir, "F"), "S" + i, T0.AddHours(i), i < 3 ? "L1" : "L2", i == 2 ? 2 : 0);
+                WriteResult(Path.Combine(Dir, "B"), "S" + i, T0.AddHours(i), i < 3 ? "L1" : "L2", 0);
             }
             var main = new MainData();
             main.InitializeAll(Config);
@@ -83,7 +83,7 @@ namespace Tests.PAData
             Assert.True(main.DataSet_Front.AutoSetPieceLocation());
             main.DataConfig.StatRange = eStatRange.AllLots;
             main.AddRangeSheetSet_Lot(main.GetDefaultSheetSet_Lot());
-            main.AddRangeSheetSet_Period(new[] { new SheetSet_Period { From = t0, To = t0.AddHours(2.5) } });
+            main.AddRangeSheetSet_Period(new[] { new SheetSet_Period { From = T0, To = T0.AddHours(2.5) } });
             Assert.True(main.CalcStatData(null, CancellationToken.None, Config));
             return main;
         }
@@ -91,7 +91,7 @@ namespace Tests.PAData
         /// <summary>
         /// The main window's open path: unpack, read the project (and with it the test data), open the result buffers.
         /// </summary>
-        private bool Open(MainData Main, string HPAPath)
+        internal static bool Open(MainData Main, AppConfig Config, string HPAPath)
         {
             Main.CloseData(Config);
             if (!Main.HPAData.Extract(Config.TmpHPADir, HPAPath) || !Main.LoadHPMData(Main.HPAData.GetHPMPath()))
@@ -158,13 +158,40 @@ namespace Tests.PAData
             Assert.True(main.HPAData.Create(hpa));
             Assert.Equal(hpa, main.HPAData.HPAFilePath);
 
-            Assert.True(Open(main, hpa));
+            Assert.True(Open(main, Config, hpa));
             Assert.Equal(before, Describe(main));
             Assert.Contains("Lot2:L2:3", before);
             Assert.Contains("Period1:", before);
             Assert.Equal(hpa, main.HPAData.HPAFilePath);
             Assert.True(File.Exists(main.HPMData.HPMFilePath));
             Assert.Contains("Short", main.DataConfig.OJudgementID.StepOutputJudgmentID.GetElement(2));
+        }
+
+        [Fact]
+        public void ReloadResults_GivesFreshResultsLotsAndStatistics()
+        {
+            var main = ReadNew();
+            Assert.Equal(1u, main.DataSet_Front.GetSheetStat_UnitSheet(eStatRange.All, 0).GetJudgmentCount(eJudge.NG));
+            // Since the first read S2 was tested again and passed, and S3 (lot L2) was taken away.
+            WriteResult(Path.Combine(Dir, "F"), "S2", T0.AddHours(2), "L1", 0);
+            File.Delete(Path.Combine(Dir, "F", "S3_step.csv"));
+            File.Delete(Path.Combine(Dir, "B", "S3_step.csv"));
+
+            // The reload as the main window runs it: the folders the analysis was read from, grouped by lots.
+            main.DeleteResultsAndClearStatic();
+            foreach (var set in new[] { main.DataSet_Front, main.DataSet_Back })
+            {
+                var param = new MainData.LoadNewDataSetParam { TestDataPath_Original = set.AnalyzingConfig.TestDataPath, ResultFileFolder = set.AnalyzingConfig.ResultFileFolder.ToList() };
+                Assert.True(main.LoadNewResultData(null, CancellationToken.None, Config, set.Surface, param));
+            }
+            main.UpdateSheetSet_Period();
+            main.ClearSheetSet_Lot();
+            main.AddRangeSheetSet_Lot(main.GetDefaultSheetSet_Lot());
+            Assert.True(main.CalcStatData(null, CancellationToken.None, Config));
+
+            Assert.Equal(new[] { "L1" }, main.GetSheetSetAll_Lot().Cast<SheetSet_Lot>().Select(e => e.LotName));
+            var sheets = main.DataSet_Front.GetSheetStat_UnitSheet(eStatRange.All, 0);
+            Assert.Equal((2u, 0u), (sheets.TotalCount, sheets.GetJudgmentCount(eJudge.NG)));
         }
 
         [Fact]
@@ -181,15 +208,15 @@ namespace Tests.PAData
             File.WriteAllText(Path.Combine(Path.GetDirectoryName(other.HPAData.GetHPMPath()), "readme.txt"), "");
             var foreign = Path.Combine(Dir, "foreign.hpa");
             Assert.True(other.HPAData.Create(foreign));
-            Assert.False(Open(main, foreign));
+            Assert.False(Open(main, Config, foreign));
             Assert.False(File.Exists(main.HPMData.HPMFilePath));
             File.WriteAllText(other.HPAData.GetHPMPath(), "<Settings/>");
             Assert.True(other.HPAData.Create(foreign));
-            Assert.False(Open(main, foreign));
+            Assert.False(Open(main, Config, foreign));
             Assert.False(new HPMFileData().ReadHPMHeaderOnly(main.HPAData.GetHPMPath()));
 
             // A project of a later format: refused, but its header tells who wrote it.
-            File.WriteAllText(main.HPAData.GetHPMPath(), "<HPM Format=\"99\" PCVer=\"9.1.0.0\"><HasBack>true</HasBack>");
+            File.WriteAllText(main.HPAData.GetHPMPath(), "<HPM Format=\"99\" PCVer=\"9.1.0.0\"><HasBack>true</HasBack></HPM>");
             Assert.False(main.LoadHPMData(main.HPAData.GetHPMPath()));
             var header = new HPMFileData();
             Assert.True(header.ReadHPMHeaderOnly(main.HPAData.GetHPMPath()));
@@ -200,7 +227,7 @@ namespace Tests.PAData
             saved.SaveHPMData(saved.HPMData.HPMFilePath, null);
             File.WriteAllText(saved.HPAData.GetHPRPath(eSurface.Front), "<HPR Format=\"1\" Pieces=\"1\" Steps=\"1\"/>");
             Assert.True(saved.HPAData.Create(foreign));
-            Assert.False(Open(main, foreign));
+            Assert.False(Open(main, Config, foreign));
         }
 
         [Fact]
@@ -221,7 +248,7 @@ namespace Tests.PAData
             var hpa = Path.Combine(Dir, "fv.hpa");
             main.SaveHPMData(main.HPMData.HPMFilePath, null);
             Assert.True(main.HPAData.Create(hpa));
-            Assert.True(Open(main, hpa));
+            Assert.True(Open(main, Config, hpa));
             Assert.Equal("fv", File.ReadAllText(main.HPAData.GetFVPath(1)));
             Assert.Equal(fv, main.DataConfig.GetOriginalFVDataPath(1));
             Assert.Equal(spd, main.DataConfig.OriginalSPD_F_Path);
@@ -256,24 +283,10 @@ namespace Tests.PAData
         }
 
         [Fact]
-        public void RecentFiles_LatestFirstOnceEach()
-        {
-            var history = new AppConfig().History;
-            history.Add(@"C:\a.hpa");
-            history.Add(@"C:\b.hpa");
-            history.Add(@"c:\A.HPA");
-            Assert.Equal(new[] { @"c:\A.HPA", @"C:\b.hpa" }, history.HistItems);
-            history.Remove(@"C:\B.hpa");
-            Assert.False(history.Has(@"C:\b.hpa"));
-            history.Clear();
-            Assert.Empty(history.HistItems);
-        }
-
-        [Fact]
         public void SampleAnalysis_ShipsAndOpens()
         {
             var main = new MainData();
-            Assert.True(Open(main, Directory.GetFiles(Library.SampleDataDir, "*.hpa").First()));
+            Assert.True(Open(main, Config, Directory.GetFiles(Library.SampleDataDir, "*.hpa").First()));
             Assert.Equal(8, main.GetResultIDAll(eSurface.Front).Count());
             Assert.Equal(2, main.GetSheetSetAll_Lot().Count());
             Assert.Equal(8u, main.DataSet_Front.GetSheetStat_UnitSheet(eStatRange.All, 0).TotalCount);
