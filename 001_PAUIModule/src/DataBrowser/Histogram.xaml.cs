@@ -11,7 +11,6 @@ using C1.WPF.C1Chart;
 using System.Windows;
 using System.Windows.Media;
 using static PAData.StepData;
-using static PAData.DispGraphConfig;
 using System.Windows.Input;
 
 namespace PAUIModule.DataBrowser

@@ -19,7 +19,6 @@ using PAUIModule.DataBrowser.GridBrowserItem;
 using C1.WPF.FlexGrid.Cells;
 using System.Windows.Controls.Primitives;
 using System.Windows.Shell;
-using static PAData.Utility;
 
 namespace PAUIModule.DataBrowser
 {
