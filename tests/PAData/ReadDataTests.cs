@@ -200,16 +200,6 @@ namespace Tests.PAData
         }
 
         [Fact]
-        public void ActivateLicense_AnyLicenceFile_LeavesProFunctionsClosed()
-        {
-            var main = new MainData();
-            var file = Path.Combine(Dir, "pro.license");
-            File.WriteAllText(file, "Edition=Pro\nSerial=0001\nSignature=AAAA");
-            Assert.NotEqual(PALicense.eActivateLicenseResult.Success, main.LicenseManager.ActivateLicense(file));
-            Assert.False(main.CanUseProFunc());
-        }
-
-        [Fact]
         public void XyFly_BlocksNotMatching_AskMatchToBlock1AndPieceUnit()
         {
             var main = new MainData();

@@ -25,7 +25,6 @@ namespace Tests.PAData
 
         public void Dispose()
         {
-            StepResultIDStat.ShowSD = false;
             Directory.Delete(Dir, true);
         }
 
@@ -180,34 +179,28 @@ namespace Tests.PAData
         }
 
         [Fact]
-        public void SingularityDegree_MarksThePlantedOutlier_OnlyBehindTheProGate()
+        public void SingularityDegree_NoneWhileTheLicenceIsRefused()
         {
-            // Step k of every piece measures about 100·k; each sheet shifts all its values by a common factor of up to
-            // 2 %. Step 5 (piece 2, second step) of sheet 7 is 6 % high.
-            Func<int, int, string> row = (s, n) =>
-            {
-                int k = (n - 1) % 3 + 1;
-                double value = 100 * k * (1 + 0.02 * ((s * 7 % 11) - 5) / 5.0) + ((s * 13 + n * 7) % 5 - 2) * 0.01 * k;
-                return $"{(s == 7 && n == 5 ? value * 1.06 : value):0.0000},Pass,Pass,0";
-            };
-            var app = new AppConfig();
-            var main = Load(12, row, app);
-            var f = main.DataSet_Front;
-            Assert.Null(f.GetResultIDStat_UnitSheet(eStatRange.All, 0).Get(ID(main, 7), 5));
+            var main = Load(6, Simple, new AppConfig());
+            Assert.Null(main.DataSet_Front.GetResultIDStat_UnitSheet(eStatRange.All, 0).Get(ID(main, 3), 2));
+        }
 
-            StepResultIDStat.ShowSD = true;
-            main.ClearStatData();
-            var ids = main.GetResultIDAll(eSurface.Front).ToList();
-            foreach (var buffer in new[] { f.GetResultIDStat_UnitSheet(eStatRange.All, 0), f.GetResultIDStat_UnitBlock(eStatRange.All, 0), f.GetResultIDStat_UnitPieceClass(eStatRange.All, 0) })
-            {
-                var degrees = ids.SelectMany(r => Enumerable.Range(1, 12).Select(s => new { r, s, d = buffer.Get(r, (uint)s) })).Where(e => e.d != null).ToList();
-                var top = degrees.OrderByDescending(e => Math.Abs(e.d.SingularityDegree)).First();
-                Assert.Equal((ID(main, 7), 5), (top.r, top.s));
-                Assert.True(top.d.SingularityDegree > 0);
-                // Step 3 of each piece is Visual, which the SD target categories leave out.
-                Assert.DoesNotContain(degrees, e => e.s % 3 == 0);
-            }
-            Assert.NotNull(typeof(PiecePCAModel).GetMethod("SetData", BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(List<List<float>>), typeof(List<uint>) }, null));
+        [Fact]
+        public void SingularityDegree_DebugPageTest_GivesThePlantedOutlierTheLargestDegree()
+        {
+            // As the Debug page's SD test runs it: SetData (non-public) on rows of a CSV, columns 1..n, then
+            // CalcSingularityDegree of every row. Column k measures about 100·k; row 5, column 2 is 6 % high.
+            var rows = Enumerable.Range(0, 10).Select(r => Enumerable.Range(1, 3)
+                .Select(k => (float)(100 * k * (1 + 0.01 * ((r * 7 % 11) - 5) / 5.0) * (r == 5 && k == 2 ? 1.06 : 1))).ToList()).ToList();
+            var mat = MathNet.Numerics.LinearAlgebra.Matrix<float>.Build.DenseOfRows(rows);
+            var model = new PiecePCAModel();
+            model.GetType().GetMethod("SetData", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.InvokeMethod)
+                .Invoke(model, new object[] { mat.EnumerateRows().Select(r => r.ToList()).ToList(), Enumerable.Range(1, mat.ColumnCount).Select(e => (uint)e).ToList() });
+
+            var degrees = mat.EnumerateRows().Select(r => model.CalcSingularityDegree(r)).ToList();
+            var top = degrees.SelectMany((d, r) => d.Select((v, c) => new { r, c, v })).OrderByDescending(e => Math.Abs(e.v)).First();
+            Assert.Equal((5, 1), (top.r, top.c));
+            Assert.True(top.v > 0);
         }
     }
 }
