@@ -138,6 +138,12 @@ namespace PAUIModule
 
         private async void MainWindow_Loaded(object sender, RoutedEventArgs e)
         {
+            //試用ライセンスの期限切れを通知する
+            if (MainData.LicenseState.IsTrial && MainData.LicenseState.IsExpired)
+            {
+                new Dock.DialogLicenseError { Owner = this, WindowStartupLocation = WindowStartupLocation.CenterOwner }.ShowDialog();
+            }
+
             if (AppConfig.AppAutoUpdate)
             {
                 if (!ViewModel.VersionChecker.Prohibited) //バージョン情報ファイルがサーバから取得できなかった場合は自動更新しない

@@ -243,7 +243,6 @@ namespace PAData
     {
         Single = 1,
         Double = 2,
-        Quad = 4,
     }
 
     /// <summary>Colour map of the matrix views.</summary>

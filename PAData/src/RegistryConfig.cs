@@ -1,13 +1,10 @@
-using System;
-using System.IO;
 using Microsoft.Win32;
 using PAData.Common;
 
 namespace PAData
 {
     /// <summary>
-    /// Settings kept per user outside PA_App.conf: in the registry (HKCU\Software\ProcessAnalyzer),
-    /// or, where there is no registry, in a file beside the settings file.
+    /// Settings kept per user outside PA_App.conf, in the registry (HKCU\Software\ProcessAnalyzer).
     /// </summary>
     public static class RegistryConfig
     {
@@ -23,36 +20,18 @@ namespace PAData
 
         static bool ReadFlag(string Name)
         {
-            try
+            using (var key = Registry.CurrentUser.OpenSubKey(KEY_PATH))
             {
-                using (var key = Registry.CurrentUser.OpenSubKey(KEY_PATH))
-                {
-                    return key?.GetValue(Name) is int v && v != 0;
-                }
-            }
-            catch (Exception e) when (!(e is OutOfMemoryException))
-            {
-                var path = FlagFilePath(Name);
-                return File.Exists(path) && File.ReadAllText(path).Trim() == "1";
+                return key?.GetValue(Name) is int v && v != 0;
             }
         }
 
         static void WriteFlag(string Name, bool Value)
         {
-            try
+            using (var key = Registry.CurrentUser.CreateSubKey(KEY_PATH))
             {
-                using (var key = Registry.CurrentUser.CreateSubKey(KEY_PATH))
-                {
-                    key.SetValue(Name, Value ? 1 : 0, RegistryValueKind.DWord);
-                }
-            }
-            catch (Exception e) when (!(e is OutOfMemoryException))
-            {
-                Directory.CreateDirectory(Library.GetLocalAppDataPath());
-                File.WriteAllText(FlagFilePath(Name), Value ? "1" : "0");
+                key.SetValue(Name, Value ? 1 : 0, RegistryValueKind.DWord);
             }
         }
-
-        static string FlagFilePath(string Name) => Path.Combine(Library.GetLocalAppDataPath(), Name + ".flag");
     }
 }

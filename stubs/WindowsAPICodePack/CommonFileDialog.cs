@@ -5,7 +5,7 @@ using Microsoft.WindowsAPICodePack.Shell;
 
 namespace Microsoft.WindowsAPICodePack.Dialogs
 {
-    public enum CommonFileDialogResult { None, Ok, Cancel }
+    public enum CommonFileDialogResult { Ok, Cancel }
 
     public abstract class CommonFileDialog
     {

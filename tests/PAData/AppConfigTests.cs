@@ -17,7 +17,7 @@ namespace Tests.PAData
                 KeepDebugLevel = true,
                 DateOrder = eDateOrder.DMY,
                 DateDelimiter = eDateDelimiter.Dot,
-                Threading = eThreading.Quad,
+                Threading = eThreading.Single,
                 ColorMapType = eColorMapType.Rainbow2,
                 TmpRootDir = "/tmp/pa_root",
                 AppAutoUpdate = true,
@@ -48,7 +48,7 @@ namespace Tests.PAData
             Assert.Equal(xml, read.ConvertToXmlString());
             Assert.Equal(eLocalize.Jpn, read.Localize);
             Assert.Equal(eSecurityLevel.SE, read.SecurityLevel);
-            Assert.Equal(eThreading.Quad, read.Threading);
+            Assert.Equal(eThreading.Single, read.Threading);
             Assert.Equal(0xFF102030u, read.NaNColorArgb);
             Assert.Equal(new[] { "/data/b.hpa", "/data/a.hpa" }, read.History.HistItems);
             Assert.Contains("Short", read.StepMeasStatFilter.OmitOJudgment);

@@ -120,8 +120,6 @@ namespace PAUIModule.Dock
             private bool CanExecuteFailViewerCommand()
             {
                 if (this.NowSelected == null) { return false; }
-                // FVファイルは関連データ（SheetInfo）と同じくPro機能
-                if (!MainData.CanUseProFunc()) { return false; }
                 var PieceClassNum = this.GetSelectedPieceClassNum();
                 // 選択中の機種を表示している間は起動し直さない
                 if (this.FVManager.IsRunning && this.FVManager.PieceClassNum == PieceClassNum) { return false; }
@@ -151,8 +149,8 @@ namespace PAUIModule.Dock
                     {
                         this.FVManager.AddHighlightNet(Point.NetNum);
                     }
-                    // WDFは機種単位なので、絶対NOではなく相対ポイントNOで指定する
-                    this.FVManager.AddHighlightPoint(Point.PointNum_Rel, Point.PointNum_Rel);
+                    // ネットリスト（SPDファイル）の元ポイントNOと、機種単位のWDF上の相対ポイントNOで指定する
+                    this.FVManager.AddHighlightPoint(Point.OriginalPointNum, Point.PointNum_Rel);
                 }
                 this.FVManager.Redraw();
             }
