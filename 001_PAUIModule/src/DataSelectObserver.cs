@@ -269,7 +269,7 @@ namespace PAUIModule
 
                 // A surface change takes precedence over an element change. The selection moves to
                 // the top step of the piece that held the previous step, or of piece 1 if that
-                // step does not exist on the old surface.
+                // step does not exist on the old surface or that piece not on the new one.
                 if (Parameter.IsSurfaceChanged)
                 {
                     StepData stepData;
@@ -278,6 +278,10 @@ namespace PAUIModule
                         stepData = null;
                     }
                     var pieceData = nextDataSet.GetPieceData(stepData != null ? stepData.AssignedPieceNum_Abs : 1);
+                    if (pieceData.PieceNum_Abs == 0)
+                    {
+                        pieceData = nextDataSet.GetPieceData(1);
+                    }
                     next.StepNum_AllAbs = pieceData.TopStepNum_AllAbs;
                 }
                 else if (Parameter.IsElementNumChanged)
@@ -330,6 +334,10 @@ namespace PAUIModule
                         stepData = null;
                     }
                     var pieceData = nextDataSet.GetPieceData(stepData != null ? stepData.AssignedPieceNum_Abs : 1);
+                    if (pieceData.PieceNum_Abs == 0)
+                    {
+                        pieceData = nextDataSet.GetPieceData(1);
+                    }
                     next.StepNum_AllAbs_2nd = pieceData.TopStepNum_AllAbs;
                 }
                 else if (Parameter.IsElement2ndNumChanged)

@@ -2443,7 +2443,7 @@ namespace PAUIModule
                     var IncludeSubdirectories_F = ViewModelBase.MainData.GetAllDataSet(eSurface.Front)?.AnalyzingConfig?.IncludeSubdirectories == false ? false : true;
                     var IncludeSubdirectories_B = ViewModelBase.MainData.GetAllDataSet(eSurface.Back)?.AnalyzingConfig?.IncludeSubdirectories == false ? false : true;
 
-                    var IncludeOLT = ViewModelBase.MainData.DataConfig?.StatRange == eStatRange.All ? true : false;
+                    var IncludeOLT = ViewModelBase.MainData.DataConfig?.StatRange == eStatRange.Lot ? true : false;
 
                     ReloadResultFiles(IncludeSubdirectories_F, IncludeSubdirectories_B, IncludeOLT);
                 }

@@ -29,7 +29,7 @@ namespace PAData
         /// <summary>
         /// Makes one result from the files of one tested sheet. The header values of the group file come first. A
         /// piece without a piece-file row is judged from its steps (FAIL on an NG step), a sheet without a judgment
-        /// in the headers from its pieces (NG on a FAIL piece).
+        /// in the headers from its pieces (NG on a FAIL piece); the sheet's output judgment is the first in the headers.
         /// </summary>
         internal void AddResult(uint ResultID, List<ResultFileReader> Files, DataConfig DataConfig)
         {
@@ -103,12 +103,12 @@ namespace PAData
             if (header != null)
             {
                 set.Sheet.Judgment = header.SheetJudgment.Value;
-                set.Sheet.OJudgmentID = header.SheetOJudgmentID;
             }
             else
             {
                 set.Sheet.Judgment = set.Pieces.Any(e => e.Judgment == eJudge.FAIL) ? eJudge.NG : set.Pieces.Any(e => e.Judgment == eJudge.PASS) ? eJudge.OK : set.Sheet.Judgment;
             }
+            set.Sheet.OJudgmentID = files.Select(e => e.SheetOJudgmentID).FirstOrDefault(e => e != 0);
 
             Results[ResultID] = set;
         }

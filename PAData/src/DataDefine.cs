@@ -23,8 +23,8 @@ namespace PAData
             return !string.IsNullOrEmpty(Path_) && string.Equals(Path.GetExtension(Path_), Ext, StringComparison.OrdinalIgnoreCase);
         }
 
-        /// <summary>An existing *.hpa file.</summary>
-        public static bool IsHPAFile(string Path_) => HasExt(Path_, EXT_HPA) && File.Exists(Path_);
+        /// <summary>A *.hpa path, whether or not the file exists.</summary>
+        public static bool IsHPAFile(string Path_) => HasExt(Path_, EXT_HPA);
 
         public static bool IsTestData(string Path_) => GetTestDataType(Path_) != eTestDataType.Unknown;
 

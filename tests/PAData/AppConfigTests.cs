@@ -118,6 +118,8 @@ namespace Tests.PAData
             history.Add(@"C:\b.hpa");
             history.Add(@"c:\A.HPA");
             Assert.Equal(new[] { @"c:\A.HPA", @"C:\b.hpa" }, history.HistItems);
+            // A recent file that is gone is still an .hpa, so that opening it offers to take it off the list.
+            Assert.True(DataDefine.IsHPAFile(history.HistItems.First()));
             history.Remove(@"C:\B.hpa");
             Assert.False(history.Has(@"C:\b.hpa"));
             history.Clear();

@@ -177,7 +177,9 @@ namespace Tests.PAData
             File.Delete(Path.Combine(Dir, "F", "S3_step.csv"));
             File.Delete(Path.Combine(Dir, "B", "S3_step.csv"));
 
-            // The reload as the main window runs it: the folders the analysis was read from, grouped by lots.
+            // The reload as the main window runs it: the folders the analysis was read from, grouping by lots as the
+            // analysis is grouped.
+            var groupingByLots = main.DataConfig.StatRange == eStatRange.Lot;
             main.DeleteResultsAndClearStatic();
             foreach (var set in new[] { main.DataSet_Front, main.DataSet_Back })
             {
@@ -186,9 +188,14 @@ namespace Tests.PAData
             }
             main.UpdateSheetSet_Period();
             main.ClearSheetSet_Lot();
-            main.AddRangeSheetSet_Lot(main.GetDefaultSheetSet_Lot());
+            if (groupingByLots)
+            {
+                main.DataConfig.StatRange = eStatRange.AllLots;
+                main.AddRangeSheetSet_Lot(main.GetDefaultSheetSet_Lot());
+            }
             Assert.True(main.CalcStatData(null, CancellationToken.None, Config));
 
+            Assert.Equal(eStatRange.Lot, main.DataConfig.StatRange);
             Assert.Equal(new[] { "L1" }, main.GetSheetSetAll_Lot().Cast<SheetSet_Lot>().Select(e => e.LotName));
             var sheets = main.DataSet_Front.GetSheetStat_UnitSheet(eStatRange.All, 0);
             Assert.Equal((2u, 0u), (sheets.TotalCount, sheets.GetJudgmentCount(eJudge.NG)));

@@ -110,6 +110,7 @@ namespace Tests.PAData
             WriteResult(folderF, "S1_step.csv", "Step", "S1", "board_f", t0.AddHours(1), StepRows(1));
             WriteResult(folderF, "S2_step.csv", "Step", "S2", "board_F", t0, StepRows(2, 3), "\nOJudgment.3=Maverick");
             WriteResult(folderF, "S2_group.csv", "Group", "S2", "board", t0, new string[0], "\nJudgment=NG\nSheetLocation=2");
+            WriteResult(folderF, "S1_group.csv", "Group", "S1", "board", t0.AddHours(1), new string[0], "\nOJudgment=7");
             WriteResult(folderB, "S1_step.csv", "Step", "S1", "board_b", t0.AddHours(1), StepRows(1));
             WriteResult(folderB, "S2_step.csv", "Step", "S2", "board_b", t0, StepRows(2));
 
@@ -150,7 +151,8 @@ namespace Tests.PAData
             Assert.Equal((eJudgmentCodeStep.NG, 3u, "Maverick"), (failed.JudgmentCode, failed.OJudgmentID, main.DataConfig.OJudgementID.StepOutputJudgmentID.GetElement(3)));
             Assert.Equal(new[] { eJudge.FAIL, eJudge.PASS, eJudge.PASS, eJudge.PASS }, f.GetPieceResult(s2, new uint[] { 1, 2, 3, 4 }).Select(e => e.Judgment).ToArray());
             Assert.Equal(eJudge.NG, f.GetSheetResult(s2).Judgment);
-            Assert.Equal(eJudge.OK, f.GetSheetResult(s1).Judgment);
+            // S1's group file gives an output judgment without a judgment: the judgment comes from the pieces.
+            Assert.Equal((eJudge.OK, 7u), (f.GetSheetResult(s1).Judgment, f.GetSheetResult(s1).OJudgmentID));
             Assert.Equal(eJudge.OK, main.DataSet_Back.GetSheetResult(s2).Judgment);
             Assert.Equal(new[] { eJudge.FAIL, eJudge.PASS }, f.GetBlockResult(s2, new uint[] { 1, 2 }).Select(e => e.Judgment).ToArray());
             Assert.Contains(eJudgmentCodeStep.NG, f.ExistJudgments.StepJudgmentCode);

@@ -75,5 +75,38 @@ namespace Tests.PAUIModule
             Selector.DataSelect.Notify(new DataSelectParameter.Notify { IsStatRangeIDChanged = true, StatRangeID = 2 }, Main);
             Assert.Equal(new[] { 7u, 2u }, new[] { Grid.Received.Last().ResultID, Grid.Received.Last().StatRangeID });
         }
+
+        [Fact]
+        public void SurfaceChange_ToABackWithoutThePiece_SelectsPiece1OfTheBack()
+        {
+            // Front: four pieces (groups) of one step; back: two. Step 3 (piece 3) is selected when the back is shown.
+            var dir = Path.Combine(Config.TmpRootDir, "FB");
+            Func<string, int, MainData.LoadNewDataSetParam> write = (Name, Pieces) =>
+            {
+                var folder = Path.Combine(dir, Name);
+                Directory.CreateDirectory(folder);
+                var steps = Enumerable.Range(1, Pieces);
+                File.WriteAllText(Path.Combine(dir, Name + ".xyf"), "[Sheet]\nLeft=0\nRight=100000\nTop=100000\nBottom=0\nThickness=16000\n[Block]\nBlock,Rotate\n1,UpRight\n"
+                    + "[Step]\nStep,Block,Group,Module,Name,Category,Mode,Range,Ref,Act,Low,Upp,Jump,HPoint,LPoint\n" + string.Concat(steps.Select(n => $"{n},1,G{n},M{n},R{n},Cont,Resistance,1,100,,90,110,0,{n},0\n")));
+                File.WriteAllText(Path.Combine(folder, "S1_step.csv"), "Kind=Step\nSheet=S1\nStart=2024-01-02 10:00:00\nNum,Value,Judgment,StatJudgment,OJudgment\n" + string.Concat(steps.Select(n => $"{n},100,Pass,Pass,0\n")));
+                return new MainData.LoadNewDataSetParam { TestDataPath = Path.Combine(dir, Name + ".xyf"), ResultFileFolder = new List<string> { folder } };
+            };
+            var main = new MainData();
+            Assert.True(main.LoadNewDataSet(null, null, null, System.Threading.CancellationToken.None, Config, write("board", 4), write("board_b", 2)));
+            var observer = new DataSelectObserver();
+            var pane = new Pane();
+            observer.Add(pane);
+            pane.DataSelect.Notify(new DataSelectParameter.Notify { IsStatRangeChanged = true, IsStatUnitChanged = true, IsSurfaceChanged = true }, main);
+            pane.DataSelect.Notify(new DataSelectParameter.Notify { IsElementNumChanged = true, ElementNum = 3 }, main);
+            Assert.Equal(3u, pane.Received.Last().StepNum_AllAbs);
+
+            pane.DataSelect.Notify(new DataSelectParameter.Notify { IsSurfaceChanged = true, Surface = eSurface.Back }, main);
+            var last = pane.Received.Last();
+            Assert.Equal(eSurface.Back, last.Surface);
+            Assert.Equal(1u, main.DataSet_Back.GetStepData(last.StepNum_AllAbs).AssignedPieceNum_Abs);
+            Assert.Equal(1u, main.DataSet_Back.GetStepData(last.StepNum_AllAbs_2nd).AssignedPieceNum_Abs);
+            main.DataSet_Front.CloseResultBuffer();
+            main.DataSet_Back.CloseResultBuffer();
+        }
     }
 }
