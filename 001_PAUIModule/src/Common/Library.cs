@@ -91,8 +91,8 @@ namespace PAUIModule.Common
         }
         protected System.Collections.Generic.IEnumerable<ViewModelBase> AllChildren
         {
-            // Enumerates every descendant below this node, not the direct children themselves.
-            get { return _Children.SelectMany(c => c.AllChildren); }
+            // Enumerates every descendant below this node, including the direct children.
+            get { return _Children.SelectMany(c => new[] { c }.Concat(c.AllChildren)); }
         }
         private ViewModelBase Parent;
 
