@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
@@ -103,12 +104,22 @@ namespace PAUIModule.Common
 
         public static BitmapSource ToBitmapSource(this System.Drawing.Bitmap bmp)
         {
-            // GetHbitmap creates a GDI handle that this method does not release, so each call
-            // holds one handle.
+            // GetHbitmap creates a GDI handle that is released once the bitmap source is built.
             var bits = bmp.GetHbitmap();
 
-            return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(bits, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            try
+            {
+                return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(bits, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            }
+            finally
+            {
+                DeleteObject(bits);
+            }
         }
+
+        [DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         public static RenderTargetBitmap Capture(System.Windows.Media.Visual visual)
         {
             // Bounds may have a non-zero origin. The target size uses only the width and height,
@@ -130,9 +141,9 @@ namespace PAUIModule.Common
 
                 // Capture the visual and save the contents of the visual to _DrawingContext.
                 var _VisualBrush = new VisualBrush(visual);
-                // The visual is drawn at its original bounds, not at 0,0, so content is placed at
-                // its actual offset inside the bitmap.
-                drawingContext.DrawRectangle(_VisualBrush, null, descendantBounds);
+                // The visual is drawn at 0,0 with its bounds' size, so the whole content fits
+                // inside the bitmap.
+                drawingContext.DrawRectangle(_VisualBrush, null, _Rect);
             }
 
             _RenderTargetBitmap.Render(_DrawingVisual);
