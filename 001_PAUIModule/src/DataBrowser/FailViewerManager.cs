@@ -7,6 +7,7 @@ using System.IO;
 using System.IO.Pipes;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Timers;
@@ -533,7 +534,7 @@ namespace PAUIModule.DataBrowser
 				string path = this.FVIniFilePath;
 				if (!File.Exists(path)) return;
 
-				var lines = File.ReadAllLines(path);
+				var lines = File.ReadAllLines(path, Encoding.Default);
 				for (int i = 0; i < lines.Length; i++)
 				{
 					// Only existing UILanguage lines are rewritten; if the key is absent the file
@@ -553,7 +554,7 @@ namespace PAUIModule.DataBrowser
 					}
 				}
 
-				using (var stream = new StreamWriter(path, false))
+				using (var stream = new StreamWriter(path, false, Encoding.Default))
 				{
 					foreach (string line in lines)
 					{
