@@ -275,7 +275,7 @@ namespace PAUIModule.DataBrowser.GridBrowserItem
                     result = m_PieceStat.GetJudgmentCount((eJudge)param.Code);
                     break;
                 case GridJudgeCountColParam.enGridColType.Piece_Judge_Ratio:
-                    ratiovalue = (double)m_PieceStat.GetJudgmentCount((eJudge)param.Code) / (double)TotalCount;
+                    ratiovalue = TotalCount != 0 ? (double)m_PieceStat.GetJudgmentCount((eJudge)param.Code) / (double)TotalCount : 0;
                     // Bind names registered through RegDynamicPropRefBind contain
                     // "DynamicRefValueProperty" and get the raw double, usable as a numeric value.
                     // Every other name gets a one-decimal percent string; for example 3 of 8 gives
@@ -289,7 +289,7 @@ namespace PAUIModule.DataBrowser.GridBrowserItem
                 case GridJudgeCountColParam.enGridColType.Piece_OJudge_Ratio:
                     // Same choice as the judge ratio: a raw double for reference bindings, a
                     // formatted percent for display.
-                    ratiovalue = (double)m_PieceStat.GetOJudgmentIDCount(param.Code) / TotalCount;
+                    ratiovalue = TotalCount != 0 ? (double)m_PieceStat.GetOJudgmentIDCount(param.Code) / TotalCount : 0;
                     result = BindName.Contains("DynamicRefValueProperty") ? ratiovalue : ratiovalue.ToString("P1", DefaultCulture);
                     break;
                 default:
