@@ -262,10 +262,17 @@ namespace PAUIModule.DataBrowser.GridBrowserItem
                 }
                 Task.Run(() =>
                 {
-                    // Setting the flag first tells a run that is already inside the loops below to
-                    // stop. It is cleared again only after this run holds UpdateLockObj, so the
-                    // run waiting for the lock is the one that goes on.
-                    UpdateCancel = true;
+                    // When a selection is pending, setting the flag tells a run that is already
+                    // inside the loops below to stop. It is cleared again only after this run holds
+                    // UpdateLockObj, so the run waiting for the lock is the one that goes on.
+                    lock (SelectParamList)
+                    {
+                        if (SelectParamList.Count == 0)
+                        {
+                            return;
+                        }
+                        UpdateCancel = true;
+                    }
                     DataSelectParameter.Select UpdateData;
                     lock (UpdateLockObj)
                     {
@@ -362,8 +369,11 @@ namespace PAUIModule.DataBrowser.GridBrowserItem
                 // This tells any background refresh still running to stop before the item source
                 // is replaced under it.
                 UpdateCancel = true;
-                GridItemSource.Clear();
-                GridItemSource.AddRange(FuncSetPieceDataSet(Selected.NowSelected).Select((e) => { return new PieceGridData(m_OrderType, e, MainData); }).ToList());
+                lock (GridItemSourceLockObj)
+                {
+                    GridItemSource.Clear();
+                    GridItemSource.AddRange(FuncSetPieceDataSet(Selected.NowSelected).Select((e) => { return new PieceGridData(m_OrderType, e, MainData); }).ToList());
+                }
                 UpdateDynamicColsVisible();
                 UpdateDisplay(DataChange);
             }
