@@ -395,6 +395,10 @@ namespace PAUIModule.DataBrowser
                         {
                             UpdateFlag = true;
                         }
+                        else if (Parameter.StatUnit == eStatUnit.Panel && DataSet.GetSheetLocationID(this.Now.ResultID) != DataSet.GetSheetLocationID(Parameter.ResultID))
+                        {
+                            UpdateFlag = true;
+                        }
                     }
 
                     if (UpdateFlag)
@@ -511,6 +515,10 @@ namespace PAUIModule.DataBrowser
 
                 if (TargetResults.Any())
                 {
+                    // With no statistics for the selected unit, the mean and sigma stay NaN, and
+                    // the lines drawn from them have no position.
+                    this.MeanValue = stat != null ? (float)stat.Mean : float.NaN;
+                    this.SigmaValue = stat != null ? (float)Math.Sqrt(stat.Var) : float.NaN;
                     var xaxisMin = double.NaN;
                     var xaxisMax = double.NaN;
                     switch (this.XAxisRange)
@@ -529,10 +537,9 @@ namespace PAUIModule.DataBrowser
                                 {
                                     if (ShowStatLine == true)
                                     {
-                                        // MeanValue and SigmaValue still hold the previous
-                                        // statistics at this point, because they are reassigned
-                                        // further down. The ±n·sigma widening therefore uses the
-                                        // statistics from the last update.
+                                        // MeanValue and SigmaValue already hold the statistics
+                                        // assigned from stat above, so the ±n·sigma widening
+                                        // uses the current selection.
                                         xaxisMin = Math.Min(xaxisMin, this.MeanValue - NSigma * this.SigmaValue);
                                         xaxisMax = Math.Max(xaxisMax, this.MeanValue + NSigma * this.SigmaValue);
                                     }
@@ -681,11 +688,6 @@ namespace PAUIModule.DataBrowser
                     this.MeasMode = StepData.MeasMode;
                     this.LowLimValue = StepData.LowAbsPer == eAbsPer.Absolute ? StepData.LowLimAbs : this.RefValue * (1f + StepData.LowLimPer / 100f);
                     this.UppLimValue = StepData.UppAbsPer == eAbsPer.Absolute ? StepData.UppLimAbs : this.RefValue * (1f + StepData.UppLimPer / 100f);
-
-                    // With no statistics for the selected unit, the mean and sigma stay NaN, and
-                    // the lines drawn from them have no position.
-                    this.MeanValue = stat != null ? (float)stat.Mean : float.NaN;
-                    this.SigmaValue = stat != null ? (float)Math.Sqrt(stat.Var) : float.NaN;
 
 
                 }
