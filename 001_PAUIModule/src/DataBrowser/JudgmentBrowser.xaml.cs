@@ -93,6 +93,7 @@ namespace PAUIModule.DataBrowser
                 // reads the previous selection (null here). Rotation changes are applied
                 // separately below, after Now is set.
                 UpdateData(Parameter);
+                RotationChanged = true;
             }
             else
             {
@@ -102,6 +103,7 @@ namespace PAUIModule.DataBrowser
                     ViewModel.Now.PieceJudgmentType != Parameter.PieceJudgmentType)
                 {
                     UpdateData(Parameter);
+                    RotationChanged = true;
                 }
                 if (ViewModel.Now.Rotation != Parameter.Rotation || ViewModel.Now.FlipDirection != Parameter.FlipDirection)
                 {
