@@ -322,6 +322,7 @@ namespace PAUIModule.DataBrowser.MatrixBrowserItem
             // Pieces are removed from the canvas by Children.Clear below, so no handler is
             // detached.
             MatrixSets.Clear();
+            ClearMarker();
             Resize();
             Children.Clear();
             Children.Add(BackgroundImage);
