@@ -123,7 +123,7 @@ namespace PAUIModule.DataBrowser
             // This is the baseline for the next comparison. It must be stored before UpdateColumn,
             // Manager.UpdateData and SelectNowSelectedData, which all read NowSelected directly or
             // through the callbacks given to the manager.
-            NowSelected = Parameter.Clone();
+            NowSelected = Parameter?.Clone();
 
             // In this grid a judgment-type change hides both count columns. The property setters
             // also refresh dynamic column visibility.
