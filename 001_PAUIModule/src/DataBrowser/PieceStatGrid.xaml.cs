@@ -79,7 +79,11 @@ namespace PAUIModule.DataBrowser
                 }
             }
 
-            NowSelected = Parameter.Clone();
+            NowSelected = Parameter?.Clone();
+            if (NowSelected == null)
+            {
+                return;
+            }
             // This is read only after NowSelected is stored, from the new step. The rows are one
             // piece's stats across all stat range IDs, so any change of the assigned absolute
             // piece reloads. m_PieceNum starts at 0.
