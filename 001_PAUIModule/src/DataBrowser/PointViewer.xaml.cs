@@ -43,6 +43,8 @@ namespace PAUIModule.DataBrowser
 
         private DrawArea SheetArea_F = new DrawArea();
         private DrawArea SheetArea_B = new DrawArea();
+        private DrawArea PointArea_F = new DrawArea();
+        private DrawArea PointArea_B = new DrawArea();
         private Image BoardImage_F = new Image();
         private Image BoardImage_B = new Image();
         private Image PadImage_F = new Image();
@@ -231,6 +233,7 @@ namespace PAUIModule.DataBrowser
             // in ten times the unit of positions.
             CanvasEl.Width = PointArea.Width / 1000.0 / 10.0;
             CanvasEl.Height = PointArea.Height / 1000.0 / 10.0;
+            if(Surface == eSurface.Front) { this.PointArea_F = PointArea; } else { this.PointArea_B = PointArea; }
 
             GeometryGroup PadGeometry = new GeometryGroup() { FillRule = FillRule.Nonzero };
             GeometryGroup HoleGeometry = new GeometryGroup() { FillRule = FillRule.Nonzero };
@@ -238,7 +241,7 @@ namespace PAUIModule.DataBrowser
             {
                 var Rotate = DataSet.GetBlockData(Point.AssignedBlockNum).Rotate;
                 Geometry PadEl, HoleEl;
-                GetGeometry(Point, Rotate, DispArea, this.ViewModel.DefaultPadSize_subu, out PadEl, out HoleEl);
+                GetGeometry(Point, Rotate, PointArea, this.ViewModel.DefaultPadSize_subu, out PadEl, out HoleEl);
                 if(PadEl != null) { PadGeometry.Children.Add(PadEl); }
                 if(HoleEl != null) { HoleGeometry.Children.Add(HoleEl); }
             }
@@ -285,7 +288,7 @@ namespace PAUIModule.DataBrowser
             var DataSet = MainData.GetAllDataSet(HasBack ? Surface : eSurface.Front);
             double ZoomRate = (Surface == eSurface.Front ? this.zoomViewerFront : this.zoomViewerBack).ZoomRate;
             var Points = (Surface == eSurface.Front ? this.ViewModel.AccentPoints_F : this.ViewModel.AccentPoints_B).Select(e => DataSet.GetPointData(e)).Where(e => e != null).Where(e => e.Surface == Surface).ToList();
-            DrawArea DispArea = Surface == eSurface.Front ? this.SheetArea_F : this.SheetArea_B;
+            DrawArea DispArea = Surface == eSurface.Front ? this.PointArea_F : this.PointArea_B;
             GeometryGroup PadGeometry = new GeometryGroup() { FillRule = FillRule.Nonzero };
             foreach(var Point in Points)
             {
