@@ -125,7 +125,7 @@ namespace PAUIModule.DataBrowser
             // Stored before the refresh steps because the manager calls GetNowSelectedData and
             // SelectNowSelectedData, which read NowSelected. Keeping a clone means later changes
             // to the sender's object do not alter it.
-            this.NowSelected = Parameter.Clone();
+            this.NowSelected = Parameter?.Clone();
             // At most one piece count column is shown. SpecDefine shows PieceJudge,
             // OffsetCorrection shows PieceOJudge, and any other judgement type hides both.
             if (JudgeChanged) // 判定数の表示状態を更新
