@@ -121,7 +121,7 @@ namespace PAUIModule.DataBrowser
 
             // Stored before the refresh steps because the manager callbacks read NowSelected.
             // GetSheetDataSet also reads it.
-            this.NowSelected = Parameter.Clone();
+            this.NowSelected = Parameter?.Clone();
             // At most one sheet count column is shown. SpecDefine shows SheetJudge,
             // OffsetCorrection shows SheetOJudge, and any other type hides both.
             if (JudgeChanged) // 判定数の表示状態を更新
@@ -145,7 +145,7 @@ namespace PAUIModule.DataBrowser
 
             // Set after every selection. It is true only for the piece stat units, whose rows use
             // sheet-unit statistics.
-            switch (Parameter.StatUnit)
+            switch (Parameter?.StatUnit)
             {
                 case eStatUnit.PieceSet:
                 case eStatUnit.PieceSheet:
