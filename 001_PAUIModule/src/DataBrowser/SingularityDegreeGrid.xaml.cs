@@ -232,9 +232,8 @@ namespace PAUIModule.DataBrowser
             }
 
             // The selection is copied so that later changes to the caller's object do not hide
-            // differences on the next comparison. Parameter is dereferenced here, so a null
-            // selection throws even though the checks above allow for it.
-            NowSelected = Parameter.Clone();
+            // differences on the next comparison. A null selection clears the stored selection.
+            NowSelected = Parameter?.Clone();
 
             // The judge-count columns are switched off on every selection before the columns and
             // data are refreshed.
