@@ -76,6 +76,13 @@ namespace PAUIModule.DataBrowser
 					UpdateType = DataGrid.ManagerBase.UpdateType.CheckLength;
 					IsNeedUpdateColumn = true;        //ブロック⇔ピースクラスが変わった場合はグリッドの項目を変更しないといけないので、IsNeedUpdateColumn = trueとする
 				}
+				// In Panel units the rows and statistics depend on the sheet location of the
+				// selected result, so a change of sheet location reloads.
+				if (Parameter.StatUnit == PAData.eStatUnit.Panel && !IsNeedUpdateData && DataSet.GetSheetLocationID(NowSelected.ResultID) != DataSet.GetSheetLocationID(Parameter.ResultID))
+				{
+					IsNeedUpdateData = true;
+					UpdateType = DataGrid.ManagerBase.UpdateType.CheckLength;
+				}
 				// A change of absolute step only matters when it changes which rows belong to the
 				// set. For Panel and Sheet each step has its own rows, so any change reloads.
 				if (NowSelected.StepNum_AllAbs != Parameter.StepNum_AllAbs)
