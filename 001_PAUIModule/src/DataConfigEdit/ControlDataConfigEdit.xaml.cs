@@ -396,9 +396,14 @@ namespace PAUIModule.DataConfigEdit
 
             void ExecuteEditStepLocationFrontCommand()
             {
-                // The result replaces the whole manual map, so a cancelled file dialog or a failed
-                // read leaves the front surface with no manual step positions.
-                MainData.DataSet_Front.AnalyzingConfig.ManualStepLocation_Abs = ReadStepLocationFile();
+                // The result replaces the whole manual map; a cancelled file dialog or a failed
+                // read keeps the current front manual step positions.
+                var stepLocation = ReadStepLocationFile();
+                if (stepLocation == null)
+                {
+                    return;
+                }
+                MainData.DataSet_Front.AnalyzingConfig.ManualStepLocation_Abs = stepLocation;
                 StepLocationUpdated?.Invoke(this, EventArgs.Empty);
             }
             
@@ -408,9 +413,14 @@ namespace PAUIModule.DataConfigEdit
 
             void ExecuteEditStepLocationBackCommand()
             {
-                // The same replacement rule applies here: a cancelled or failed read empties the
+                // The same replacement rule applies here: a cancelled or failed read keeps the
                 // back manual map.
-                MainData.DataSet_Back.AnalyzingConfig.ManualStepLocation_Abs = ReadStepLocationFile();
+                var stepLocation = ReadStepLocationFile();
+                if (stepLocation == null)
+                {
+                    return;
+                }
+                MainData.DataSet_Back.AnalyzingConfig.ManualStepLocation_Abs = stepLocation;
                 StepLocationUpdated?.Invoke(this, EventArgs.Empty);
             }
 
@@ -427,7 +437,7 @@ namespace PAUIModule.DataConfigEdit
                 var ret = dialog.ShowDialog(Main);
                 if (ret != true)
                 {
-                    return new Dictionary<uint, IntPoint>();
+                    return null;
                 }
 
                 try
@@ -459,11 +469,12 @@ namespace PAUIModule.DataConfigEdit
 
                     return stepData;
                 }
-                catch
+                catch (Exception ex)
                 {
-                    // Any read or parse error discards the entries already read and returns an
-                    // empty map, just as cancelling the file dialog does.
-                    return new Dictionary<uint, IntPoint>();
+                    // Any read or parse error is shown to the user, discards the entries already
+                    // read and returns null, just as cancelling the file dialog does.
+                    Common.MessageBox.Show(Main, ex.Message);
+                    return null;
                 }
             }
             #endregion コマンド
