@@ -199,13 +199,13 @@ namespace PAUIModule.DataGrid
             List<FilterCondition> condMin
                 = condition.FilterList.Where(e => e.Condition == enFilterCondition.MoreThan
                 || e.Condition == enFilterCondition.Over)
-                .OrderBy(e => e.FilterValues)
+                .OrderBy(e => e.FilterValues.FirstOrDefault())
                 .ToList();
 
             List<FilterCondition> condEqual
                 = condition.FilterList.Where(e => e.Condition == enFilterCondition.EqualNum
                 || e.Condition == enFilterCondition.EqualPer)
-                .OrderBy(e => e.FilterValues)
+                .OrderBy(e => e.FilterValues.FirstOrDefault())
                 .ToList();
 
             // A FilterType that doesn't match the visible area checks no radio button in that
