@@ -232,7 +232,10 @@ namespace PAUIModule.DataGrid
             {
                 //ソートマーク
                 var direction = (SortDirection == ListSortDirection.Ascending) ? ListSortDirection.Descending : ListSortDirection.Ascending;
-                ClickSort?.Invoke(this, new GridHeadEventArgs(Row, Col, direction));
+                if (AllowSorting)
+                {
+                    ClickSort?.Invoke(this, new GridHeadEventArgs(Row, Col, direction));
+                }
             }
 
             System.Threading.Tasks.Task.Run(() =>
