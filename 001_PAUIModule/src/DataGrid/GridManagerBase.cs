@@ -657,8 +657,8 @@ namespace PAUIModule.DataGrid
                     // one entry to the dialog's value list.
                     if (!FilterValList.ContainsKey(tmpGridData.DataNum))
                     {
-                        // A null property value throws here on ToString.
-                        FilterValList.Add(tmpGridData.DataNum, tmpProp.ToString());
+                        // A null property value is listed as an empty string.
+                        FilterValList.Add(tmpGridData.DataNum, tmpProp?.ToString() ?? string.Empty);
                     }
                 }
             }
