@@ -59,6 +59,11 @@ namespace Tests.PAUIModule
             // With every value checked the window sets None, and every row stays.
             values.AndOr = enAndOr.None;
             Assert.Equal(new[] { "PASS", "FAIL" }, Kept(values, "PASS", "FAIL"));
+
+            // Not include: a row goes when its text holds any one of the values.
+            var notInclude = new FilterConditions() { AndOr = enAndOr.And };
+            notInclude.FilterList.Add(Condition(enFilterCondition.NotInclude, "NG", "FAIL"));
+            Assert.Equal(new[] { "PASS" }, Kept(notInclude, "PASS", "NG-1", "FAIL"));
         }
 
         [Fact]

@@ -23,7 +23,7 @@ namespace PAUIModule.DataGrid {
         /// <returns></returns>
         public bool CheckFilter(object value) {
             // value must not be null, since every case calls ToString on it. An empty FilterValues
-            // set makes every case false except NotEqual.
+            // set makes every case false except NotEqual and NotInclude.
             decimal val;
             decimal cpr_val;
             switch (this.Condition) {
@@ -85,12 +85,11 @@ namespace PAUIModule.DataGrid {
                     }
                     return false;
                 case enFilterCondition.NotInclude:        //含まない
-                    // True when at least one filter value is absent from the text, not when all
-                    // are absent.
+                    // True only when every filter value is absent from the text.
                     foreach (var filter in this.FilterValues) {
-                        if (!value.ToString().Contains(filter)) return true;
+                        if (value.ToString().Contains(filter)) return false;
                     }
-                    return false;
+                    return true;
                 default:
                     return false;
             }
