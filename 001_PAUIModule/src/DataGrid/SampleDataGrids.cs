@@ -76,9 +76,9 @@ namespace PAUIModule.DataGrid
                 int index = 0;
 
                 // Values below 1 are scaled up by 1000 until temp*1000 reaches 1, then one more
-                // step, so 0.0047 becomes 4.7 with index -1 ("m"). Zero or a negative value never
-                // leaves this loop.
-                if (temp < 1)
+                // step, so 0.0047 becomes 4.7 with index -1 ("m"). Zero or a negative value is
+                // shown unscaled.
+                if (temp > 0 && temp < 1)
                 {
                     while (temp * 1000.0f < 1)
                     {
