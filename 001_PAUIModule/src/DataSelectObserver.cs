@@ -308,7 +308,7 @@ namespace PAUIModule
                             // example, the 5th step moved to a 3-step piece becomes its 3rd step.
                             if (pieceData.PieceNum_Abs != 0)
                             {
-                                var abs_Pc = beforeDataSet.GetStepNum_AllPcRel(stepData.StepNum_AllAbs);
+                                var abs_Pc = stepData != null ? beforeDataSet.GetStepNum_AllPcRel(stepData.StepNum_AllAbs) : 1;
                                 stepNum_AllAbs_Target = nextDataSet.GetStepNum_AllAbs_Pc(pieceData.PieceNum_Abs, Math.Min(abs_Pc, pieceData.TotalStepNum));
                             }
                             break;
@@ -359,7 +359,7 @@ namespace PAUIModule
                             var pieceData = nextDataSet.GetPieceData(Parameter.Element2ndNum);
                             if (pieceData.PieceNum_Abs != 0)
                             {
-                                var abs_Pc = beforeDataSet.GetStepNum_AllPcRel(stepData.StepNum_AllAbs);
+                                var abs_Pc = stepData != null ? beforeDataSet.GetStepNum_AllPcRel(stepData.StepNum_AllAbs) : 1;
                                 stepNum_AllAbs_Target = nextDataSet.GetStepNum_AllAbs_Pc(pieceData.PieceNum_Abs, Math.Min(abs_Pc, pieceData.TotalStepNum));
                             }
                             break;
