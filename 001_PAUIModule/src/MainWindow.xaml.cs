@@ -1584,6 +1584,10 @@ namespace PAUIModule
                         break;
                     case eCloseState.Close_Save:
                         target = CanCloseFile;
+                        if (target.HasValue && target.Value == false)
+                        {
+                            return eFuncResult.Canceled;
+                        }
                         OnFileClosing();
                         Result = SaveHPA();
                         if (Result == eFuncResult.Successed)
