@@ -360,6 +360,11 @@ namespace PAUIModule.SelectSheetSet
             /// </summary>
             internal void UpdateConfigure()
             {
+                if (MainData == null)
+                {
+                    return;
+                }
+
                 switch (this.StatRangeKind)
                 {
                     case eStatRangeKind.All:
@@ -385,6 +390,11 @@ namespace PAUIModule.SelectSheetSet
 
             internal void ClearStatData(eStatRangeKind Kind)
             {
+                if (MainData == null)
+                {
+                    return;
+                }
+
                 switch (Kind)
                 {
                     case eStatRangeKind.All:
