@@ -30,7 +30,8 @@ namespace PAUIModule.Version
 
         public class ControlVersionVM : BindableBase
         {
-            public string Version { get; set; } = "Version x.xx.x";
+            private string version = "Version x.xx.x";
+            public string Version { get => this.version; set => this.SetProperty(ref this.version, value); }
         }
     }
 }
