@@ -159,7 +159,7 @@ namespace CustomControlLibrary
                 //　0桁表示対応
                 ctrl.DecimalPlaces = decimalPlaceValue;
                 // 下限未満はここで小数点の桁数に合わせる
-                ctrl.Value = ctrl.Value;
+                ctrl.Value = FittingValue(ctrl.Value, ctrl.DecimalPlaces, ctrl.MinValue, ctrl.MaxValue);
 
                 // ValueTextも更新
                 ctrl.ValueText = ConvertValue(ctrl.Value, ctrl.DecimalPlaces);
