@@ -98,7 +98,7 @@ namespace CustomControlLibrary
         private static object CoerceMaximumZoomRateProperty(DependencyObject d, object baseValue)
         {
             var Viewer = d as ZoomViewer;
-            return Math.Max(2500, Math.Min(Viewer.MaximumZoomRate, (double)baseValue));
+            return Math.Max(Viewer.MinimumZoomRate, Math.Min(2500, (double)baseValue));
         }
 
         /// <summary>
@@ -120,7 +120,7 @@ namespace CustomControlLibrary
         private static object CoerceMinimumZoomRateProperty(DependencyObject d, object baseValue)
         {
             var Viewer = d as ZoomViewer;
-            return Math.Max(Viewer.MinimumZoomRate, Math.Min(0.001, (double)baseValue));
+            return Math.Max(0.001, Math.Min(Viewer.MaximumZoomRate, (double)baseValue));
         }
 
         /// <summary>
