@@ -323,14 +323,16 @@ namespace ProcessAnalyzer {
                     await udp.SendAsync(binary, binary.Length, localIP, localPort);
                 }
             }
+            private static UdpClient receiver;
             public static async Task<string[]> RecieveAsync() {
-                var localEndPoint=new IPEndPoint(IPAddress.Parse(localIP), localPort);
-                using(var udp=new UdpClient(localEndPoint)) {
-                    var result=await udp.ReceiveAsync();
-                    var binary=result.Buffer;
-                    var serialized=Encoding.UTF8.GetString(binary);
-                    return serialized.Split('|');
+                if(receiver == null) {
+                    var localEndPoint=new IPEndPoint(IPAddress.Parse(localIP), localPort);
+                    receiver=new UdpClient(localEndPoint);
                 }
+                var result=await receiver.ReceiveAsync();
+                var binary=result.Buffer;
+                var serialized=Encoding.UTF8.GetString(binary);
+                return serialized.Split('|');
             }
 
         }
