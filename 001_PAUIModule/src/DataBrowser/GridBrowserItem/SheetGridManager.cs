@@ -239,8 +239,12 @@ namespace PAUIModule.DataBrowser.GridBrowserItem
                 //データ取得、表示更新処理
                 Task.Run(() =>
                 {
-                    //データの更新中止指示フラグを成立させる
-                    UpdateCancel = true;
+                    //選択データパラメータが残っている場合のみ、データの更新中止指示フラグを成立させる
+                    lock (SelectParamList)
+                    {
+                        if (SelectParamList.Count == 0) return;
+                        UpdateCancel = true;
+                    }
 
                     //トークンロック
                     DataSelectParameter.Select _SelectParam;
@@ -341,8 +345,11 @@ namespace PAUIModule.DataBrowser.GridBrowserItem
             //データ更新処理
             UpdateCancel = true;
             //データとして格納する定義
-            GridItemSource.Clear();
-            GridItemSource.AddRange(FuncSetSheetDataSet(_NowSelectedData.NowSelected).Select(e => new SheetGridData(m_OrderType, e, this.MainData)).ToList());
+            lock (GridItemSourceLockObj)
+            {
+                GridItemSource.Clear();
+                GridItemSource.AddRange(FuncSetSheetDataSet(_NowSelectedData.NowSelected).Select(e => new SheetGridData(m_OrderType, e, this.MainData)).ToList());
+            }
 
             UpdateDynamicColsVisible();
             //表示更新

@@ -312,11 +312,13 @@ namespace PAUIModule.DataBrowser.GridBrowserItem
 				// Tells any background pass still running to stop, before the collection it walks
 				// is cleared and filled again.
 				UpdateCancel = true;
-				GridItemSource.Clear();
-				GridItemSource.AddRange((from e in FuncSetStepDataSet(nowSelectedData.NowSelected)
-					select new StepGridData(m_OrderType, e, MainData) {
-						ACPhaseUnit = ACPhaseUnit
-					}));
+				lock (GridItemSourceLockObj) {
+					GridItemSource.Clear();
+					GridItemSource.AddRange((from e in FuncSetStepDataSet(nowSelectedData.NowSelected)
+						select new StepGridData(m_OrderType, e, MainData) {
+							ACPhaseUnit = ACPhaseUnit
+						}));
+				}
 				// Column visibility is recomputed before UpdateDisplay, so the new rows are laid
 				// out against the current set of judge-count columns.
 				UpdateDynamicColsVisible();
@@ -335,9 +337,14 @@ namespace PAUIModule.DataBrowser.GridBrowserItem
 					SelectParamList.Add(nowSelectedData.NowSelected);
 				}
 				Task.Run((Action)delegate {
-					// Stops a worker that is already inside UpdateLockObj. This worker resets the
-					// flag to false only once it holds the lock itself.
-					UpdateCancel = true;
+					// When a request is pending, stops a worker that is already inside UpdateLockObj.
+					// This worker resets the flag to false only once it holds the lock itself.
+					lock (SelectParamList) {
+						if (SelectParamList.Count == 0) {
+							return;
+						}
+						UpdateCancel = true;
+					}
 					DataSelectParameter.Select select;
 					lock (UpdateLockObj) {
 						lock (SelectParamList) {
