@@ -112,7 +112,7 @@ namespace PAUIModule.DataBrowser
                     IsJudgUpdated = true;
                 }
             }
-            this.NowSelected = Parameter.Clone();
+            this.NowSelected = Parameter?.Clone();
 
 
             if (IsJudgUpdated)

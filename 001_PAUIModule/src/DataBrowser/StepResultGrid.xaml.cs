@@ -123,7 +123,7 @@ namespace PAUIModule.DataBrowser
 
 			// The selection is cloned so that later changes to the caller's parameter object
 			// cannot alter the stored state that the next call compares against.
-			NowSelected = Parameter.Clone();
+			NowSelected = Parameter?.Clone();
 
 			// Columns are rebuilt before the data is reloaded, so the rows are filled against the
 			// column set of the new statistics unit.
