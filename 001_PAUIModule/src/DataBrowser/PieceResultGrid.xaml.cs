@@ -81,6 +81,13 @@ namespace PAUIModule.DataBrowser
                     UpdateData = ManagerBase.UpdateType.CheckLength;
                     ChangeColumn = true;
                 }
+                // In Panel units the rows depend on the sheet location of the selected result, so
+                // a change of sheet location reloads.
+                if (Parameter.StatUnit == eStatUnit.Panel && DataSet.GetSheetLocationID(NowSelected.ResultID) != DataSet.GetSheetLocationID(Parameter.ResultID))
+                {
+                    ChangeData = true;
+                    UpdateData = ManagerBase.UpdateType.CheckLength;
+                }
                 // Rows depend on the piece only through the unit's grouping. Panel and Sheet list
                 // just the selected piece, so any piece change reloads. Block lists one relative
                 // piece across every block, so only a different relative number reloads.

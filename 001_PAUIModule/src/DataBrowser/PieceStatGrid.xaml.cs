@@ -73,6 +73,13 @@ namespace PAUIModule.DataBrowser
                     UpdateData = ManagerBase.UpdateType.CheckLength;
                     ChangeColumn = true;
                 }
+                // In Panel units the stats depend on the sheet location of the selected result.
+                AllDataSet DataSet = ViewModelBase.MainData.GetAllDataSet(Parameter.Surface);
+                if (Parameter.StatUnit == eStatUnit.Panel && DataSet.GetSheetLocationID(NowSelected.ResultID) != DataSet.GetSheetLocationID(Parameter.ResultID))
+                {
+                    ChangeData = true;
+                    UpdateData = ManagerBase.UpdateType.CheckLength;
+                }
                 if (NowSelected.PieceJudgmentType != Parameter.PieceJudgmentType)
                 {
                     ChangeOPer = true;

@@ -112,6 +112,15 @@ namespace PAUIModule.DataBrowser
                     UpdateType = ManagerBase.UpdateType.CheckLength;
                 }
 
+                // パネル単位で選択結果のシート位置が異なる場合は更新
+                var DataSet = ViewModelBase.MainData.GetAllDataSet(Parameter.Surface);
+                if (Parameter.StatUnit == eStatUnit.Panel && DataSet.GetSheetLocationID(this.NowSelected.ResultID) != DataSet.GetSheetLocationID(Parameter.ResultID))
+                {
+                    IsUpdateData = true;
+
+                    UpdateType = ManagerBase.UpdateType.CheckLength;
+                }
+
                 // Sheet判定方法が異なる場合は判定数の表示を更新
                 if (this.NowSelected.SheetJudgmentType != Parameter.SheetJudgmentType)
                 {
