@@ -759,7 +759,7 @@ namespace PAUIModule.DataGrid
                 foreach (var filter in ColFilterList)
                 {
                     var propertyName = string.IsNullOrEmpty(ColDefDict[filter.Key].RefDataName) ? ColDefDict[filter.Key].BindName : ColDefDict[filter.Key].RefDataName;
-                    var val = ((IGridData)data).GetValue(propertyName);
+                    var val = ((IGridData)data).GetValue(propertyName) ?? string.Empty;
                     if (!filter.Value.CheckFilter(val))
                     {
                         isHidden = false;
