@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Linq;
 using System.Runtime.InteropServices;
-using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using C1.WPF.Extended;
