@@ -217,7 +217,6 @@ namespace PAUIModule.DataBrowser.MatrixBrowserItem
             // Clear puts the background image and the marker back as children; the marker must
             // exist before it.
             Clear();
-            ClearMarker();
         }
 
         public void SetData(IEnumerable<Tuple<int, int, T[,]>> Ms, bool ClearDisp)
