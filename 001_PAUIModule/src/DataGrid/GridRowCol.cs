@@ -102,7 +102,7 @@ namespace PAUIModule.DataGrid {
         /// The other branch keeps three decimals: 1.23456 → 1234.56 → 1235 → 1.235.
         /// </summary>
         private bool DecimalTryParse(string s, out decimal result) {
-            const decimal DECIMAL_HUNDRED = 1000M;
+            const decimal DECIMAL_THOUSAND = 1000M;
 
             const decimal Ten = 10M;
             if (!decimal.TryParse(s, System.Globalization.NumberStyles.AllowLeadingWhite |
@@ -132,13 +132,13 @@ namespace PAUIModule.DataGrid {
 
                 // Values of 1000 or more are not scaled, so they are rounded to whole numbers:
                 // 12345.6 → 12346.
-                while (result < DECIMAL_HUNDRED) {
+                while (result < DECIMAL_THOUSAND) {
                     result *= Ten;
                     wariVal *= Ten;
                 }
             } else {
-                result *= DECIMAL_HUNDRED;
-                wariVal *= DECIMAL_HUNDRED;
+                result *= DECIMAL_THOUSAND;
+                wariVal *= DECIMAL_THOUSAND;
             }
 
             // Math.Round on decimal rounds a midpoint to even, so 1234.5 becomes 1234.
