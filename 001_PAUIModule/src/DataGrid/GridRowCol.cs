@@ -126,7 +126,7 @@ namespace PAUIModule.DataGrid {
                 // division restores it. A negative value would stay below 1000 for ever.
                 if (result < 0.0m) {
                     result *= -1.0m;
-                    wariVal *= (decimal)-1.0m;
+                    wariVal *= -1.0m;
                 }
 
 
