@@ -329,7 +329,7 @@ namespace PAUIModule
                 if (Parameter.IsSurfaceChanged)
                 {
                     StepData stepData;
-                    if (!beforeDataSet.TryGetStepData(before.StepNum_AllAbs, out stepData))
+                    if (!beforeDataSet.TryGetStepData(before.StepNum_AllAbs_2nd, out stepData))
                     {
                         stepData = null;
                     }

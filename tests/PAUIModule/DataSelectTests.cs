@@ -79,7 +79,7 @@ namespace Tests.PAUIModule
         [Fact]
         public void SurfaceChange_ToABackWithoutThePiece_SelectsPiece1OfTheBack()
         {
-            // Front: four pieces (groups) of one step; back: two. Step 3 (piece 3) is selected when the back is shown.
+            // Front: four pieces (groups) of one step; back: two. Step 3 (piece 3) and second step 2 (piece 2) are selected when the back is shown.
             var dir = Path.Combine(Config.TmpRootDir, "FB");
             Func<string, int, MainData.LoadNewDataSetParam> write = (Name, Pieces) =>
             {
@@ -98,13 +98,14 @@ namespace Tests.PAUIModule
             observer.Add(pane);
             pane.DataSelect.Notify(new DataSelectParameter.Notify { IsStatRangeChanged = true, IsStatUnitChanged = true, IsSurfaceChanged = true }, main);
             pane.DataSelect.Notify(new DataSelectParameter.Notify { IsElementNumChanged = true, ElementNum = 3 }, main);
+            pane.DataSelect.Notify(new DataSelectParameter.Notify { IsElement2ndNumChanged = true, Element2ndNum = 2 }, main);
             Assert.Equal(3u, pane.Received.Last().StepNum_AllAbs);
 
             pane.DataSelect.Notify(new DataSelectParameter.Notify { IsSurfaceChanged = true, Surface = eSurface.Back }, main);
             var last = pane.Received.Last();
             Assert.Equal(eSurface.Back, last.Surface);
             Assert.Equal(1u, main.DataSet_Back.GetStepData(last.StepNum_AllAbs).AssignedPieceNum_Abs);
-            Assert.Equal(1u, main.DataSet_Back.GetStepData(last.StepNum_AllAbs_2nd).AssignedPieceNum_Abs);
+            Assert.Equal(2u, main.DataSet_Back.GetStepData(last.StepNum_AllAbs_2nd).AssignedPieceNum_Abs);
             main.DataSet_Front.CloseResultBuffer();
             main.DataSet_Back.CloseResultBuffer();
         }
